@@ -1,0 +1,4 @@
+namespace GalroLio.Controls.Models
+{
+    public delegate void NodeSelected(ModelLibraryNodeModel node);
+}

@@ -1,0 +1,4 @@
+namespace GalroLio.Controls.UIProperties
+{
+    public delegate void NotifyValueChanged(UIProperty sender);
+}

@@ -1,0 +1,4 @@
+public class VersionInfo
+{
+    public const string Version = "v1.64.2";
+}
