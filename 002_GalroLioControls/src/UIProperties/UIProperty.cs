@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System;
 using System.Linq;
 using GalroLio.Client.Attributes;
-using GalroLio.Client.Messaging;
 using GalroLio.Client.Models;
 using ModelProperty = GalroLio.Client.Models.ModelProperty;
 
