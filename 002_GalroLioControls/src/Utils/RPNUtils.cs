@@ -8,7 +8,7 @@ using GalroLio.Client;
 internal static class RPNUtils
 {
 
-    internal static (string,Stack<string>) ConvertToRPN(string expression)
+    internal static (string,Stack<string> rpnFormula) ConvertToRPN(string expression)
     {
         Stack<string> operatorStack = new Stack<string>();
         operatorStack.Push("#");

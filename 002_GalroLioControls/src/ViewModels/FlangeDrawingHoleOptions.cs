@@ -1,0 +1,9 @@
+namespace GalroLio.Controls.ViewModels
+{
+    public enum FlangeDrawingHoleOptions
+    {
+        Hide = 0,
+        FixedDiameter,
+        ThicknessRelative
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalroLio.Controls.ViewModels
+{
+    public enum FlangeDrawingOutLineOptions
+    {
+        None = 0,
+        OutLine
+    }
+}

@@ -1,0 +1,67 @@
+using GalroLio.Controls;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace GalroLio.Tests.Controls
+{
+    // ParameterContext's own constructor builds UIProperty inputs, which Mono cannot load (WPF brush field):
+    // the tests reach Solve's rules through its static core on the example table's model rows.
+    public class ParameterContextTests
+    {
+        private static readonly string Table = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Controls", "Data", "ParameterTable.xlsx");
+
+        private static Dictionary<string, object> Inputs(string doorType) => new Dictionary<string, object>
+        {
+            ["宽度"] = 800d, ["高度"] = 2000d, ["板厚"] = 1.5d, ["带门"] = true, ["门型"] = doorType, ["门宽"] = 400d
+        };
+
+        [Fact]
+        public void Solve_ExampleTable_GivesValuesLeavesComponentRowsAndKeepsErrors()
+        {
+            var parameters = ParameterContext.ReadModelParameters(Table);
+            var results = ParameterContext.Solve(parameters, Inputs("双门"), Table).ToDictionary(r => r.ModelParameter.ParameterName ?? r.ModelParameter.ParameterType!);
+
+            Assert.Equal(8, results.Count);
+            Assert.Equal(1997d, results["D1@草图1"].Value);
+            Assert.Equal(800d, results["柜宽"].Value);
+            Assert.Equal(true, results["零件"].Value);
+            Assert.Equal("RAL 9003", results["颜色"].Value);
+            Assert.Equal("双开", results["配置"].Value);
+            Assert.Equal(3d, results["门缝"].Value);
+            Assert.All(results.Values.Where(r => r.ModelParameter.ParameterName != "错误示例"), r => Assert.False(r.HasError, r.ToString()));
+
+            var forComponent = results["门板深度"];
+            Assert.True(forComponent.ForComponent);
+            Assert.Null(forComponent.Value);
+
+            var failed = results["错误示例"];
+            Assert.True(failed.HasError);
+            Assert.Contains("宽度*深度", failed.Exception!.Message);
+        }
+
+        [Fact]
+        public void ReadModelParameters_ReadsFlagsOfEachRow()
+        {
+            var rows = ParameterContext.ReadModelParameters(Table).ToDictionary(r => r.ParameterName ?? r.ParameterType!);
+
+            Assert.Equal("侧板.SLDPRT", rows["D1@草图1"].ComponentName);
+            Assert.Equal("1", rows["零件"].AllowRebuild);
+            Assert.False(rows["门缝"].AllowExecute);
+            Assert.True(rows["颜色"].AllowExecute);
+            Assert.True(rows["柜宽"].AllowDelete);
+            Assert.False(rows["颜色"].AllowDelete);
+        }
+
+        [Fact]
+        public void Solve_LookupWithoutMatch_FailsOnlyTheRowsThatNeedIt()
+        {
+            var results = ParameterContext.Solve(ParameterContext.ReadModelParameters(Table), Inputs("三门"), Table).ToDictionary(r => r.ModelParameter.ParameterName ?? r.ModelParameter.ParameterType!);
+
+            Assert.Contains("没查询到", results["颜色"].Exception!.Message);
+            Assert.Contains("未匹配到值", results["配置"].Exception!.Message);
+            Assert.Equal(1997d, results["D1@草图1"].Value);
+        }
+    }
+}
