@@ -6,7 +6,6 @@ using GalroLio.Controls.UIProperties;
 using GalroLio.Controls.Utils;
 using GalroLio.Controls.ViewModels;
 using GalroLio.Sw.Controls;
-using GalroLio.Sw.Controls.WpfControls;
 using GalroLio.Sw.Properties;
 using GalroLio.Sw.Utils;
 using Microsoft.Extensions.DependencyInjection;
@@ -31,6 +30,7 @@ using System.Windows.Forms.Integration;
 using Xarial.XCad.SolidWorks;
 using LogLevel = Serilog.Events.LogEventLevel;
 using MessageBox = System.Windows.MessageBox;
+using Sheet = GalroLio.Client.Models.Sheet;
 
 namespace GalroLio.Sw
 {

@@ -31,7 +31,7 @@ namespace GalroLio.Sw
                                 .Select(c => c.IGetModelDoc())
                                 .Where(d => d != null);
 
-            var rows = (await filePath.QueryAsync(useHeaderRow: false)).Cast<IDictionary<string, object>>();
+            var rows = (await MiniExcel.QueryAsync(filePath, useHeaderRow: false)).Cast<IDictionary<string, object>>();
             logger?.Information("加载全局属性对照关系...");
             AddTitleDict(rows, data, inputs);
             int quantity = Convert.ToInt32(inputs["quantity"]);

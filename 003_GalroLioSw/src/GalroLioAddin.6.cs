@@ -632,7 +632,7 @@ namespace GalroLio.Sw
             }
             else if (spec == Commands.BendTable)
             {
-                ExportSimpleBendTable();
+                ExportSimpleBendTableAsync();
             }
             else if (spec == Commands.RefreshUnfoldSize)
             {

@@ -20,51 +20,34 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using static GalroLio.Controls.Utils.CadTypeConverter;
-using static GalroLio.Sw.Utils.ActionManagerSwitch;
 
 using GalroLio.Client;
-using GalroLio.Client.Dto.ERP;
 using GalroLio.Client.Models;
-using GalroLio.Client.Models.ERP;
 using GalroLio.Controls.Utils;
 using GalroLio.Controls.ViewModels;
-using GalroLio.Controls.Views;
 using GalroLio.Controls.Models;
 using GalroLio.Controls.Services;
 using GalroLio.CADUtils;
 using GalroLio.CADUtils.Exchange;
 using GalroLio.Sw;
 using GalroLio.Sw.Controls;
-using GalroLio.Sw.Controls.ViewModels;
-using GalroLio.Sw.Controls.Views;
 using GalroLio.Sw.Properties;
-using GalroLio.Sw.SwInterops;
-using GalroLio.Sw.Services;
 using GalroLio.Sw.Utils;
 using GalroLio.Controls;
 
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 
-using Xarial.XCad;
-using Xarial.XCad.Annotations;
 using Xarial.XCad.Base;
 using Xarial.XCad.Base.Attributes;
 using Xarial.XCad.Documents;
 using Xarial.XCad.SolidWorks;
 using Xarial.XCad.SolidWorks.Documents;
 using Xarial.XCad.SolidWorks.UI;
-using Xarial.XCad.SolidWorks.UI.PropertyPage;
-using Xarial.XCad.UI;
-using Xarial.XCad.UI.PropertyPage.Base;
-using Xarial.XCad.UI.PropertyPage.Enums;
 
-using GalroLio.Controls.Windows;
 using static Serilog.Log;
 using Xarial.XCad.SwDocumentManager;
 using SolidWorks.Interop.swdocumentmgr;
-using GalroLio.Client.Dto;
 
 namespace GalroLio.Sw
 {
@@ -185,8 +168,8 @@ namespace GalroLio.Sw
                 var csParameter = new SimpleBendParameter(parameter);
                 var script = new AutoCADScriptBuilder<SimpleBendParameter>(autocadInfo.InstallPath, csParameter)
                     .Action("LGZWB");
-                if (script.Parameter.Errors.Any())
-                    throw new Exception(string.Join(Environment.NewLine, script.Parameter.Errors));
+                if (script.Errors.Any())
+                    throw new Exception(string.Join(Environment.NewLine, script.Errors));
 
                 var resultPath = script.Data.OutputPath;
                 if (!File.Exists(resultPath))

@@ -5,7 +5,6 @@ namespace GalroLio.Sw
     using GalroLio.Controls;
     using GalroLio.Controls.Utils;
     using GalroLio.CADUtils;
-    using GalroLio.Sw.Commands;
     using GalroLio.Sw.Controls;
     using GalroLio.Sw.Properties;
     using GalroLio.Sw.Utils;
@@ -26,16 +25,12 @@ namespace GalroLio.Sw
     using System.Windows.Forms;
     using Xarial.XCad.Base;
     using Xarial.XCad.Base.Attributes;
-    using Xarial.XCad.Documents.Enums;
-    using Xarial.XCad.Documents.Extensions;
     using Xarial.XCad.SolidWorks;
     using Xarial.XCad.SolidWorks.UI;
     using Xarial.XCad.SolidWorks.UI.Commands;
-    using Xarial.XCad.SolidWorks.UI.PropertyPage;
     using Xarial.XCad.SwDocumentManager;
     using Xarial.XCad.SwDocumentManager.Documents;
 
-    [ComVisible(true), Guid("6877AF96-14FA-4D34-986B-633320B01AA1"), Title("电气柜智能研发设计平台"), Icon(typeof(Icons), nameof(Icons.logo128))]
     public sealed partial class GalroLioAddin : SwAddInEx, GalroLio.Controls.IHostApplication, GalroLio.Sw.Controls.ISwTemplatesService
     {
         private ISwTaskPane<TaskpanePage> _pane;

@@ -1,8 +1,3 @@
-using GalroLio.Iml.ExcelParsers;
-using GalroLio.Interfaces.ExcelParsers;
-using GalroLio.Iml.Property;
-using GalroLio.Interfaces.Model.Drawing;
-using GalroLio.Interfaces.Model.Property;
 using GalroLio.Sw.Utils;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
@@ -97,7 +92,7 @@ namespace GalroLio.Sw.DrawingBuilder
 
             mainModelDoc2.ForceRebuild3(false);
 
-            DrawingUpdater.UpdateDrawing(swApp: _swApp, drawingDoc: _drawingDoc, regenerate: true, logger: _logger);
+            DrawingUpdater.UpdateDrawing(app: _swApp, doc: _drawingDoc, isCreate: true, logger: _logger);
 
             return this;
         }

@@ -1,4 +1,3 @@
-using GalroLio.CustomProperty.Sw.Models;
 using GalroLio.Sw.Models;
 using GalroLio.Sw.Utils;
 using Serilog;

@@ -3,15 +3,11 @@ using GalroLio.Controls;
 using GalroLio.Controls.Models;
 using GalroLio.Controls.ViewModels;
 using GalroLio.Sw.Utils;
-using GalroLio.Utils;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using System;
 using System.Collections.Generic;
-using Xarial.XCad;
 using Xarial.XCad.Documents;
-using Xarial.XCad.Documents.Enums;
-using Xarial.XCad.Enums;
 using Xarial.XCad.SolidWorks;
 
 namespace GalroLio.Sw.Utils

@@ -2,7 +2,6 @@ using GalroLio.Client.Models;
 using GalroLio.Controls;
 using GalroLio.Controls.ViewModels;
 using GalroLio.Sw.Models;
-using GalroLio.Sw.Models.Enums;
 using Microsoft.Extensions.DependencyInjection;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
@@ -12,7 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Xarial.XCad.SolidWorks.Documents;
-using Component2Wrapper = GalroLio.Sw.Models.Component2Wrapper;
+using Component2Wrapper = GalroLio.Sw.Component2Wrapper;
 
 namespace GalroLio.Sw.Utils
 {

@@ -10,11 +10,7 @@ using System.Linq;
 using System.Threading;
 using Xarial.XCad.Base;
 using Xarial.XCad.Documents;
-using Xarial.XCad.Documents.Enums;
-using Xarial.XCad.Geometry.Structures;
 using Xarial.XCad.SolidWorks;
-using Xarial.XCad.SolidWorks.Geometry;
-using Xarial.XCad.Utils.Reflection;
 
 namespace GalroLio.Sw.Utils
 {

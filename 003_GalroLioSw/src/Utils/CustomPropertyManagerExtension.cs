@@ -3,12 +3,8 @@ using Serilog;
 using SolidWorks.Interop.swconst;
 using System;
 using Xarial.XCad.Documents;
-using Xarial.XCad.Documents.Enums;
 using Xarial.XCad.Base;
-using Xarial.XCad.Enums;
 using Xarial.XCad.SolidWorks;
-using Xarial.XCad.Utils.Reflection;
-using Xarial.XCad.SolidWorks.Utils;
 
 namespace GalroLio.Sw.Utils
 {

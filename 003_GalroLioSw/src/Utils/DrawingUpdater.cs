@@ -243,14 +243,14 @@ namespace GalroLio.Sw.Utils
             {
                 ["轮廓线"] = settings.FlangeDrawingOutLineOptions == FlangeDrawingOutLineOptions.OutLine,
                 ["工艺孔"] = settings.FlangeDrawingHoleOptions != FlangeDrawingHoleOptions.Hide,
-                ["折弯-线"] = settings.FlangeDrawingBendLineOptions == FlangeDrawingBendLineOptions.ShowBendLine
+                ["折弯-线"] = settings.FlangeDrawingBendLineOptions == FlangeDrawingBendLineOptions.BendLine
             };
             // Sketch 可见性
-            view.ShowSheetMetalBendNotes = settings.FlangeDrawingBendLineOptions == FlangeDrawingBendLineOptions.ShowBendLine;
+            view.ShowSheetMetalBendNotes = settings.FlangeDrawingBendLineOptions == FlangeDrawingBendLineOptions.BendLine;
             ChangeViewSketchVisibility(doc, view, sketches);
 
             // 折弯标记线
-            CreateBendMarkLine(app, doc, view, settings.FlangeDrawingBendLineOptions == FlangeDrawingBendLineOptions.WithNoBend, hasNote, errors);
+            CreateBendMarkLine(app, doc, view, settings.FlangeDrawingBendLineOptions == FlangeDrawingBendLineOptions.BendMarkLine, hasNote, errors);
         }
 
         public static void RefreshUnfoldSize(IModelDoc2 doc)
@@ -780,7 +780,7 @@ namespace GalroLio.Sw.Utils
                 var properties = sheet.GetPropertiesEx();
 
                 //检查第一视角和第三视角
-                var freDra_Angle = settings.SelectedDrawingAngleType == DrawingAngleType.FirstAngle;
+                var freDra_Angle = settings.SelectedDrawingAngleType == DrawingAngleType.Draing1st;
                 if (properties.FirstAngle != freDra_Angle)
                 {
                     sheet.SetProperties(properties.PaperSize, (int)swDwgTemplates_e.swDwgTemplateCustom,
@@ -820,7 +820,7 @@ namespace GalroLio.Sw.Utils
             }
             #region ViewOnly处理
 
-            if (settings.SelectedDrawingAngleType is DrawingAngleType.FirstAngle)
+            if (settings.SelectedDrawingAngleType is DrawingAngleType.Draing1st)
             {
                 var viewOnlyFile = Path.ChangeExtension(suitableDrawingTemplateFile, ".VIEW1" + Path.GetExtension(suitableDrawingTemplateFile));
                 if (File.Exists(viewOnlyFile))

@@ -1,5 +1,4 @@
 using GalroLio.Controls.Models;
-using GalroLio.Sw.Extensions;
 using MiniExcelLibs;
 using Serilog;
 using SolidWorks.Interop.sldworks;
