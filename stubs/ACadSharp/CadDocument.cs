@@ -12,12 +12,7 @@ namespace ACadSharp
 {
     public enum ACadVersion
     {
-        AC1015 = 15,
-        AC1018 = 18,
-        AC1021 = 21,
-        AC1024 = 24,
-        AC1027 = 27,
-        AC1032 = 32
+        AC1024 = 24
     }
 
     public class CadHeader
@@ -163,26 +158,6 @@ namespace ACadSharp.Entities
             var clone = (Spline)base.Clone();
             clone.ControlPoints = new List<XYZ>(ControlPoints);
             return clone;
-        }
-    }
-
-    public class LwPolyline : Entity, IPolyline
-    {
-        public List<XYZ> Vertices { get; set; } = new List<XYZ>();
-
-        IEnumerable<IVertex> IPolyline.Vertices => Vertices.Select(p => (IVertex)new Vertex(p));
-
-        public override object Clone()
-        {
-            var clone = (LwPolyline)base.Clone();
-            clone.Vertices = new List<XYZ>(Vertices);
-            return clone;
-        }
-
-        private sealed class Vertex : IVertex
-        {
-            public Vertex(XYZ location) => Location = location;
-            public XYZ Location { get; }
         }
     }
 }

@@ -204,17 +204,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class ObjectContextCollection
     {
-        internal ObjectContextCollection(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 
     public class ObjectContextManager
     {
-        public ObjectContextCollection GetContextCollection(string name) => new ObjectContextCollection(name);
+        public ObjectContextCollection GetContextCollection(string name) => new ObjectContextCollection();
     }
 
     public class Transaction : IDisposable

@@ -13,10 +13,6 @@ namespace AutoUpdaterDotNET
 
     public class ParseUpdateInfoEventArgs : EventArgs
     {
-        public ParseUpdateInfoEventArgs(string remoteData) => RemoteData = remoteData;
-
-        public string RemoteData { get; }
-
         public UpdateInfoEventArgs UpdateInfo { get; set; }
     }
 
@@ -25,8 +21,6 @@ namespace AutoUpdaterDotNET
         public string CurrentVersion { get; set; }
         public string ChangelogURL { get; set; }
         public string DownloadURL { get; set; }
-        public Version InstalledVersion { get; internal set; }
-        public bool IsUpdateAvailable { get; internal set; }
     }
 
     public static class AutoUpdater
@@ -40,11 +34,10 @@ namespace AutoUpdaterDotNET
 
         public static void Start(string appCast, Assembly myAssembly = null)
         {
-            string remoteData;
             try
             {
                 using var web = new WebClient { Encoding = Encoding.UTF8 };
-                remoteData = web.DownloadString(appCast);
+                web.DownloadString(appCast);
             }
             catch (WebException ex)
             {
@@ -52,7 +45,7 @@ namespace AutoUpdaterDotNET
                 return;
             }
 
-            var args = new ParseUpdateInfoEventArgs(remoteData);
+            var args = new ParseUpdateInfoEventArgs();
             ParseUpdateInfoEvent?.Invoke(args);
             var info = args.UpdateInfo;
             if (info == null || !Version.TryParse(info.CurrentVersion, out var current))
@@ -61,11 +54,10 @@ namespace AutoUpdaterDotNET
                 return;
             }
 
-            info.InstalledVersion = InstalledVersion ?? (myAssembly ?? Assembly.GetEntryAssembly())?.GetName().Version;
-            info.IsUpdateAvailable = info.InstalledVersion == null || current > info.InstalledVersion;
-            Report(info.IsUpdateAvailable
-                ? $"发现新版本 {current}（已安装 {info.InstalledVersion}），下载地址：{info.DownloadURL}，更新说明：{info.ChangelogURL}"
-                : $"当前已是最新版本 {info.InstalledVersion}（服务器版本 {current}）");
+            var installed = InstalledVersion ?? myAssembly?.GetName().Version;
+            Report(installed == null || current > installed
+                ? $"发现新版本 {current}（已安装 {installed}），下载地址：{info.DownloadURL}，更新说明：{info.ChangelogURL}"
+                : $"当前已是最新版本 {installed}（服务器版本 {current}）");
         }
 
         private static void Report(string message) => Console.WriteLine($"[{AppTitle}] {message}");

@@ -1,37 +1,28 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using GalroLio.CADUtils;
 using GalroLio.CADUtils.Exchange;
+using GalroLio.Sw.Utils;
 using Xunit;
 
 namespace GalroLio.Tests.CADUtils
 {
-    // LGZWB run by the acad stand-in on a script in AutoCADScriptBuilder.ScriptFileBuilder's form; one class, since the parameter file is per user
+    // BendTable 的 AutoCAD 部分：AutoCADScriptBuilder 写脚本、启动 acad 替身运行 LGZWB，读回参数与输出图形
     public class SimpleBendTableTests
     {
         private static readonly string BaseDir = AppDomain.CurrentDomain.BaseDirectory;
 
         private static SimpleBendTableData NewData() => new SimpleBendTableData
         {
-            TemplatePath = Path.Combine(BaseDir, "CADUtils", "简易折弯图.dwg"),
+            TemplatePath = Path.Combine(BaseDir, "Assets", "SimpleBendTable", "简易折弯图.dwg"),
             OutputPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "_简易折弯图.dwg"),
         };
 
-        private static SimpleBendParameter RunLgzwb(SimpleBendTableData data)
-        {
-            var parameter = new SimpleBendParameter(data) { Errors = { "上次的错误" } };
-            parameter.Save();
-            var scr = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".scr");
-            File.WriteAllLines(scr, new[] { "FILEDIA 0", "NETLOAD \"" + Path.Combine(BaseDir, "GalroLio.CADUtils.dll") + "\"", "FILEDIA 1", "LGZWB", "QUIT", "Y" });
-            using (var acad = Process.Start(Path.Combine(BaseDir, "acad.exe"), $"/nologo /b \"{scr}\""))
-                Assert.True(acad.WaitForExit(60000), "acad 未退出");
-            File.Delete(scr);
-            return parameter.ReadParam();
-        }
+        private static SimpleBendParameter RunLgzwb(SimpleBendTableData data) =>
+            new AutoCADScriptBuilder<SimpleBendParameter>(Path.Combine(BaseDir, "acad.exe"), new SimpleBendParameter(data) { Errors = { "上次的错误" } }).Action("LGZWB");
 
         private static List<(string Name, double X, double Y, Dictionary<string, string> Attributes)> ReadInserts(string dwg)
         {
