@@ -18,7 +18,7 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Point3d Origin => new Point3d(0, 0, 0);
 
-        public Vector3d GetAsVector() => new Vector3d(X, Y, Z);
+        public Vector3d GetAsVector() => new Vector3d { X = X, Y = Y, Z = Z };
 
         public Point3d TransformBy(Matrix3d transform) => transform.Apply(this);
 
@@ -29,16 +29,7 @@ namespace Autodesk.AutoCAD.Geometry
 
     public struct Vector3d
     {
-        public Vector3d(double x, double y, double z)
-        {
-            X = x;
-            Y = y;
-            Z = z;
-        }
-
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
+        internal double X, Y, Z;
     }
 
     public struct Scale3d
