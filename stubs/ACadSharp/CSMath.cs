@@ -10,9 +10,9 @@ namespace CSMath
             Z = z;
         }
 
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
 
         public double this[int index] => index == 0 ? X : index == 1 ? Y : Z;
 
