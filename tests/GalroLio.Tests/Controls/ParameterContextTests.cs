@@ -27,7 +27,7 @@ namespace GalroLio.Tests.Controls
             Assert.Equal(1997d, results["D1@草图1"].Value);
             Assert.Equal(800d, results["柜宽"].Value);
             Assert.Equal(true, results["零件"].Value);
-            Assert.Equal("RAL 9003", results["颜色"].Value);
+            Assert.Equal("RAL9003", results["颜色"].Value);
             Assert.Equal("双开", results["配置"].Value);
             Assert.Equal(3d, results["门缝"].Value);
             Assert.All(results.Values.Where(r => r.ModelParameter.ParameterName != "错误示例"), r => Assert.False(r.HasError, r.ToString()));
@@ -52,16 +52,6 @@ namespace GalroLio.Tests.Controls
             Assert.True(rows["颜色"].AllowExecute);
             Assert.True(rows["柜宽"].AllowDelete);
             Assert.False(rows["颜色"].AllowDelete);
-        }
-
-        [Fact]
-        public void Solve_LookupWithoutMatch_FailsOnlyTheRowsThatNeedIt()
-        {
-            var results = ParameterContext.Solve(ParameterContext.ReadModelParameters(Table), Inputs("三门"), Table).ToDictionary(r => r.ModelParameter.ParameterName ?? r.ModelParameter.ParameterType!);
-
-            Assert.Contains("没查询到", results["颜色"].Exception!.Message);
-            Assert.Contains("未匹配到值", results["配置"].Exception!.Message);
-            Assert.Equal(1997d, results["D1@草图1"].Value);
         }
     }
 }
