@@ -17,6 +17,7 @@ namespace GalroLio.Controls.ViewModels
         private readonly SynchronizationContext? _context = SynchronizationContext.Current;
         private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
         private readonly Logger _logger;
+        private bool _hasProblem;
 
         public LoggerViewModel(string title, string? description = null, string? logFolder = null)
         {
@@ -54,13 +55,18 @@ namespace GalroLio.Controls.ViewModels
             }
         }
 
+        // 工作结束：没有警告和错误时关闭窗口，否则留给用户查看
         public void NeedToClose()
         {
-            CloseRequested?.Invoke();
+            if (!_hasProblem)
+            {
+                CloseRequested?.Invoke();
+            }
         }
 
         private void Emit(LogEvent logEvent)
         {
+            _hasProblem |= logEvent.Level >= LogEventLevel.Warning;
             var line = $"{logEvent.Timestamp:HH:mm:ss} [{logEvent.Level}] {logEvent.RenderMessage()}{(logEvent.Exception is null ? "" : Environment.NewLine + logEvent.Exception)}";
             if (_context is null || _context == SynchronizationContext.Current)
             {

@@ -218,7 +218,7 @@ namespace GalroLio.Controls.ViewModels
             : LoadItemsAsync(CreateSearchRequest(SelectedNode.Node.Id, 1, SearchProperties?.Select(p => (p.Id, p switch
             {
                 NumberUIProperty n when string.IsNullOrEmpty(n.Value) => null,
-                BoolUIProperty b => b.Value is bool v ? (v ? "是" : "否") : null,
+                BoolUIProperty b => b.Value == true ? "是" : null,
                 _ => p.GetValue()
             })) ?? [])));
 

@@ -23,7 +23,7 @@ namespace GalroLio.Tests.Controls
         }
 
         [Fact]
-        public void Cancel_OnlyWhileWorking_AndNeedToCloseAsksToClose()
+        public void Cancel_OnlyWhileWorking_AndNeedToCloseKeepsAWindowWithErrors()
         {
             using var vm = new LoggerViewModel("导出简易折弯表");
             var closeRequested = false;
@@ -37,6 +37,11 @@ namespace GalroLio.Tests.Controls
 
             vm.NeedToClose();
             Assert.True(closeRequested);
+
+            closeRequested = false;
+            vm.Logger.Error("导出失败");
+            vm.NeedToClose();
+            Assert.False(closeRequested);
         }
     }
 }
