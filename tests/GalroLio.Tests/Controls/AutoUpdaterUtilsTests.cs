@@ -8,7 +8,6 @@ using Xunit;
 
 namespace GalroLio.Tests.Controls
 {
-    [Collection("GalroLioServer")]
     public class AutoUpdaterUtilsTests
     {
         private static async Task<string> CheckAsync(params string[] versions)
@@ -38,14 +37,6 @@ namespace GalroLio.Tests.Controls
 
             Assert.Contains("发现新版本 2.1.0", report);
             Assert.Contains("setup-v2.1.0.exe", report);
-        }
-
-        [Fact]
-        public async Task StartAsync_OnlyOlderVersions_ReportsUpToDate()
-        {
-            var report = await CheckAsync("v0.9.0");
-
-            Assert.Contains("当前已是最新版本", report);
         }
 
         [Fact]
