@@ -13,7 +13,6 @@ namespace SolidWorks.Interop.sldworks
         public SwModel Active { get; private set; }
         public Dictionary<int, string> StringPreferences { get; } = new Dictionary<int, string>();
         public Dictionary<int, int> IntegerPreferences { get; } = new Dictionary<int, int>();
-        public List<string> CommandsRun { get; } = new List<string>();
         readonly HashSet<int> _hidden = new HashSet<int>();
         readonly SwFrame _frame = new SwFrame();
         readonly Dictionary<string, SwAttributeDef> _attrDefs = new Dictionary<string, SwAttributeDef>();
@@ -175,7 +174,6 @@ namespace SolidWorks.Interop.sldworks
 
         public bool RunCommand(int commandId, string newTitle)
         {
-            CommandsRun.Add(((swCommands_e)commandId).ToString());
             if (commandId == (int)swCommands_e.swCommands_CloseAllExceptActive)
                 foreach (var d in Documents.Where(d => d != Active && d.Visible).ToArray()) CloseDoc(d.Path ?? d.GetTitle());
             return true;
@@ -199,9 +197,6 @@ namespace SolidWorks.Interop.sldworks
         public int Which { get; private set; } = 1;
         public string[] Sheets { get; private set; }
         public bool SetSheets(int which, object sheets) { Which = which; Sheets = sheets as string[]; return true; }
-        public object GetSheets(out int which) { which = Which; return Sheets; }
-        public bool ExportAs3D { get; set; }
-        public bool ViewPdfAfterSaving { get; set; }
     }
 
     public class SwFrame : Frame

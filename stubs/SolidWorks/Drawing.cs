@@ -402,7 +402,7 @@ namespace SolidWorks.Interop.sldworks
         public object GetAnnotation() => this;
     }
 
-    public class SwTextFormat : TextFormat { public double CharHeight { get; set; } public bool Bold { get; set; } public string TypeFaceName { get; set; } }
+    public class SwTextFormat : TextFormat { public double CharHeight { get; set; } public bool Bold { get; set; } }
 
     public class SwDisplayDim : SwAnnotation, DisplayDimension
     {
@@ -420,16 +420,12 @@ namespace SolidWorks.Interop.sldworks
         public SwComponent Comp; public double[] Point;
         public object GetPoint() => Point.ToArray();
         public object GetComponent() => Comp?.Root != null ? null : Comp;
-        public bool Select4(bool append, object data) => false;
     }
     public class SwEdge : Edge, Entity
     {
         public SwVertex A, B;
         public object GetVertices() => new object[] { A, B };
-        public object GetStartVertex() => A;
-        public object GetEndVertex() => B;
         public object GetComponent() => A.GetComponent();
-        public bool Select4(bool append, object data) => false;
     }
 
     public class SwMathUtility : MathUtility

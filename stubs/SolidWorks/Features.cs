@@ -74,10 +74,6 @@ namespace SolidWorks.Interop.sldworks
         readonly SwFeature _f;
         public SwFolder(SwFeature f) => _f = f;
         public Feature GetFeature() => _f;
-        public object GetFlatPatterns() => _f.Subs.Where(s => s.Type == "FlatPattern").Cast<object>().ToArray();
-        public int GetFlatPatternCount() => _f.Subs.Count(s => s.Type == "FlatPattern");
-        public bool SetAutomaticUpdate(bool update) => true;
-        public int GetBodyCount() => 1;
         public bool UpdateCutList()
         {
             if (!(_f.Doc is SwPartModel part) || !(part.FlatSize() is double[] s)) return false;
@@ -181,7 +177,7 @@ namespace SolidWorks.Interop.sldworks
         [JsonIgnore] public SketchRelationManager RelationManager => new SwRelations();
         [JsonIgnore] public string Name => Feature?.Name;
     }
-    public class SwRelations : SketchRelationManager { public bool DeleteAllRelations() => true; public int GetRelationsCount(int filter) => 0; }
+    public class SwRelations : SketchRelationManager { public bool DeleteAllRelations() => true; }
 
     public class SwSketchLine : SketchLine
     {
@@ -207,9 +203,6 @@ namespace SolidWorks.Interop.sldworks
             get => _doc.DimensionValue(Name) ?? 0;
             set { _doc.Data.Dims[Name] = value; _doc.NeedsRebuild = true; _doc.Touch(); }
         }
-        public double SystemValue { get => Value / 1000; set => Value = value * 1000; }
-        public int SetSystemValue3(double newValue, int whichConfigurations, object config_names) { SystemValue = newValue; return 0; }
-        public object GetSystemValue3(int whichConfigurations, object config_names) => new[] { SystemValue };
     }
 
     public static class Equations
@@ -355,7 +348,6 @@ namespace SolidWorks.Interop.sldworks
         }
         public object GetChildren() => Children().Cast<object>().ToArray();
         public object GetComponent() => this;
-        public bool Select4(bool append, object data) => Select2(append, 0);
     }
 
     public class SwAttributeDef : AttributeDef

@@ -147,12 +147,8 @@ namespace SolidWorks.Interop.sldworks
     {
         int Count { get; }
         int Add3(string fieldName, int fieldType, string fieldValue, int overwriteExisting);
-        int Set2(string fieldName, string fieldValue);
-        int Delete2(string fieldName);
         int Delete(string fieldName);
         bool Get4(string fieldName, bool useCached, out string valOut, out string resolvedValOut);
-        int Get5(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved);
-        int Get6(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved, out bool linkToProperty);
         void Get2(string fieldName, out string valOut, out string resolvedValOut);
         object GetNames();
     }
@@ -216,9 +212,9 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ISheetMetalFolder { Feature GetFeature(); }
     public interface SheetMetalFolder : ISheetMetalFolder { }
-    public interface IFlatPatternFolder { Feature GetFeature(); object GetFlatPatterns(); int GetFlatPatternCount(); }
+    public interface IFlatPatternFolder { Feature GetFeature(); }
     public interface FlatPatternFolder : IFlatPatternFolder { }
-    public interface IBodyFolder { bool UpdateCutList(); bool SetAutomaticUpdate(bool update); int GetBodyCount(); }
+    public interface IBodyFolder { bool UpdateCutList(); }
     public interface BodyFolder : IBodyFolder { }
 
     public interface ICustomBendAllowance
@@ -272,11 +268,8 @@ namespace SolidWorks.Interop.sldworks
     public interface IDimension
     {
         double Value { get; set; }
-        double SystemValue { get; set; }
         string FullName { get; }
         string Name { get; set; }
-        int SetSystemValue3(double newValue, int whichConfigurations, object config_names);
-        object GetSystemValue3(int whichConfigurations, object config_names);
     }
     public interface Dimension : IDimension { }
 
@@ -328,7 +321,7 @@ namespace SolidWorks.Interop.sldworks
         string Name { get; }
     }
     public interface Sketch : ISketch { }
-    public interface ISketchRelationManager { bool DeleteAllRelations(); int GetRelationsCount(int filter); }
+    public interface ISketchRelationManager { bool DeleteAllRelations(); }
     public interface SketchRelationManager : ISketchRelationManager { }
     public interface ISketchSegment { string Layer { get; set; } int GetType(); }
     public interface SketchSegment : ISketchSegment { }
@@ -422,7 +415,7 @@ namespace SolidWorks.Interop.sldworks
         object GetAnnotation();
     }
     public interface Note : INote { }
-    public interface ITextFormat { double CharHeight { get; set; } bool Bold { get; set; } string TypeFaceName { get; set; } }
+    public interface ITextFormat { double CharHeight { get; set; } bool Bold { get; set; } }
     public interface TextFormat : ITextFormat { }
 
     public interface IDisplayDimension
@@ -452,14 +445,14 @@ namespace SolidWorks.Interop.sldworks
     }
     public interface MathTransform : IMathTransform { }
 
-    public interface IEntity { object GetComponent(); bool Select4(bool append, object data); }
+    public interface IEntity { object GetComponent(); }
     public interface Entity : IEntity { }
     public interface IVertex { object GetPoint(); }
     public interface Vertex : IVertex { }
-    public interface IEdge { object GetVertices(); object GetStartVertex(); object GetEndVertex(); }
+    public interface IEdge { object GetVertices(); }
     public interface Edge : IEdge { }
 
-    public interface IExportPdfData { bool SetSheets(int which, object sheets); object GetSheets(out int which); bool ExportAs3D { get; set; } bool ViewPdfAfterSaving { get; set; } }
+    public interface IExportPdfData { bool SetSheets(int which, object sheets); }
     public interface ExportPdfData : IExportPdfData { }
 
     public interface IAttributeDef

@@ -500,34 +500,13 @@ namespace SolidWorks.Interop.sldworks
             _doc?.Touch();
             return 0;
         }
-        public int Set2(string fieldName, string fieldValue)
-        {
-            var p = Find(fieldName);
-            if (p == null) return 1;
-            p.Value = fieldValue ?? "";
-            _doc?.Touch();
-            return 0;
-        }
-        public int Delete2(string fieldName) { var n = _list.RemoveAll(p => p.Name == fieldName); if (n > 0) _doc?.Touch(); return n > 0 ? 0 : 1; }
-        public int Delete(string fieldName) => Delete2(fieldName);
+        public int Delete(string fieldName) { var n = _list.RemoveAll(p => p.Name == fieldName); if (n > 0) _doc?.Touch(); return n > 0 ? 0 : 1; }
         public bool Get4(string fieldName, bool useCached, out string valOut, out string resolvedValOut)
         {
             var p = Find(fieldName);
             valOut = p?.Value ?? "";
             resolvedValOut = p == null ? "" : _resolve(p.Value) ?? "";
             return p != null;
-        }
-        public int Get5(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved)
-        {
-            var p = Find(fieldName);
-            Get4(fieldName, useCached, out valOut, out resolvedValOut);
-            wasResolved = p != null;
-            return p == null ? 1 : 0;
-        }
-        public int Get6(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved, out bool linkToProperty)
-        {
-            linkToProperty = false;
-            return Get5(fieldName, useCached, out valOut, out resolvedValOut, out wasResolved);
         }
         public void Get2(string fieldName, out string valOut, out string resolvedValOut) => Get4(fieldName, false, out valOut, out resolvedValOut);
         public object GetNames() => _list.Count == 0 ? null : _list.Select(p => p.Name).ToArray();
