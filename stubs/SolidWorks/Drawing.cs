@@ -144,6 +144,7 @@ namespace SolidWorks.Interop.sldworks
             var dim = new SwDisplayDim { Name = "RD" + n + "@" + view.Name, Horizontal = horizontal, Value = Math.Round(Math.Abs(horizontal ? b[0] - a[0] : b[1] - a[1]) / view.Scale() * 1000, 6), View = view };
             view.Dims.Add(dim);
             Selection.Clear();
+            Selection.Add(dim);
             Touch();
             return dim;
         }
@@ -402,13 +403,14 @@ namespace SolidWorks.Interop.sldworks
         public object GetAnnotation() => this;
     }
 
-    public class SwTextFormat : TextFormat { public double CharHeight { get; set; } public bool Bold { get; set; } }
+    public class SwTextFormat : TextFormat { public double CharHeight { get; set; } }
 
     public class SwDisplayDim : SwAnnotation, DisplayDimension
     {
         public string Name { get; set; }
         public bool Horizontal { get; set; }
         public double Value { get; set; }
+        public double Offset { get; set; }
         public override int GetType() => (int)swAnnotationType_e.swDisplayDimension;
         public string GetNameForSelection() => Name;
         public object GetAnnotation() => this;

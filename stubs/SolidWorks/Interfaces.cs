@@ -415,7 +415,7 @@ namespace SolidWorks.Interop.sldworks
         object GetAnnotation();
     }
     public interface Note : INote { }
-    public interface ITextFormat { double CharHeight { get; set; } bool Bold { get; set; } }
+    public interface ITextFormat { double CharHeight { get; set; } }
     public interface TextFormat : ITextFormat { }
 
     public interface IDisplayDimension

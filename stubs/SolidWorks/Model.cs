@@ -224,7 +224,13 @@ namespace SolidWorks.Interop.sldworks
             if (!Selection.Contains(o)) Selection.Add(o);
             return true;
         }
-        public virtual bool AlignDimensions(int alignType, double offset) => true;
+        public bool AlignDimensions(int alignType, double offset)
+        {
+            var dims = Selection.OfType<SwDisplayDim>().ToArray();
+            for (var i = 0; i < dims.Length; i++) dims[i].Offset = (i + 1) * offset;
+            if (dims.Length > 0) Touch();
+            return dims.Length > 0;
+        }
         public Feature GetLastFeatureAdded() => LastAdded;
         public bool SaveAs(string name, int version, int options, object exportData, ref int errors, ref int warnings)
         {
