@@ -71,10 +71,6 @@ namespace GalroLio.Sw.ViewModels
 
         public ObservableCollection<BatchDrawingItem> Items { get; } = new();
 
-        public string DrawingTemplateFile { get; set; }
-
-        public string AssemblyDrawingTemplateFile { get; set; }
-
         /// <summary>
         /// 读取当前装配体的零件列表
         /// </summary>
@@ -127,9 +123,9 @@ namespace GalroLio.Sw.ViewModels
         [RelayCommand]
         public void Create()
         {
-            var settings = DrawingTemplateFile == null || AssemblyDrawingTemplateFile == null ? GalroLioIoc.Default.GetService<SettingsViewModel>() : null;
-            var partTemplate = DrawingTemplateFile ?? settings?.DrawingTemplateFile;
-            var assemblyTemplate = AssemblyDrawingTemplateFile ?? settings?.AssemblyDrawingTemplateFile;
+            var settings = GalroLioIoc.Default.GetService<SettingsViewModel>();
+            var partTemplate = settings?.DrawingTemplateFile;
+            var assemblyTemplate = settings?.AssemblyDrawingTemplateFile;
             var props = _app.IActiveDoc2?.GetProjectCustomProperties() ?? new Dictionary<string, string>();
             foreach (var item in Items.Where(p => p.IsSelected))
             {
