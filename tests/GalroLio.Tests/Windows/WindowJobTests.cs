@@ -10,6 +10,7 @@ using Xunit;
 namespace GalroLio.Tests.Windows
 {
     // 窗口的工作经由视图模型与 SOLIDWORKS stand-in 完成（窗口本身在 Mono 下无法加载）
+    [Collection("Sw")]
     public class WindowJobTests : SwTestBase
     {
         private string Drawing(IModelDoc2 model, string path)
