@@ -39,8 +39,6 @@ namespace Xarial.XCad.SolidWorks.UI.Commands
     {
         IEnumCommandGroup<TCmdEnum> AddCommandGroup<TCmdEnum>() where TCmdEnum : Enum;
 
-        CommandState GetState(string commandName);
-
         bool Click(string commandName);
     }
 
@@ -80,8 +78,6 @@ namespace Xarial.XCad.SolidWorks.UI.Commands
             m_Groups.Add(group);
             return group;
         }
-
-        public CommandState GetState(string commandName) => Find(commandName).GetState(commandName);
 
         public bool Click(string commandName)
         {
