@@ -171,7 +171,6 @@ namespace SolidWorks.Interop.sldworks
         public List<SwView> Views { get; set; } = new List<SwView>();
         [JsonIgnore] public SwDrawingModel Doc { get; set; }
 
-        public string GetName() => Name;
         public object GetViews() => Views.Count == 0 ? null : Views.Cast<object>().ToArray();
         public object GetProperties2() => new[] { PaperSize, TemplateIn, Scale1, Scale2, FirstAngle ? 1 : 0, Width, Height, 0 };
         public int SetProperties(int paperSz, int templ, double scale1, double scale2, bool firstAngle, double width, double height)
@@ -400,7 +399,6 @@ namespace SolidWorks.Interop.sldworks
         public TextFormat IGetTextFormat() => new SwTextFormat { CharHeight = CharHeight };
         public bool ISetTextFormat(int textFormatType, TextFormat textFormat) { CharHeight = textFormat.CharHeight; return true; }
         public Annotation IGetAnnotation() => this;
-        public object GetAnnotation() => this;
     }
 
     public class SwTextFormat : TextFormat { public double CharHeight { get; set; } }
@@ -414,7 +412,6 @@ namespace SolidWorks.Interop.sldworks
         public override int GetType() => (int)swAnnotationType_e.swDisplayDimension;
         public string GetNameForSelection() => Name;
         public object GetAnnotation() => this;
-        public Annotation IGetAnnotation() => this;
     }
 
     public class SwVertex : Vertex, Entity
@@ -449,11 +446,6 @@ namespace SolidWorks.Interop.sldworks
         static double[] Identity9() => new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
         public SwTransform() { }
         public SwTransform(double[] r, double[] t, double s) { R = r; T = t; S = s; }
-        public object ArrayData
-        {
-            get => R.Concat(T).Concat(new[] { S, 0, 0, 0 }).ToArray();
-            set { var a = (double[])value; R = a.Take(9).ToArray(); T = a.Skip(9).Take(3).ToArray(); S = a.Length > 12 ? a[12] : 1; }
-        }
         public double[] Apply(double[] p) => Enumerable.Range(0, 3).Select(i => S * (R[i * 3] * p[0] + R[i * 3 + 1] * p[1] + R[i * 3 + 2] * p[2]) + T[i]).ToArray();
         public object Multiply(object transform) => IMultiply((MathTransform)transform);
         public MathTransform IMultiply(MathTransform transform)

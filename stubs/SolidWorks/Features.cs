@@ -197,7 +197,6 @@ namespace SolidWorks.Interop.sldworks
         readonly SwModel _doc;
         public SwDimension(SwModel doc, string name) { _doc = doc; Name = name; }
         public string Name { get; set; }
-        public string FullName => Name + "@" + System.IO.Path.GetFileNameWithoutExtension(_doc.GetTitle());
         public double Value
         {
             get => _doc.DimensionValue(Name) ?? 0;
@@ -346,7 +345,6 @@ namespace SolidWorks.Interop.sldworks
             var c = t.Apply(new[] { b[3], b[4], b[5] });
             return new[] { Math.Min(a[0], c[0]), Math.Min(a[1], c[1]), Math.Min(a[2], c[2]), Math.Max(a[0], c[0]), Math.Max(a[1], c[1]), Math.Max(a[2], c[2]) };
         }
-        public object GetChildren() => Children().Cast<object>().ToArray();
         public object GetComponent() => this;
     }
 

@@ -36,7 +36,6 @@ namespace SolidWorks.Interop.sldworks
 
     public interface IDocumentSpecification
     {
-        string FileName { get; set; }
         int DocumentType { get; set; }
         bool Silent { get; set; }
         int Error { get; set; }
@@ -145,12 +144,9 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ICustomPropertyManager
     {
-        int Count { get; }
         int Add3(string fieldName, int fieldType, string fieldValue, int overwriteExisting);
-        int Delete(string fieldName);
         bool Get4(string fieldName, bool useCached, out string valOut, out string resolvedValOut);
         void Get2(string fieldName, out string valOut, out string resolvedValOut);
-        object GetNames();
     }
     public interface CustomPropertyManager : ICustomPropertyManager { }
 
@@ -160,7 +156,6 @@ namespace SolidWorks.Interop.sldworks
     {
         string Name { get; set; }
         object GetRootComponent();
-        CustomPropertyManager CustomPropertyManager { get; }
     }
     public interface Configuration : IConfiguration { }
 
@@ -174,7 +169,6 @@ namespace SolidWorks.Interop.sldworks
         int Status { get; }
         bool AutomaticRebuild { get; set; }
         int Add2(int index, string equation, bool solve);
-        int Add3(int index, string equation, bool solve, int configOption, object configNames);
         int Delete(int index);
         int EvaluateAll();
         double GetValue(string name);
@@ -212,7 +206,7 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ISheetMetalFolder { Feature GetFeature(); }
     public interface SheetMetalFolder : ISheetMetalFolder { }
-    public interface IFlatPatternFolder { Feature GetFeature(); }
+    public interface IFlatPatternFolder { }
     public interface FlatPatternFolder : IFlatPatternFolder { }
     public interface IBodyFolder { bool UpdateCutList(); }
     public interface BodyFolder : IBodyFolder { }
@@ -268,8 +262,6 @@ namespace SolidWorks.Interop.sldworks
     public interface IDimension
     {
         double Value { get; set; }
-        string FullName { get; }
-        string Name { get; set; }
     }
     public interface Dimension : IDimension { }
 
@@ -286,7 +278,6 @@ namespace SolidWorks.Interop.sldworks
         string ReferencedConfiguration { get; set; }
         MathTransform Transform2 { get; set; }
         object GetBox(bool includeRefGeometry, bool tightFit);
-        object GetChildren();
     }
     public interface Component2 : IComponent2 { }
 
@@ -304,7 +295,7 @@ namespace SolidWorks.Interop.sldworks
         bool SetCurrentLayer(string name);
     }
     public interface LayerMgr : ILayerMgr { }
-    public interface ILayer { string Name { get; set; } }
+    public interface ILayer { }
     public interface Layer : ILayer { }
 
     public interface ISketchManager
@@ -318,7 +309,6 @@ namespace SolidWorks.Interop.sldworks
     {
         bool IsShared();
         SketchRelationManager RelationManager { get; }
-        string Name { get; }
     }
     public interface Sketch : ISketch { }
     public interface ISketchRelationManager { bool DeleteAllRelations(); }
@@ -337,7 +327,6 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ISheet
     {
-        string GetName();
         object GetViews();
         object GetProperties2();
         int SetProperties(int paperSz, int templ, double scale1, double scale2, bool firstAngle, double width, double height);
@@ -373,7 +362,6 @@ namespace SolidWorks.Interop.sldworks
         bool AlignWithView(int alignment, object alignWithView);
         object GetViewXform();
         object GetOutline();
-        int Type { get; }
     }
     public interface View : IView { }
 
@@ -412,7 +400,6 @@ namespace SolidWorks.Interop.sldworks
         bool ISetTextFormat(int textFormatType, TextFormat textFormat);
         double Angle { get; set; }
         Annotation IGetAnnotation();
-        object GetAnnotation();
     }
     public interface Note : INote { }
     public interface ITextFormat { double CharHeight { get; set; } }
@@ -422,7 +409,6 @@ namespace SolidWorks.Interop.sldworks
     {
         string GetNameForSelection();
         object GetAnnotation();
-        Annotation IGetAnnotation();
     }
     public interface DisplayDimension : IDisplayDimension { }
 
@@ -440,7 +426,6 @@ namespace SolidWorks.Interop.sldworks
     public interface MathPoint : IMathPoint { }
     public interface IMathTransform
     {
-        object ArrayData { get; set; }
         object Multiply(object transform);
     }
     public interface MathTransform : IMathTransform { }

@@ -294,7 +294,6 @@ namespace SolidWorks.Interop.sldworks
             if (solve) EvaluateAll();
             return index;
         }
-        public int Add3(int index, string equation, bool solve, int configOption, object configNames) => Add2(index, equation, solve);
         public int Delete(int index)
         {
             if (index < 0 || index >= Data.Equations.Count) return -1;
@@ -494,7 +493,6 @@ namespace SolidWorks.Interop.sldworks
         readonly Func<string, string> _resolve;
         public SwPropertyManager(SwModel doc, List<PropEntry> list, Func<string, string> resolve) { _doc = doc; _list = list; _resolve = resolve ?? (s => s); }
         PropEntry Find(string n) => _list.FirstOrDefault(p => p.Name == n);
-        public int Count => _list.Count;
         public int Add3(string fieldName, int fieldType, string fieldValue, int overwriteExisting)
         {
             var p = Find(fieldName);
@@ -506,7 +504,6 @@ namespace SolidWorks.Interop.sldworks
             _doc?.Touch();
             return 0;
         }
-        public int Delete(string fieldName) { var n = _list.RemoveAll(p => p.Name == fieldName); if (n > 0) _doc?.Touch(); return n > 0 ? 0 : 1; }
         public bool Get4(string fieldName, bool useCached, out string valOut, out string resolvedValOut)
         {
             var p = Find(fieldName);
@@ -515,7 +512,6 @@ namespace SolidWorks.Interop.sldworks
             return p != null;
         }
         public void Get2(string fieldName, out string valOut, out string resolvedValOut) => Get4(fieldName, false, out valOut, out resolvedValOut);
-        public object GetNames() => _list.Count == 0 ? null : _list.Select(p => p.Name).ToArray();
     }
 
     public class SwConfiguration : Configuration
@@ -524,7 +520,6 @@ namespace SolidWorks.Interop.sldworks
         public SwConfiguration(SwModel doc, string name) { _doc = doc; Name = name; }
         public string Name { get; set; }
         public object GetRootComponent() => new SwComponent(new CompData { Name = System.IO.Path.GetFileNameWithoutExtension(_doc.GetTitle()), Path = _doc.Path, Config = Name }, _doc as SwAssemblyModel, null) { Root = _doc };
-        public CustomPropertyManager CustomPropertyManager => _doc.get_CustomPropertyManager(Name);
     }
 
     public class SwLayer : Layer
