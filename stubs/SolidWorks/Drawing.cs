@@ -23,7 +23,7 @@ namespace SolidWorks.Interop.sldworks
             base.Link();
             foreach (var s in Data.Sheets) { s.Doc = this; foreach (var v in s.Views) v.Link(s); }
         }
-        public SwSheet Current => Data.Sheets.FirstOrDefault(s => s.Name == Data.CurrentSheet) ?? Data.Sheets.FirstOrDefault();
+        public SwSheet Current => Data.Sheets.FirstOrDefault();
         public IEnumerable<SwView> AllViews() => Data.Sheets.SelectMany(s => s.Views);
         internal override IEnumerable<string> References() => AllViews().Select(v => v.RefPath).Where(p => p != null).Distinct(StringComparer.OrdinalIgnoreCase);
         internal override bool ReplaceReference(string from, string to)

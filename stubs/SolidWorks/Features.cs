@@ -124,7 +124,6 @@ namespace SolidWorks.Interop.sldworks
         public int AutoReliefType { get; set; }
         public double ReliefRatio { get; set; }
         public bool UsePositionTrimSideBends { get; set; }
-        public bool TrimSideBends { get; set; }
         public int Direction { get; set; } = 1;
         [JsonIgnore] public bool Accessing { get; private set; }
         public CustomBendAllowance GetCustomBendAllowance() => Allowance.Clone();

@@ -28,7 +28,6 @@ namespace SolidWorks.Interop.sldworks
         public double[] Colour;
         public List<CompData> Comps = new List<CompData>();
         public List<SwSheet> Sheets = new List<SwSheet>();
-        public string CurrentSheet;
         public List<SwLayer> Layers = new List<SwLayer>();
     }
 
