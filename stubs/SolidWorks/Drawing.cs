@@ -23,7 +23,7 @@ namespace SolidWorks.Interop.sldworks
             base.Link();
             foreach (var s in Data.Sheets) { s.Doc = this; foreach (var v in s.Views) v.Link(s); }
         }
-        public SwSheet Current => Data.Sheets.FirstOrDefault(s => s.Name == Data.CurrentSheet) ?? Data.Sheets.FirstOrDefault();
+        public SwSheet Current => Data.Sheets.FirstOrDefault();
         public IEnumerable<SwView> AllViews() => Data.Sheets.SelectMany(s => s.Views);
         internal override IEnumerable<string> References() => AllViews().Select(v => v.RefPath).Where(p => p != null).Distinct(StringComparer.OrdinalIgnoreCase);
         internal override bool ReplaceReference(string from, string to)
@@ -144,6 +144,7 @@ namespace SolidWorks.Interop.sldworks
             var dim = new SwDisplayDim { Name = "RD" + n + "@" + view.Name, Horizontal = horizontal, Value = Math.Round(Math.Abs(horizontal ? b[0] - a[0] : b[1] - a[1]) / view.Scale() * 1000, 6), View = view };
             view.Dims.Add(dim);
             Selection.Clear();
+            Selection.Add(dim);
             Touch();
             return dim;
         }
@@ -170,7 +171,6 @@ namespace SolidWorks.Interop.sldworks
         public List<SwView> Views { get; set; } = new List<SwView>();
         [JsonIgnore] public SwDrawingModel Doc { get; set; }
 
-        public string GetName() => Name;
         public object GetViews() => Views.Count == 0 ? null : Views.Cast<object>().ToArray();
         public object GetProperties2() => new[] { PaperSize, TemplateIn, Scale1, Scale2, FirstAngle ? 1 : 0, Width, Height, 0 };
         public int SetProperties(int paperSz, int templ, double scale1, double scale2, bool firstAngle, double width, double height)
@@ -399,20 +399,19 @@ namespace SolidWorks.Interop.sldworks
         public TextFormat IGetTextFormat() => new SwTextFormat { CharHeight = CharHeight };
         public bool ISetTextFormat(int textFormatType, TextFormat textFormat) { CharHeight = textFormat.CharHeight; return true; }
         public Annotation IGetAnnotation() => this;
-        public object GetAnnotation() => this;
     }
 
-    public class SwTextFormat : TextFormat { public double CharHeight { get; set; } public bool Bold { get; set; } public string TypeFaceName { get; set; } }
+    public class SwTextFormat : TextFormat { public double CharHeight { get; set; } }
 
     public class SwDisplayDim : SwAnnotation, DisplayDimension
     {
         public string Name { get; set; }
         public bool Horizontal { get; set; }
         public double Value { get; set; }
+        public double Offset { get; set; }
         public override int GetType() => (int)swAnnotationType_e.swDisplayDimension;
         public string GetNameForSelection() => Name;
         public object GetAnnotation() => this;
-        public Annotation IGetAnnotation() => this;
     }
 
     public class SwVertex : Vertex, Entity
@@ -420,16 +419,12 @@ namespace SolidWorks.Interop.sldworks
         public SwComponent Comp; public double[] Point;
         public object GetPoint() => Point.ToArray();
         public object GetComponent() => Comp?.Root != null ? null : Comp;
-        public bool Select4(bool append, object data) => false;
     }
     public class SwEdge : Edge, Entity
     {
         public SwVertex A, B;
         public object GetVertices() => new object[] { A, B };
-        public object GetStartVertex() => A;
-        public object GetEndVertex() => B;
         public object GetComponent() => A.GetComponent();
-        public bool Select4(bool append, object data) => false;
     }
 
     public class SwMathUtility : MathUtility
@@ -451,11 +446,6 @@ namespace SolidWorks.Interop.sldworks
         static double[] Identity9() => new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 };
         public SwTransform() { }
         public SwTransform(double[] r, double[] t, double s) { R = r; T = t; S = s; }
-        public object ArrayData
-        {
-            get => R.Concat(T).Concat(new[] { S, 0, 0, 0 }).ToArray();
-            set { var a = (double[])value; R = a.Take(9).ToArray(); T = a.Skip(9).Take(3).ToArray(); S = a.Length > 12 ? a[12] : 1; }
-        }
         public double[] Apply(double[] p) => Enumerable.Range(0, 3).Select(i => S * (R[i * 3] * p[0] + R[i * 3 + 1] * p[1] + R[i * 3 + 2] * p[2]) + T[i]).ToArray();
         public object Multiply(object transform) => IMultiply((MathTransform)transform);
         public MathTransform IMultiply(MathTransform transform)

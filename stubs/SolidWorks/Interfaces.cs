@@ -36,7 +36,6 @@ namespace SolidWorks.Interop.sldworks
 
     public interface IDocumentSpecification
     {
-        string FileName { get; set; }
         int DocumentType { get; set; }
         bool Silent { get; set; }
         int Error { get; set; }
@@ -145,16 +144,9 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ICustomPropertyManager
     {
-        int Count { get; }
         int Add3(string fieldName, int fieldType, string fieldValue, int overwriteExisting);
-        int Set2(string fieldName, string fieldValue);
-        int Delete2(string fieldName);
-        int Delete(string fieldName);
         bool Get4(string fieldName, bool useCached, out string valOut, out string resolvedValOut);
-        int Get5(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved);
-        int Get6(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved, out bool linkToProperty);
         void Get2(string fieldName, out string valOut, out string resolvedValOut);
-        object GetNames();
     }
     public interface CustomPropertyManager : ICustomPropertyManager { }
 
@@ -164,7 +156,6 @@ namespace SolidWorks.Interop.sldworks
     {
         string Name { get; set; }
         object GetRootComponent();
-        CustomPropertyManager CustomPropertyManager { get; }
     }
     public interface Configuration : IConfiguration { }
 
@@ -178,7 +169,6 @@ namespace SolidWorks.Interop.sldworks
         int Status { get; }
         bool AutomaticRebuild { get; set; }
         int Add2(int index, string equation, bool solve);
-        int Add3(int index, string equation, bool solve, int configOption, object configNames);
         int Delete(int index);
         int EvaluateAll();
         double GetValue(string name);
@@ -216,9 +206,9 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ISheetMetalFolder { Feature GetFeature(); }
     public interface SheetMetalFolder : ISheetMetalFolder { }
-    public interface IFlatPatternFolder { Feature GetFeature(); object GetFlatPatterns(); int GetFlatPatternCount(); }
+    public interface IFlatPatternFolder { }
     public interface FlatPatternFolder : IFlatPatternFolder { }
-    public interface IBodyFolder { bool UpdateCutList(); bool SetAutomaticUpdate(bool update); int GetBodyCount(); }
+    public interface IBodyFolder { bool UpdateCutList(); }
     public interface BodyFolder : IBodyFolder { }
 
     public interface ICustomBendAllowance
@@ -272,11 +262,6 @@ namespace SolidWorks.Interop.sldworks
     public interface IDimension
     {
         double Value { get; set; }
-        double SystemValue { get; set; }
-        string FullName { get; }
-        string Name { get; set; }
-        int SetSystemValue3(double newValue, int whichConfigurations, object config_names);
-        object GetSystemValue3(int whichConfigurations, object config_names);
     }
     public interface Dimension : IDimension { }
 
@@ -293,7 +278,6 @@ namespace SolidWorks.Interop.sldworks
         string ReferencedConfiguration { get; set; }
         MathTransform Transform2 { get; set; }
         object GetBox(bool includeRefGeometry, bool tightFit);
-        object GetChildren();
     }
     public interface Component2 : IComponent2 { }
 
@@ -311,7 +295,7 @@ namespace SolidWorks.Interop.sldworks
         bool SetCurrentLayer(string name);
     }
     public interface LayerMgr : ILayerMgr { }
-    public interface ILayer { string Name { get; set; } }
+    public interface ILayer { }
     public interface Layer : ILayer { }
 
     public interface ISketchManager
@@ -325,10 +309,9 @@ namespace SolidWorks.Interop.sldworks
     {
         bool IsShared();
         SketchRelationManager RelationManager { get; }
-        string Name { get; }
     }
     public interface Sketch : ISketch { }
-    public interface ISketchRelationManager { bool DeleteAllRelations(); int GetRelationsCount(int filter); }
+    public interface ISketchRelationManager { bool DeleteAllRelations(); }
     public interface SketchRelationManager : ISketchRelationManager { }
     public interface ISketchSegment { string Layer { get; set; } int GetType(); }
     public interface SketchSegment : ISketchSegment { }
@@ -344,7 +327,6 @@ namespace SolidWorks.Interop.sldworks
 
     public interface ISheet
     {
-        string GetName();
         object GetViews();
         object GetProperties2();
         int SetProperties(int paperSz, int templ, double scale1, double scale2, bool firstAngle, double width, double height);
@@ -380,7 +362,6 @@ namespace SolidWorks.Interop.sldworks
         bool AlignWithView(int alignment, object alignWithView);
         object GetViewXform();
         object GetOutline();
-        int Type { get; }
     }
     public interface View : IView { }
 
@@ -419,17 +400,15 @@ namespace SolidWorks.Interop.sldworks
         bool ISetTextFormat(int textFormatType, TextFormat textFormat);
         double Angle { get; set; }
         Annotation IGetAnnotation();
-        object GetAnnotation();
     }
     public interface Note : INote { }
-    public interface ITextFormat { double CharHeight { get; set; } bool Bold { get; set; } string TypeFaceName { get; set; } }
+    public interface ITextFormat { double CharHeight { get; set; } }
     public interface TextFormat : ITextFormat { }
 
     public interface IDisplayDimension
     {
         string GetNameForSelection();
         object GetAnnotation();
-        Annotation IGetAnnotation();
     }
     public interface DisplayDimension : IDisplayDimension { }
 
@@ -447,19 +426,18 @@ namespace SolidWorks.Interop.sldworks
     public interface MathPoint : IMathPoint { }
     public interface IMathTransform
     {
-        object ArrayData { get; set; }
         object Multiply(object transform);
     }
     public interface MathTransform : IMathTransform { }
 
-    public interface IEntity { object GetComponent(); bool Select4(bool append, object data); }
+    public interface IEntity { object GetComponent(); }
     public interface Entity : IEntity { }
     public interface IVertex { object GetPoint(); }
     public interface Vertex : IVertex { }
-    public interface IEdge { object GetVertices(); object GetStartVertex(); object GetEndVertex(); }
+    public interface IEdge { object GetVertices(); }
     public interface Edge : IEdge { }
 
-    public interface IExportPdfData { bool SetSheets(int which, object sheets); object GetSheets(out int which); bool ExportAs3D { get; set; } bool ViewPdfAfterSaving { get; set; } }
+    public interface IExportPdfData { bool SetSheets(int which, object sheets); }
     public interface ExportPdfData : IExportPdfData { }
 
     public interface IAttributeDef

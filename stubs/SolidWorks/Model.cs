@@ -28,7 +28,6 @@ namespace SolidWorks.Interop.sldworks
         public double[] Colour;
         public List<CompData> Comps = new List<CompData>();
         public List<SwSheet> Sheets = new List<SwSheet>();
-        public string CurrentSheet;
         public List<SwLayer> Layers = new List<SwLayer>();
     }
 
@@ -224,7 +223,13 @@ namespace SolidWorks.Interop.sldworks
             if (!Selection.Contains(o)) Selection.Add(o);
             return true;
         }
-        public virtual bool AlignDimensions(int alignType, double offset) => true;
+        public bool AlignDimensions(int alignType, double offset)
+        {
+            var dims = Selection.OfType<SwDisplayDim>().ToArray();
+            for (var i = 0; i < dims.Length; i++) dims[i].Offset = (i + 1) * offset;
+            if (dims.Length > 0) Touch();
+            return dims.Length > 0;
+        }
         public Feature GetLastFeatureAdded() => LastAdded;
         public bool SaveAs(string name, int version, int options, object exportData, ref int errors, ref int warnings)
         {
@@ -288,7 +293,6 @@ namespace SolidWorks.Interop.sldworks
             if (solve) EvaluateAll();
             return index;
         }
-        public int Add3(int index, string equation, bool solve, int configOption, object configNames) => Add2(index, equation, solve);
         public int Delete(int index)
         {
             if (index < 0 || index >= Data.Equations.Count) return -1;
@@ -488,7 +492,6 @@ namespace SolidWorks.Interop.sldworks
         readonly Func<string, string> _resolve;
         public SwPropertyManager(SwModel doc, List<PropEntry> list, Func<string, string> resolve) { _doc = doc; _list = list; _resolve = resolve ?? (s => s); }
         PropEntry Find(string n) => _list.FirstOrDefault(p => p.Name == n);
-        public int Count => _list.Count;
         public int Add3(string fieldName, int fieldType, string fieldValue, int overwriteExisting)
         {
             var p = Find(fieldName);
@@ -500,16 +503,6 @@ namespace SolidWorks.Interop.sldworks
             _doc?.Touch();
             return 0;
         }
-        public int Set2(string fieldName, string fieldValue)
-        {
-            var p = Find(fieldName);
-            if (p == null) return 1;
-            p.Value = fieldValue ?? "";
-            _doc?.Touch();
-            return 0;
-        }
-        public int Delete2(string fieldName) { var n = _list.RemoveAll(p => p.Name == fieldName); if (n > 0) _doc?.Touch(); return n > 0 ? 0 : 1; }
-        public int Delete(string fieldName) => Delete2(fieldName);
         public bool Get4(string fieldName, bool useCached, out string valOut, out string resolvedValOut)
         {
             var p = Find(fieldName);
@@ -517,20 +510,7 @@ namespace SolidWorks.Interop.sldworks
             resolvedValOut = p == null ? "" : _resolve(p.Value) ?? "";
             return p != null;
         }
-        public int Get5(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved)
-        {
-            var p = Find(fieldName);
-            Get4(fieldName, useCached, out valOut, out resolvedValOut);
-            wasResolved = p != null;
-            return p == null ? 1 : 0;
-        }
-        public int Get6(string fieldName, bool useCached, out string valOut, out string resolvedValOut, out bool wasResolved, out bool linkToProperty)
-        {
-            linkToProperty = false;
-            return Get5(fieldName, useCached, out valOut, out resolvedValOut, out wasResolved);
-        }
         public void Get2(string fieldName, out string valOut, out string resolvedValOut) => Get4(fieldName, false, out valOut, out resolvedValOut);
-        public object GetNames() => _list.Count == 0 ? null : _list.Select(p => p.Name).ToArray();
     }
 
     public class SwConfiguration : Configuration
@@ -539,7 +519,6 @@ namespace SolidWorks.Interop.sldworks
         public SwConfiguration(SwModel doc, string name) { _doc = doc; Name = name; }
         public string Name { get; set; }
         public object GetRootComponent() => new SwComponent(new CompData { Name = System.IO.Path.GetFileNameWithoutExtension(_doc.GetTitle()), Path = _doc.Path, Config = Name }, _doc as SwAssemblyModel, null) { Root = _doc };
-        public CustomPropertyManager CustomPropertyManager => _doc.get_CustomPropertyManager(Name);
     }
 
     public class SwLayer : Layer
