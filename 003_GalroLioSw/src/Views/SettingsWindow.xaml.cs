@@ -20,7 +20,6 @@ namespace GalroLio.Sw.Views
             HoleBox.ItemsSource = Enum.GetValues(typeof(FlangeDrawingHoleOptions));
             OutLineBox.ItemsSource = Enum.GetValues(typeof(FlangeDrawingOutLineOptions));
             _vm = vm;
-            _vm.Load();
             DataContext = _vm;
         }
 
