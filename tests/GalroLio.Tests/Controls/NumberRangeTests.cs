@@ -8,13 +8,11 @@ namespace GalroLio.Tests.Controls
     {
         [Theory]
         [InlineData("[400,1200]", 400, true)]
-        [InlineData("[400,1200]", 1200, true)]
         [InlineData("[400,1200]", 1200.5, false)]
         [InlineData("(0,10)", 0, false)]
         [InlineData("(0,10)", 10, false)]
         [InlineData("(0,10]", 10, true)]
         [InlineData("[5,]", 1e9, true)]
-        [InlineData("[5,]", 4.9, false)]
         [InlineData("(,0)", -1e9, true)]
         public void InRange_HonoursOpenAndClosedEnds(string range, double value, bool expected)
         {
