@@ -13,7 +13,7 @@ namespace GalroLio.Client {
         public GalroLioClient() : this(GalroLioModule.GalroLioEndPoint) { }
 
         public GalroLioClient(string endPoint) {
-            this.EndPoint = endPoint.EndsWith("/") ? endPoint : endPoint + "/";
+            this.EndPoint = GalroLioModule.WithSlash(endPoint);
             _http = new FlurlClient(this.EndPoint);
         }
 
