@@ -197,13 +197,15 @@ namespace GalroLio.Server {
             }
             var category = Int(property, "Category");
             var parts = actual.Trim('[', ']', '(', ')').Split(',').Select(p => p.Trim().Trim('"')).ToArray();
-            if(category == 3 && parts.Length == 2 && Number(parts[0], out var min) && Number(parts[1], out var max) && Number(value, out b)) {
-                return (actual[0] == '[' ? b >= min : b > min) && (actual[actual.Length - 1] == ']' ? b <= max : b < max);
-            }
-            // 范围搜索（RangeNumberUIProperty 给出 "[a, b]"）：与条目的范围有交集即匹配
-            var range = value.Trim('[', ']', '(', ')').Split(',');
-            if(category == 3 && parts.Length == 2 && range.Length == 2 && Number(parts[0], out min) && Number(parts[1], out max) && Number(range[0].Trim(), out var from) && Number(range[1].Trim(), out var to)) {
-                return min <= to && from <= max;
+            if(category == 3 && parts.Length == 2 && Number(parts[0], out var min) && Number(parts[1], out var max)) {
+                if(Number(value, out b)) {
+                    return (actual[0] == '[' ? b >= min : b > min) && (actual[actual.Length - 1] == ']' ? b <= max : b < max);
+                }
+                // 范围搜索（RangeNumberUIProperty 给出 "[a, b]"）：与条目的范围有交集即匹配
+                var range = value.Trim('[', ']', '(', ')').Split(',');
+                if(range.Length == 2 && Number(range[0].Trim(), out var from) && Number(range[1].Trim(), out var to)) {
+                    return min <= to && from <= max;
+                }
             }
             if(category == 2) {
                 return parts.Any(p => Number(p, out var x) && Number(value, out var y) ? x == y : p == value);
