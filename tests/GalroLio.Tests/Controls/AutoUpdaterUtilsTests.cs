@@ -20,7 +20,6 @@ namespace GalroLio.Tests.Controls
             Console.SetOut(output);
             try
             {
-                GalroLioModule.GalroLioEndPoint = server.EndPoint;
                 await AutoUpdaterUtils.StartAsync(new GalroLioClient(server.EndPoint));
             }
             finally
