@@ -70,11 +70,7 @@ namespace GalroLio.Sw.Utils
                 mgr.Add3(p.Key, (int)swCustomInfoType_e.swCustomInfoText, p.Value ?? "", (int)swCustomPropertyAddOption_e.swCustomPropertyReplaceValue);
         }
 
-        public static string Get(this ICustomPropertyManager mgr, string name)
-        {
-            mgr.Get4(name, false, out _, out var value);
-            return value;
-        }
+        public static string Get(this ICustomPropertyManager mgr, string name) => mgr.GetValue(name);
 
         public static bool IsFlatPatternView(this IView view)
             => view.GetOrientationName() == "平板型式" || (view.ReferencedConfiguration ?? "").Contains("FLAT-PATTERN");
