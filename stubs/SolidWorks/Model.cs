@@ -40,7 +40,6 @@ namespace SolidWorks.Interop.sldworks
         public bool Dirty { get; internal set; }
         public bool Visible { get; internal set; } = true;
         public List<object> Selection { get; } = new List<object>();
-        public List<string> SavedFiles { get; } = new List<string>();
         internal string NewTitle;
         internal abstract string DefaultTitle { get; }
         internal SwFeature LastAdded;
@@ -245,7 +244,6 @@ namespace SolidWorks.Interop.sldworks
                     if ((options & (int)swSaveAsOptions_e.swSaveAsOptions_Copy) == 0) { Path = full; NewTitle = null; Dirty = false; }
                 }
                 else Exporter.Export(this, full, exportData);
-                SavedFiles.Add(full);
                 return true;
             }
             catch (Exception) { errors = 1; return false; }
@@ -364,7 +362,6 @@ namespace SolidWorks.Interop.sldworks
         {
             if (Data.Flat == null) return false;
             Exporter.WriteFlatDwg(this, filePath);
-            SavedFiles.Add(System.IO.Path.GetFullPath(filePath));
             return true;
         }
 
