@@ -178,12 +178,12 @@ namespace SolidWorks.Interop.sldworks
             if (o is SwFeature f) (f.Owner?.Subs ?? Data.Features).Remove(f);
         }
         public void EditDelete() => DeleteSelection(false);
-        public bool EditUnsuppress2() => SuppressSelected(false);
-        public bool EditUnsuppressDependent2() => SuppressSelected(false);
-        bool SuppressSelected(bool suppress)
+        public bool EditUnsuppress2() => UnsuppressSelected();
+        public bool EditUnsuppressDependent2() => UnsuppressSelected();
+        bool UnsuppressSelected()
         {
             var fs = Selection.OfType<SwFeature>().ToArray();
-            foreach (var f in fs) f.SetSuppression2(suppress ? (int)swFeatureSuppressionAction_e.swSuppressFeature : (int)swFeatureSuppressionAction_e.swUnSuppressFeature, (int)swInConfigurationOpts_e.swThisConfiguration, null);
+            foreach (var f in fs) f.SetSuppression2((int)swFeatureSuppressionAction_e.swUnSuppressFeature, (int)swInConfigurationOpts_e.swThisConfiguration, null);
             return fs.Length > 0;
         }
         public virtual void BlankSketch() { }
