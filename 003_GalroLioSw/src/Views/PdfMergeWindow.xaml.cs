@@ -16,6 +16,6 @@ namespace GalroLio.Sw.Views
 
         private void Add_Click(object sender, RoutedEventArgs e) => MergeWindowHelper.AddFiles(_vm, Filter);
 
-        private void Merge_Click(object sender, RoutedEventArgs e) => MergeWindowHelper.Merge(this, _vm, "PDF文件|*.pdf", "合并.pdf");
+        private void Merge_Click(object sender, RoutedEventArgs e) => MergeWindowHelper.Merge(this, _vm, Filter, "合并.pdf");
     }
 }
