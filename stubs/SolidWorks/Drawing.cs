@@ -1,4 +1,8 @@
 // Stand-in for SOLIDWORKS drawings (DrawingDoc, Sheet, View, notes, display dimensions), math objects and exports; not the real API: sizes come from the models' plain boxes.
+using ACadSharp;
+using ACadSharp.Entities;
+using ACadSharp.IO;
+using CSMath;
 using SolidWorks.Interop.swconst;
 using System;
 using System.Collections.Generic;
@@ -8,6 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using CadLayer = ACadSharp.Tables.Layer;
 
 namespace SolidWorks.Interop.sldworks
 {
@@ -508,16 +513,18 @@ namespace SolidWorks.Interop.sldworks
 
         static void WriteDwg(string path, IEnumerable<(string Layer, double[] Box)> items, IEnumerable<string> texts)
         {
-            var sb = new StringBuilder("ACADSHARP AC1024\nLAYER\t0\nLAYER\tBEND\n");
-            string P(double x, double y) => N(x) + "," + N(y) + ",0";
+            var dwg = new CadDocument();
+            dwg.Layers.Add(new CadLayer { Name = "0" });
+            dwg.Layers.Add(new CadLayer { Name = "BEND" });
+            void Add(string layer, double x1, double y1, double x2, double y2) => dwg.Entities.Add(new Line { Layer = dwg.Layers[layer], StartPoint = new XYZ(x1, y1, 0), EndPoint = new XYZ(x2, y2, 0) });
             foreach (var (layer, b) in items)
             {
-                if (layer == "BEND") { sb.Append($"Line\tBEND\tStartPoint={P(b[0], b[1])}\tEndPoint={P(b[2], b[3])}\n"); continue; }
+                if (layer == "BEND") { Add(layer, b[0], b[1], b[2], b[3]); continue; }
                 var c = new[] { (b[0], b[1]), (b[2], b[1]), (b[2], b[3]), (b[0], b[3]) };
-                for (var i = 0; i < 4; i++) sb.Append($"Line\t{layer}\tStartPoint={P(c[i].Item1, c[i].Item2)}\tEndPoint={P(c[(i + 1) % 4].Item1, c[(i + 1) % 4].Item2)}\n");
+                for (var i = 0; i < 4; i++) Add(layer, c[i].Item1, c[i].Item2, c[(i + 1) % 4].Item1, c[(i + 1) % 4].Item2);
             }
-            foreach (var t in texts) sb.Append($"MText\t0\tInsertPoint=0,0,0\tValue={t}\n");
-            File.WriteAllText(path, sb.ToString(), new UTF8Encoding(false));
+            foreach (var t in texts) dwg.Entities.Add(new MText { InsertPoint = new XYZ(0, 0, 0), Value = t });
+            DwgWriter.Write(path, dwg);
         }
 
         static void WritePdf(SwModel doc, string path, SwExportPdfData data)
