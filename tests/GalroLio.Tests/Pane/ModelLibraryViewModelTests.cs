@@ -1,6 +1,7 @@
 using GalroLio.Client;
 using GalroLio.Client.Models;
 using GalroLio.Controls;
+using GalroLio.Controls.Models;
 using GalroLio.Controls.Services;
 using GalroLio.Controls.ViewModels;
 using GalroLio.Tests.Client;
@@ -120,8 +121,10 @@ namespace GalroLio.Tests.Pane
             await vm.SelectNodeAsync(root.Children[0]);
             Assert.Equal(12, vm.Total);
 
+            var loaded = new TaskCompletionSource<bool>(); // the library type reloads the tree in the background
+            vm.Nodes.CollectionChanged += (_, e) => { if (e.NewItems?.Cast<ModelLibraryNodeModel>().Any(n => n.DisplayName == "参数化柜体") == true) loaded.TrySetResult(true); };
             vm.ActiveLibraryType = ModelLibraryType.TemplateLibrary;
-            await vm.RefreshCommand.ExecuteAsync(null);
+            Assert.Same(loaded.Task, await Task.WhenAny(loaded.Task, Task.Delay(10000)));
             Assert.Equal("参数化柜体", Assert.Single(vm.Nodes.ToList()).DisplayName);
             Assert.Equal(ModelLibraryType.TemplateLibrary, GalroLioClientSettings.Instance.ActiveLibraryType);
         }
