@@ -32,10 +32,18 @@ namespace GalroLio.Controls.Utils
                 {
                     extractPath = Path.Combine(extractPath, Path.GetFileNameWithoutExtension(zipFilePath));
                 }
+
+                // 再次解压到同一目录（如同一模型插入两次）时，已有的文件保留
+                foreach (var entry in archive.Entries.Where(e => !string.IsNullOrEmpty(e.Name)))
+                {
+                    var file = Path.Combine(extractPath, entry.FullName);
+                    if (File.Exists(file)) continue;
+                    Directory.CreateDirectory(Path.GetDirectoryName(file));
+                    entry.ExtractToFile(file);
+                }
                 archive.Dispose();
             }
 
-            ZipFile.ExtractToDirectory(zipFilePath, extractPath);
             return extractPath;
         }
     }

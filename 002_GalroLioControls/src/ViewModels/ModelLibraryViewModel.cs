@@ -73,6 +73,7 @@ namespace GalroLio.Controls.ViewModels
         [ObservableProperty] private string _workDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "GalroLio");
 
         private AdvanceSearchRequest? _request;
+        private Dictionary<UIProperty, object>? _untouchedRanges;
 
         public async Task InitializeAsync()
         {
@@ -191,9 +192,11 @@ namespace GalroLio.Controls.ViewModels
             await LoadItemsAsync(CreateSearchRequest(node.Node.Id, 1, []));
         }
 
-        private static IReadOnlyList<UIProperty> CreateSearchProperties(IEnumerable<ModelProperty> properties)
+        private IReadOnlyList<UIProperty> CreateSearchProperties(IEnumerable<ModelProperty> properties)
         {
-            return properties.OrderBy(p => p.Idx).Select(UIProperty.Create).ToList();
+            var created = properties.OrderBy(p => p.Idx).Select(UIProperty.Create).ToList();
+            _untouchedRanges = created.OfType<RangeNumberUIProperty>().ToDictionary(r => (UIProperty)r, r => r.GetValue());
+            return created;
         }
 
         public static AdvanceSearchRequest CreateSearchRequest(string? classifyId, int pageIndex, IEnumerable<(string? innerName, object? value)> inputs)
@@ -218,6 +221,7 @@ namespace GalroLio.Controls.ViewModels
             : LoadItemsAsync(CreateSearchRequest(SelectedNode.Node.Id, 1, SearchProperties?.Select(p => (p.Id, p switch
             {
                 NumberUIProperty n when string.IsNullOrEmpty(n.Value) => null,
+                RangeNumberUIProperty r when Equals(r.GetValue(), _untouchedRanges?[r]) => null,
                 BoolUIProperty b => b.Value == true ? "是" : null,
                 _ => p.GetValue()
             })) ?? [])));

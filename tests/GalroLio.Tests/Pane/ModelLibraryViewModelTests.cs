@@ -170,12 +170,13 @@ namespace GalroLio.Tests.Pane
             Assert.Equal((1, 1, 100d), (progress.Shown, progress.Closed, progress.Total));
             Assert.Equal(100d, progress.Reports.Last().progress);
             Assert.Contains("柜体.zip", progress.Reports.Last().message);
+            Assert.Equal(file, await vm.DownloadModelAsync(vm.Items[0], Path.Combine(_work, "out"))); // 插入第二次：解压到同一目录
 
             _server.AddFile("model.zip", new byte[400000]);
             progress.IsCancel = true;
             await vm.OpenCommand.ExecuteAsync(vm.Items[0]);
             Assert.Equal("已取消。", vm.Message);
-            Assert.Equal(2, progress.Closed);
+            Assert.Equal(3, progress.Closed);
         }
 
         [Fact]
