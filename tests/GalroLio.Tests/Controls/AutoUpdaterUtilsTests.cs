@@ -36,6 +36,8 @@ namespace GalroLio.Tests.Controls
 
             Assert.Contains("发现新版本 2.1.0", report);
             Assert.Contains("setup-v2.1.0.exe", report);
+            // 安装的版本即 VersionInfo.Version：服务器上最新的是它时不提示更新
+            Assert.Contains("当前已是最新版本", await CheckAsync("v0.9.0", VersionInfo.Version));
         }
 
         [Fact]
