@@ -38,12 +38,23 @@ namespace GalroLio.Controls.ViewModels
         /// </summary>
         public void Load()
         {
-            if (!File.Exists(FileLocation))
+            if (File.Exists(FileLocation))
             {
-                return;
+                Restore(File.ReadAllText(FileLocation));
             }
+        }
 
-            using var json = JsonDocument.Parse(File.ReadAllText(FileLocation));
+        /// <summary>
+        /// 当前设置的 JSON（保存时写入文件的内容）
+        /// </summary>
+        public string ToJson() => JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true });
+
+        /// <summary>
+        /// 取回 JSON 中的设置，其中没有的项保持当前值
+        /// </summary>
+        public void Restore(string settings)
+        {
+            using var json = JsonDocument.Parse(settings);
             foreach (var property in GetType().GetProperties())
             {
                 if (property.CanWrite && json.RootElement.TryGetProperty(property.Name, out var value))
@@ -56,7 +67,7 @@ namespace GalroLio.Controls.ViewModels
         public void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FileLocation)!);
-            File.WriteAllText(FileLocation, JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
+            File.WriteAllText(FileLocation, ToJson());
         }
     }
 

@@ -11,6 +11,7 @@ namespace GalroLio.Sw.Views
     public partial class SettingsWindow : Window
     {
         private readonly SettingsViewModel _vm;
+        private readonly string _opened;
 
         public SettingsWindow(SettingsViewModel vm)
         {
@@ -20,6 +21,7 @@ namespace GalroLio.Sw.Views
             HoleBox.ItemsSource = Enum.GetValues(typeof(FlangeDrawingHoleOptions));
             OutLineBox.ItemsSource = Enum.GetValues(typeof(FlangeDrawingOutLineOptions));
             _vm = vm;
+            _opened = vm.ToJson();
             DataContext = _vm;
         }
 
@@ -50,9 +52,16 @@ namespace GalroLio.Sw.Views
             }
         }
 
-        private void Cancel_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// 取消或未保存就关闭：恢复打开窗口时的设置
+        /// </summary>
+        protected override void OnClosed(EventArgs e)
         {
-            _vm.Load();
+            if (DialogResult != true)
+            {
+                _vm.Restore(_opened);
+            }
+            base.OnClosed(e);
         }
     }
 }

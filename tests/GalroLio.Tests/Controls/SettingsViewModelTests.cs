@@ -23,6 +23,14 @@ namespace GalroLio.Tests.Controls
                 loaded.Load();
                 Assert.Equal(("折弯.xlsx", false, 1.7, DrawingAngleType.Draing3st, FlangeDrawingHoleOptions.Hide), (loaded.BendFile, loaded.UseBendFile, loaded.Ratio, loaded.SelectedDrawingAngleType, loaded.FlangeDrawingHoleOptions));
                 Assert.Equal(("设计", "张三"), (loaded.PersonInfos[0].Type, loaded.PersonInfos[0].Value));
+
+                // 设置窗口：取消时恢复打开时的值
+                var opened = new SettingsViewModel { Ratio = 1.2 };
+                var json = opened.ToJson();
+                opened.Ratio = 3;
+                opened.PersonInfos.Add(new PersonInfo { Type = "审核", Value = "李四" });
+                opened.Restore(json);
+                Assert.Equal((1.2, 0), (opened.Ratio, opened.PersonInfos.Count));
             }
             finally
             {
