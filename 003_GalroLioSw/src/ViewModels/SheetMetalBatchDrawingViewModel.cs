@@ -56,6 +56,7 @@ namespace GalroLio.Sw.ViewModels
         private const string AssemblyCategory = "装配体";
         private readonly ISldWorks _app;
         private readonly ILogger _logger;
+        private Dictionary<string, string> _projectProperties = new Dictionary<string, string>();
 
         public SheetMetalBatchDrawingViewModel(ISldWorks app, ILogger logger, bool isBatch)
         {
@@ -82,6 +83,8 @@ namespace GalroLio.Sw.ViewModels
             {
                 throw new InvalidOperationException("请先打开装配体！");
             }
+            // 创建工程图时会关闭其他文档，项目属性在此读取一次
+            _projectProperties = doc.GetProjectCustomProperties();
             if (IsBatch)
             {
                 AddParts(doc.GetAllComp(false, false));
@@ -124,36 +127,37 @@ namespace GalroLio.Sw.ViewModels
         public void Create()
         {
             var settings = GalroLioIoc.Default.GetService<SettingsViewModel>();
-            var partTemplate = settings?.DrawingTemplateFile;
-            var assemblyTemplate = settings?.AssemblyDrawingTemplateFile;
-            var props = _app.IActiveDoc2?.GetProjectCustomProperties() ?? new Dictionary<string, string>();
             foreach (var item in Items.Where(p => p.IsSelected))
             {
+                DrawingBuilder.DrawingBuilder builder = null;
+                string path = null;
                 try
                 {
-                    var template = item.Category == AssemblyCategory ? assemblyTemplate : partTemplate;
+                    // 与 DrawingUpdater 替换模板的规则相同：零件类别=组合件 用装配体模板，其余装配体用总装配体模板
+                    var template = item.Category != AssemblyCategory ? settings?.DrawingTemplateFile
+                        : item.Doc.IsSheetMetalPartByKeyValue("零件类别", "组合件") ? settings?.AssemblyDrawingTemplateFile : settings?.TopAssemblyDrawingTemplateFile;
                     if (!File.Exists(template))
                     {
                         throw new FileNotFoundException("没找到工程图模板，请先设置模板！", template);
                     }
-                    var path = SolveName(Path.GetDirectoryName(item.FilePathName), item.Name, ".SLDDRW");
+                    path = SolveName(Path.GetDirectoryName(item.FilePathName), item.Name, ".SLDDRW");
                     if (item.Category == AssemblyCategory)
                     {
-                        var builder = new NormalDrawingBuilder(_app, item.Doc);
-                        builder.CreateDrawingByTemplate(template, path).InjectCustomProperties(props, item.Count).CreateViews();
-                        builder.Close();
+                        var normal = new NormalDrawingBuilder(_app, item.Doc);
+                        builder = normal;
+                        normal.CreateDrawingByTemplate(template, path).InjectCustomProperties(_projectProperties, item.Count).CreateViews();
                     }
                     else
                     {
-                        var builder = new SheetMetalDrawingBuilder(_app, item.Doc);
-                        builder.CreateDrawingByTemplate(template, path).InjectCustomProperties(props, item.Count).CreateViews();
-                        builder.Close();
-                        if (builder.FlangCreateError)
+                        var sheetMetal = new SheetMetalDrawingBuilder(_app, item.Doc);
+                        builder = sheetMetal;
+                        sheetMetal.CreateDrawingByTemplate(template, path).InjectCustomProperties(_projectProperties, item.Count).CreateViews();
+                        if (sheetMetal.FlangCreateError)
                         {
-                            builder.Delete(path);
-                            throw new InvalidOperationException(builder.ErrorMsg);
+                            throw new InvalidOperationException(sheetMetal.ErrorMsg);
                         }
                     }
+                    builder.Close();
                     item.ErrorMsg = null;
                     item.Finished = true;
                     _logger?.Information("创建工程图：" + path);
@@ -162,6 +166,9 @@ namespace GalroLio.Sw.ViewModels
                 {
                     _logger?.Error(ex, "创建工程图失败：" + item.FilePathName);
                     item.ErrorMsg = ex.Message;
+                    // 创建失败的工程图关闭并删除
+                    builder?.Close();
+                    builder?.Delete(path);
                 }
             }
         }

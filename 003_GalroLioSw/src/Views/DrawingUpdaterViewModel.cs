@@ -75,7 +75,13 @@ namespace GalroLio.Sw.Views
             {
                 try
                 {
-                    DrawingUpdater.UpdateDrawing(_app, node.PathName, null, false, true, InjectCusProperties, node.Count, null, _logger);
+                    // UpdateDrawing 遇到不是工程图的文档时直接返回，这里先打开并检查
+                    var doc = _app.OpenDocEx(node.PathName);
+                    if (doc is not IDrawingDoc)
+                    {
+                        throw new InvalidOperationException("无法打开工程图：" + node.PathName);
+                    }
+                    DrawingUpdater.UpdateDrawing(_app, null, doc, false, true, InjectCusProperties, node.Count, null, _logger);
                     node.ErrorMsg = null;
                     node.Finished = true;
                 }

@@ -36,13 +36,14 @@ namespace GalroLio.Tests.Windows
             Drawing(c, Path.Combine(Dir, "C.SLDDRW"));
             App.CloseAllDocuments(true);
             File.Delete(c.GetPathName());
+            File.WriteAllText(Path.Combine(Dir, "D.SLDDRW"), "损坏的文件");
 
             var vm = new DrawingUpdaterViewModel(App, Dir, null) { InjectCusProperties = new() { ["项目名称"] = "一号柜" } };
             vm.Load();
 
             var root = Assert.Single(vm.Nodes);
             Assert.True(root.IsFolder);
-            Assert.Equal(new[] { "sub", "A", "C" }, root.Children.Select(n => n.Name));
+            Assert.Equal(new[] { "sub", "A", "C", "D" }, root.Children.Select(n => n.Name));
             var aNode = root.Children[1];
             var bNode = Assert.Single(root.Children[0].Children);
             Assert.Equal(a.GetPathName(), aNode.MainReferenceDocument);
@@ -59,6 +60,8 @@ namespace GalroLio.Tests.Windows
             Assert.False(bNode.Finished);
             Assert.False(root.Children[2].Finished);
             Assert.NotNull(root.Children[2].ErrorMsg);
+            Assert.False(root.Children[3].Finished);
+            Assert.Equal("无法打开工程图：" + Path.Combine(Dir, "D.SLDDRW"), root.Children[3].ErrorMsg);
         }
 
         [Fact]
@@ -98,11 +101,28 @@ namespace GalroLio.Tests.Windows
             var top = App.NewAssembly(Path.Combine(Dir, "总装.SLDASM"));
             top.AddComponent4(box.GetPathName(), "", 0, 0, 0);
             top.AddComponent4(loose.GetPathName(), "", 0, 0, 0);
+            top.PropsOf("").Add(new PropEntry { Name = "项目名称", Value = "一号柜" });
 
             var vm = new SheetMetalBatchDrawingViewModel(App, null, false);
             vm.Load();
 
             Assert.Equal(new[] { ("箱体", "装配体"), ("A", "钣金件") }, vm.Items.Select(i => (i.Name, i.Category)));
+
+            // 子装配体按 DrawingUpdater 的规则取模板：未标 组合件 的用总装配体模板；第二次创建仍带项目属性
+            Settings.AssemblyDrawingTemplateFile = Path.Combine(Dir, "没有的模板.drwdot");
+            vm.Items[1].IsSelected = false;
+            vm.CreateCommand.Execute(null);
+            Assert.Null(vm.Items[0].ErrorMsg);
+            Assert.True(File.Exists(Path.Combine(Dir, "箱体.SLDDRW")));
+            (vm.Items[0].IsSelected, vm.Items[1].IsSelected) = (false, true);
+            vm.CreateCommand.Execute(null);
+            var drawing = App.Open(Path.Combine(Dir, "A.SLDDRW"));
+            Assert.Equal(("一号柜", "1"), (drawing.GetProperty("项目名称"), drawing.GetProperty("数量")));
+
+            box.PropsOf("").Add(new PropEntry { Name = "零件类别", Value = "组合件" });
+            (vm.Items[0].IsSelected, vm.Items[1].IsSelected) = (true, false);
+            vm.CreateCommand.Execute(null);
+            Assert.StartsWith("没找到工程图模板", vm.Items[0].ErrorMsg);
         }
 
         [Fact]
