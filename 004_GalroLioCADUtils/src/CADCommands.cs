@@ -91,6 +91,7 @@ namespace GalroLio.CADUtils
                             continue;
                         }
                         var id = Insert(bending.Item1, new Point3d(bx, by, 0), bending.Item2);
+                        if (id.IsNull) continue; // 模板中缺少的块不占位置
                         bx += Width(id) + Gap;
                         rowHeight = Math.Max(rowHeight, Height(id));
                         if (++count % maxCount == 0)

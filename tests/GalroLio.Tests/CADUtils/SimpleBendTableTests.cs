@@ -73,12 +73,18 @@ namespace GalroLio.Tests.CADUtils
             var data = NewData();
             data.PurchaseListBlock = "不存在的块";
             data.PurchaseAttriDictLst.AddRange(new[] { Row("1", "铰链"), Row("2", "锁") });
+            data.MaxCount = 2;
             data.SheetBendingAttriDictLst.Add(Tuple.Create("", new Dictionary<string, string> { { "标题", "侧板" } }));
+            foreach (var name in new[] { "W形折弯", "L形折弯", "Z形折弯" })
+                data.SheetBendingAttriDictLst.Add(Tuple.Create(name, new Dictionary<string, string>()));
 
             var result = RunLgzwb(data);
 
-            Assert.Equal(new[] { "模板中缺少块：不存在的块", "侧板：未匹配到折弯图块" }, result.Errors);
-            Assert.Equal(new[] { "图框", "外购明细表头" }, ReadInserts(data.OutputPath).Select(i => i.Name));
+            Assert.Equal(new[] { "模板中缺少块：不存在的块", "侧板：未匹配到折弯图块", "模板中缺少块：W形折弯" }, result.Errors);
+            var inserts = ReadInserts(data.OutputPath);
+            Assert.Equal(new[] { "图框", "外购明细表头", "L形折弯", "Z形折弯" }, inserts.Select(i => i.Name));
+            // 缺少的折弯图不占位置：L、Z 同在第一行，L 在行首
+            Assert.Equal((0d, inserts[2].Y), (inserts[2].X, inserts[3].Y));
             File.Delete(data.OutputPath);
         }
     }
