@@ -293,7 +293,7 @@ namespace SolidWorks.Interop.sldworks
         {
             if (!(component is SwComponent c) || !(c.GetBox(false, false) is double[])) return null;
             var d = c.Doc;
-            var b = d is SwPartModel p ? p.Data.Box : (d as SwAssemblyModel)?.BoxOf();
+            var b = Orientation == "平板型式" ? Box() : d is SwPartModel p ? p.Data.Box : (d as SwAssemblyModel)?.BoxOf(); // 平板型式：与视图轮廓同为展开尺寸
             if (b == null) return null;
             var v = Enumerable.Range(0, 8).Select(i => new SwVertex { Comp = c, Point = new[] { b[(i & 1) * 3], b[1 + (i >> 1 & 1) * 3], b[2 + (i >> 2 & 1) * 3] } }).ToArray();
             if (entityType == (int)swViewEntityType_e.swViewEntityType_Vertex) return v.Cast<object>().ToArray();
