@@ -61,6 +61,12 @@ namespace SolidWorks.Interop.sldworks
             var type = data?.Type ?? SldWorksApp.TypeOf(path);
             SwModel doc = type == 1 ? new SwPartModel() : type == 2 ? new SwAssemblyModel() : type == 3 ? (SwModel)new SwDrawingModel() : throw new InvalidDataException(path);
             if (data != null) doc.Data = data;
+            // 组件的保存路径不存在时，如 SOLIDWORKS 一样取装配体所在文件夹中的同名文件
+            foreach (var c in doc.Data.Comps.Where(c => !File.Exists(c.Path)))
+            {
+                var beside = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)), System.IO.Path.GetFileName(c.Path ?? ""));
+                if (File.Exists(beside)) c.Path = beside;
+            }
             return doc;
         }
 

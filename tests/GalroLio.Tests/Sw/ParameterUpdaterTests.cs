@@ -55,7 +55,15 @@ namespace GalroLio.Tests.Sw
             side.Save();
             var asm = App.NewAssembly(Path.Combine(Dir, "柜体.SLDASM"));
             asm.AddComponent4(door.Path, "", 0, 0, 0);
-            var sideComp = asm.AddComponent4(side.Path, "", 0, 0, 0);
+            asm.AddComponent4(side.Path, "", 0, 0, 0);
+            asm.Save();
+            App.CloseAllDocuments(true);
+            // 模板解压到另一个文件夹后打开：组件在装配体所在文件夹中找到
+            var copy = Directory.CreateDirectory(Path.Combine(Dir, "新柜体")).FullName;
+            foreach (var file in Directory.GetFiles(Dir)) File.Move(file, Path.Combine(copy, Path.GetFileName(file)));
+            asm = (SwAssemblyModel)App.Open(Path.Combine(copy, "柜体.SLDASM"));
+            var sideComp = (IComponent2)asm.Components(true).Last();
+            side = (SwPartModel)sideComp.IGetModelDoc();
             var context = Context(asm, "门板.sldprt", "侧板.SLDPRT");
 
             Call(context, "UpdateConfigOrSuppressedState", Group(Result("门板.sldprt", "零件", "门板", false)));
