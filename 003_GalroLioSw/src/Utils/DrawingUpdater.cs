@@ -804,20 +804,24 @@ namespace GalroLio.Sw.Utils
 
         }
 
+        /// <summary>
+        /// 引用模型适用的工程图模板：零件类别=组合件 用装配体模板，零件用默认模板，其余装配体用总装配体模板
+        /// </summary>
+        internal static string GetSuitableDrawingTemplateFile(SettingsViewModel settings, IModelDoc2 refDoc)
+        {
+            if (refDoc.IsSheetMetalPartByKeyValue("零件类别", "组合件"))
+            {
+                return settings.AssemblyDrawingTemplateFile;
+            }
+            return refDoc is IPartDoc ?
+                settings.DrawingTemplateFile :
+                settings.TopAssemblyDrawingTemplateFile;
+        }
+
         private static string GetOrCreateSlddrtSheetTemplate(ISldWorks swApp, SettingsViewModel settings, IModelDoc2 refDoc)
         {
             IDrawingDoc drawingDoc = null;
-            string suitableDrawingTemplateFile;
-            if (refDoc.IsSheetMetalPartByKeyValue("零件类别", "组合件"))
-            {
-                suitableDrawingTemplateFile = settings.AssemblyDrawingTemplateFile;
-            }
-            else
-            {
-                suitableDrawingTemplateFile = refDoc is IPartDoc ?
-                    settings.DrawingTemplateFile :
-                    settings.TopAssemblyDrawingTemplateFile;
-            }
+            string suitableDrawingTemplateFile = GetSuitableDrawingTemplateFile(settings, refDoc);
             #region ViewOnly处理
 
             if (settings.SelectedDrawingAngleType is DrawingAngleType.Draing1st)

@@ -133,9 +133,8 @@ namespace GalroLio.Sw.ViewModels
                 string path = null;
                 try
                 {
-                    // 与 DrawingUpdater 替换模板的规则相同：零件类别=组合件 用装配体模板，其余装配体用总装配体模板
-                    var template = item.Category != AssemblyCategory ? settings?.DrawingTemplateFile
-                        : item.Doc.IsSheetMetalPartByKeyValue("零件类别", "组合件") ? settings?.AssemblyDrawingTemplateFile : settings?.TopAssemblyDrawingTemplateFile;
+                    // 与 DrawingUpdater 替换图纸格式时所用的模板相同
+                    var template = settings == null ? null : DrawingUpdater.GetSuitableDrawingTemplateFile(settings, item.Doc);
                     if (!File.Exists(template))
                     {
                         throw new FileNotFoundException("没找到工程图模板，请先设置模板！", template);
