@@ -70,13 +70,13 @@ namespace GalroLio.Controls.Utils
                 else if (opLevel == 10)
                 {
                     //特殊计算式
-                    var calValue = rpnFormula.Pop();
+                    var calValue = resultStack.Pop();
                     SpecialCalc(resultStack, rpnStr, calValue);
                 }
                 //if(x,y,z)
                 else if (opLevel == 11)
                 {
-                    IfCalc(resultStack, rpnStr, variables);
+                    IfCalc(resultStack, rpnStr, variables, tableFile);
                 }
                 else if (opLevel == 12)
                 {
@@ -84,20 +84,20 @@ namespace GalroLio.Controls.Utils
                 }
                 else if (opLevel == 13)
                 {
-                    DicCalc(resultStack, rpnStr, variables);
+                    DicCalc(resultStack, rpnStr, variables, tableFile);
                 }
                 //!(x,y,z)
                 else if (opLevel == 14)
                 {
-                    NotCalc(resultStack, rpnStr, variables);
+                    NotCalc(resultStack, rpnStr, variables, tableFile);
                 }
                 else if (opLevel == 15)
                 {
-                    OrCalc(resultStack, rpnStr, variables);
+                    OrCalc(resultStack, rpnStr, variables, tableFile);
                 }
                 else if (opLevel == 16)
                 {
-                    AndCalc(resultStack, rpnStr, variables);
+                    AndCalc(resultStack, rpnStr, variables, tableFile);
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace GalroLio.Controls.Utils
 
 
         //&(x=a,y=b)  所有条件都成立时为真
-        private static void AndCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables)
+        private static void AndCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables, string? tableFile)
         {
             if (resultStack.Count > 0)
             {
@@ -124,7 +124,7 @@ namespace GalroLio.Controls.Utils
 
                 foreach (var expression in expressions)
                 {
-                    var subResult = GetResult(expression, variables);
+                    var subResult = GetResult(expression, variables, tableFile);
                     bool bValue;
                     if (subResult is bool boolResult)
                     {
@@ -185,7 +185,7 @@ namespace GalroLio.Controls.Utils
         }
 
         //|(x=a,y=b)  任一条件成立时为真
-        private static void OrCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables)
+        private static void OrCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables, string? tableFile)
         {
             if (resultStack.Count > 0)
             {
@@ -198,7 +198,7 @@ namespace GalroLio.Controls.Utils
 
                 foreach (var expression in expressions)
                 {
-                    var subResult = GetResult(expression, variables);
+                    var subResult = GetResult(expression, variables, tableFile);
                     bool bValue;
                     if (subResult is bool boolResult)
                     {
@@ -220,7 +220,7 @@ namespace GalroLio.Controls.Utils
             }
         }
 
-        private static void NotCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables)
+        private static void NotCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables, string? tableFile)
         {
             if (resultStack.Count > 0)
             {
@@ -233,7 +233,7 @@ namespace GalroLio.Controls.Utils
 
                 foreach (var expression in expressions)
                 {
-                    var subResult = GetResult(expression, variables);
+                    var subResult = GetResult(expression, variables, tableFile);
                     bool bValue;
                     if (subResult is bool boolResult)
                     {
@@ -364,7 +364,7 @@ namespace GalroLio.Controls.Utils
                 inputSet.Add(key);
                 if (variables.TryGetValue(key, out var variable))
                 {
-                    string tableValue = keyValue[1].ToString()!;
+                    string tableValue = keyValue[1].Trim();
                     string thisVariable = variable.ToString()!.Trim();
                     keyValues.Add((tableValue, thisVariable));
                 }
@@ -416,7 +416,7 @@ namespace GalroLio.Controls.Utils
                 throw new GalroLioException("数据表表达式没查询到需要的值！");
             }
 
-            var newValue = SubExpression(ConvertToSpecType(result!), variables);
+            var newValue = SubExpression(ConvertToSpecType(result!), variables, tableFile);
             resultStack.Push(newValue);
         }
 
@@ -425,7 +425,7 @@ namespace GalroLio.Controls.Utils
             return rpnStr.Length > 2 && rpnStr[0] == '"' && rpnStr[rpnStr.Length - 1] == '"';
         }
 
-        private static void IfCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables)
+        private static void IfCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables, string? tableFile)
         {
             if (resultStack.Count >= 3)
             {
@@ -435,23 +435,23 @@ namespace GalroLio.Controls.Utils
                 var btrueCondition = condition switch
                 {
                     bool con => con,
-                    string conExpression => GetResult(conExpression, variables) is bool value
+                    string conExpression => GetResult(conExpression, variables, tableFile) is bool value
                         ? value
                         : throw new NotSupportedException($"从 {conExpression} 中无法计算出bool值！"),
                     _ => throw new NotSupportedException($"条件表达式类型错误：{condition}")
                 };
                 var newValue = btrueCondition
-                    ? SubExpression(value2, variables)
-                    : SubExpression(value1, variables);
+                    ? SubExpression(value2, variables, tableFile)
+                    : SubExpression(value1, variables, tableFile);
                 resultStack.Push(newValue);
             }
         }
 
-        private static object SubExpression(object expressionItem, IReadOnlyDictionary<string, object> variables)
+        private static object SubExpression(object expressionItem, IReadOnlyDictionary<string, object> variables, string? tableFile)
         {
             if (expressionItem is string expression)
             {
-                return IsStringValue(expression) ? expression.Substring(1, expression.Length - 2) : GetResult(expression, variables);
+                return IsStringValue(expression) ? expression.Substring(1, expression.Length - 2) : GetResult(expression, variables, tableFile);
             }
 
             return expressionItem;
@@ -461,7 +461,7 @@ namespace GalroLio.Controls.Utils
         /// 字典计算表达式，第一个输入的结果匹配ExcelDictionary，然后返回字典中结果值
         /// </summary>
         /// <exception cref="GalroLioException"></exception>
-        private static void DicCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables)
+        private static void DicCalc(Stack<object> resultStack, string rpnStr, IReadOnlyDictionary<string, object> variables, string? tableFile)
         {
             Stack<string> ConvertToOpStack(string dictionary)
             {
@@ -563,7 +563,7 @@ namespace GalroLio.Controls.Utils
             }
 
             matchValue = ConvertToSpecType(matchValue);
-            var newValue = SubExpression(matchValue, variables);
+            var newValue = SubExpression(matchValue, variables, tableFile);
             resultStack.Push(newValue);
         }
 
@@ -661,7 +661,7 @@ namespace GalroLio.Controls.Utils
 
         private static readonly HashSet<string> _specialOp = ["arctan", "sqrt", "sin", "cos", "tan", "arcsin", "arccos"];
 
-        private static void SpecialCalc(Stack<object> resultStack, string operatorStr, string calcValue)
+        private static void SpecialCalc(Stack<object> resultStack, string operatorStr, object calcValue)
         {
             //sqrt(bank1_matrix_3-2*bank2_matrix_2_clamps_count)
             if (_specialOp.Contains(operatorStr))

@@ -98,7 +98,7 @@ internal static class RPNUtils
                 operatorStack.Push("IF");
                 foreach (var p in parameters)
                 {
-                    numberStack.Push(p);
+                    numberStack.Push(" " + p); // 前加空格：以 #( $( ( 开头的参数计算时也按操作数入栈，由IF再计算
                 }
                 
                 i = indexOfClosing + 1;
@@ -210,13 +210,13 @@ internal static class RPNUtils
             
             if (expression[i]=='!' && i > 0 && expression[i+1] == '=' )
             {
-                operatorStack.Push(expression.Substring(i++,2));
+                JudgeOperator(operatorStack, numberStack, expression.Substring(i++,2));
             }
             else if (expression[i] == '<' ||expression[i] == '>')
             {
                 if (expression[i + 1] == '=')
                 {
-                    operatorStack.Push(expression.Substring(i++,2));
+                    JudgeOperator(operatorStack, numberStack, expression.Substring(i++,2));
                 }
                 else
                 {
@@ -244,11 +244,13 @@ internal static class RPNUtils
                     MoveOperator(operatorStack, numberStack);
                 else
                 {
+                    var op = curLevel == 10 ? expression.Substring(i, expression.IndexOf('(', i) - i) : expression[i].ToString();
                     if (operatorStack.Peek() == "(")
                     {
-                        operatorStack.Push(expression[i].ToString());
+                        operatorStack.Push(op);
                     }else
-                        JudgeOperator(operatorStack, numberStack, expression[i].ToString());
+                        JudgeOperator(operatorStack, numberStack, op);
+                    i += op.Length - 1;
                 }
             }
             i++;
@@ -305,8 +307,11 @@ internal static class RPNUtils
 
     /// <summary>
     /// 判断c为什么操作符 如优先级等
-    /// + - != ---- 1
-    /// * / ---- 2
+    /// = != &lt; &gt; &lt;= &gt;= ---- 1
+    /// + - ---- 2
+    /// * / ---- 3
+    /// ^ ---- 4
+    /// AND OR NOT if 及函数只在名称后紧跟“(”时（或本身就是运算符）才算操作符
     /// # ---- -1
     /// ( ---- -1
     /// ) ---- -1
@@ -315,15 +320,15 @@ internal static class RPNUtils
     /// <returns></returns>
     internal static int GetOperationLevel(string c)
         {
-            if (c.StartsWith("AND",StringComparison.OrdinalIgnoreCase))
+            if (IsFunction(c, "AND"))
             {
                 return 16;
             }
-            if (c.StartsWith("OR",StringComparison.OrdinalIgnoreCase))
+            if (IsFunction(c, "OR"))
             {
                 return 15;
             }
-            if (c.StartsWith("NOT",StringComparison.OrdinalIgnoreCase))
+            if (IsFunction(c, "NOT"))
             {
                 return 14;
             }
@@ -335,27 +340,31 @@ internal static class RPNUtils
             {
                 return 12;
             }
-            if (c.StartsWith("if",StringComparison.OrdinalIgnoreCase))
+            if (IsFunction(c, "if"))
             {
                 return 11;
             }
-            if (c[0] == '+' || c[0] == '-' || c.StartsWith("!="))
+            if (c.StartsWith("!=") || c[0]== '<' || c[0] == '>' || c[0] == '=')
             {
                 return 1;
             }
-            if (c.StartsWith(">=") || c.StartsWith("<="))
+            if (c[0] == '+' || c[0] == '-')
             {
                 return 2;
             }
-            if (c[0] == '*' || c[0] == '/' || c[0]== '<' || c[0] == '>' || c[0] == '=')
+            if (c[0] == '*' || c[0] == '/')
             {
-                return 2;
+                return 3;
+            }
+            if (c[0] == '^')
+            {
+                return 4;
             }
             if (c[0] == '#' || c[0] == '(' || c[0] == ')')
             {
                 return -1;
             }
-            if (new[]{ "arctan", "sqrt", "sin", "cos", "tan", "arcsin", "arccos" }.Any(p=>c.StartsWith(p)))
+            if (new[]{ "arctan", "sqrt", "sin", "cos", "tan", "arcsin", "arccos" }.Any(p=>c.StartsWith(p + "(") || c == p))
             {
                 return 10;
             }
@@ -364,6 +373,9 @@ internal static class RPNUtils
                 return 0;
             }
         }
+
+    private static bool IsFunction(string c, string name) =>
+        c.StartsWith(name + "(", StringComparison.OrdinalIgnoreCase) || string.Equals(c, name, StringComparison.OrdinalIgnoreCase);
 
     private static int GetCompleteValue(string formula)
     {

@@ -1,4 +1,5 @@
 using GalroLio.Controls;
+using GalroLio.Controls.Models;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -39,6 +40,23 @@ namespace GalroLio.Tests.Controls
             var failed = results["错误示例"];
             Assert.True(failed.HasError);
             Assert.Contains("宽度*深度", failed.Exception!.Message);
+        }
+
+        [Fact]
+        public void Solve_FunctionsPrecedenceLatinNamesAndNestedLookups()
+        {
+            var inputs = new Dictionary<string, object>(Inputs("双门")) { ["color_count"] = 3d, ["cost"] = 5d };
+            var expressions = new[]
+            {
+                "sqrt(宽度/2)+1", "color_count*2+cost", "宽度+100>850", "宽度*2>=1700", "2^3*2",
+                "if(带门,#(门型表,门缝,{门型,门型}),0)", "#(门型表,门缝,{门型, 门型})",
+            };
+            var rows = expressions.Select(e => new ExcelModelParameter { ParameterName = e, Expression = e });
+
+            var results = ParameterContext.Solve(rows, inputs, Table);
+
+            Assert.All(results, r => Assert.False(r.HasError, r.Exception?.Message));
+            Assert.Equal(new object[] { 21d, 11d, true, false, 16d, 3d, 3d }, results.Select(r => r.Value));
         }
 
         [Fact]
