@@ -94,12 +94,42 @@ namespace ACadSharp.Entities
 
     public interface IVertex
     {
-        XYZ Location { get; }
+        XYZ Location { get; set; }
+    }
+
+    public class Vertex : IVertex
+    {
+        public XYZ Location { get; set; }
     }
 
     public interface IPolyline
     {
         IEnumerable<IVertex> Vertices { get; }
+    }
+
+    public class Polyline : Entity, IPolyline
+    {
+        public List<Vertex> Vertices { get; set; } = new List<Vertex>();
+
+        IEnumerable<IVertex> IPolyline.Vertices => Vertices;
+
+        public override object Clone()
+        {
+            var clone = (Polyline)base.Clone();
+            clone.Vertices = Vertices.Select(v => new Vertex { Location = v.Location }).ToList();
+            return clone;
+        }
+    }
+
+    public class TextEntity : Entity
+    {
+        public XYZ InsertPoint { get; set; }
+        public string Value { get; set; }
+    }
+
+    public class Point : Entity
+    {
+        public XYZ Location { get; set; }
     }
 
     public class Line : Entity

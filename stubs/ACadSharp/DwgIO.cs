@@ -54,6 +54,7 @@ namespace ACadSharp.IO
                 object value = t == typeof(XYZ) ? XYZ.Parse(text)
                     : t == typeof(double) ? double.Parse(text, CultureInfo.InvariantCulture)
                     : t == typeof(List<XYZ>) ? text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(XYZ.Parse).ToList()
+                    : t == typeof(List<Vertex>) ? text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(p => new Vertex { Location = XYZ.Parse(p) }).ToList()
                     : t == typeof(TextStyle) ? new TextStyle { Name = text }
                     : t == typeof(DimensionStyle) ? new DimensionStyle { Name = text }
                     : text;
@@ -95,6 +96,7 @@ namespace ACadSharp.IO
         {
             TableEntry entry => entry.Name,
             IEnumerable<XYZ> points => string.Join(";", points),
+            IEnumerable<Vertex> vertices => string.Join(";", vertices.Select(p => p.Location)),
             double d => d.ToString("R", CultureInfo.InvariantCulture),
             _ => value.ToString().Replace('\t', ' ').Replace("\r", "").Replace('\n', ' ')
         };

@@ -30,6 +30,7 @@ namespace GalroLio.Controls.Utils
             cadVersion ??= cadDocuments.Min(p => p.Header.Version);
 
             var mergedDoc = new CadDocument();
+            mergedDoc.Header.Version = cadVersion.Value;
             double offsetX = 0; //用于控制每个DWG图纸合并的水平偏移
             double? offsetY = default; //用于标记是否已记录首张图纸的起点
             foreach (var doc in cadDocuments)
@@ -40,7 +41,7 @@ namespace GalroLio.Controls.Utils
                     offsetX = box.Min.X;
                     offsetY = box.Min.Y;
                 }
-                Merge(mergedDoc, offsetX, doc);
+                Merge(mergedDoc, offsetX - box.Min.X, doc); //图纸左边界移到偏移处
                 offsetX += box.Max.X - box.Min.X; //每次偏移一个图纸宽度
             }
 
@@ -157,6 +158,21 @@ namespace GalroLio.Controls.Utils
             else if (entity is Ellipse elp)
             {
                 elp.Center = new XYZ(elp.Center.X + offsetX, elp.Center.Y, elp.Center.Z);
+            }
+            else if (entity is IPolyline pl)
+            {
+                foreach (var vertex in pl.Vertices)
+                {
+                    vertex.Location = new XYZ(vertex.Location.X + offsetX, vertex.Location.Y, vertex.Location.Z);
+                }
+            }
+            else if (entity is TextEntity txt)
+            {
+                txt.InsertPoint = new XYZ(txt.InsertPoint.X + offsetX, txt.InsertPoint.Y, txt.InsertPoint.Z);
+            }
+            else if (entity is Point point)
+            {
+                point.Location = new XYZ(point.Location.X + offsetX, point.Location.Y, point.Location.Z);
             }
         }
 

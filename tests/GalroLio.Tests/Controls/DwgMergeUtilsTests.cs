@@ -42,11 +42,17 @@ namespace GalroLio.Tests.Controls
                 new Dimension { Style = new DimensionStyle { Name = "GB" }, InsertionPoint = new XYZ(1, 0, 0), DefinitionPoint = new XYZ(2, 0, 0), TextMiddlePoint = new XYZ(3, 0, 0) },
                 new Solid { FirstCorner = new XYZ(0, 0, 0) });
             var c = Write("c.dwg", new Line { StartPoint = new XYZ(0, 0, 0), EndPoint = new XYZ(10, 10, 0) });
+            var d = Write("d.dwg", new Line { StartPoint = new XYZ(50, 0, 0), EndPoint = new XYZ(150, 10, 0) },
+                new Polyline { Vertices = { new Vertex { Location = new XYZ(60, 0, 0) }, new Vertex { Location = new XYZ(65, 5, 0) } } },
+                new TextEntity { InsertPoint = new XYZ(70, 0, 0) }, new Point { Location = new XYZ(80, 0, 0) });
 
-            var merged = DwgMergeUtils.Merge(new List<string> { a, b, c });
+            var merged = DwgMergeUtils.Merge(new List<string> { a, b, c, d });
 
             var lines = merged.Entities.OfType<Line>().ToList();
-            Assert.Equal(new[] { 0d, 100d, 300d }, lines.Select(l => l.StartPoint.X));
+            Assert.Equal(new[] { 0d, 100d, 300d, 310d }, lines.Select(l => l.StartPoint.X));
+            Assert.Equal(new[] { 320d, 325d }, merged.Entities.OfType<Polyline>().Single().Vertices.Select(v => v.Location.X));
+            Assert.Equal(330d, merged.Entities.OfType<TextEntity>().Single().InsertPoint.X);
+            Assert.Equal(340d, merged.Entities.OfType<Point>().Single().Location.X);
             Assert.Equal(300d, lines[1].EndPoint.X);
             Assert.Equal(150d, merged.Entities.OfType<Circle>().Single().Center.X);
             var dim = merged.Entities.OfType<Dimension>().Single();
@@ -57,7 +63,7 @@ namespace GalroLio.Tests.Controls
             Assert.Same(merged.Layers["轮廓"], lines[1].Layer);
 
             var box = DwgMergeUtils.GetBox(Save(merged));
-            Assert.Equal((0d, 310d, 80d), (box.Min.X, box.Max.X, box.Max.Y));
+            Assert.Equal((0d, 410d, 80d), (box.Min.X, box.Max.X, box.Max.Y));
         }
 
         private string Save(CadDocument doc)
