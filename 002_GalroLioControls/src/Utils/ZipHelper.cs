@@ -34,9 +34,14 @@ namespace GalroLio.Controls.Utils
                 }
 
                 // 再次解压到同一目录（如同一模型插入两次）时，已有的文件保留
+                var root = Path.GetFullPath(extractPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (var entry in archive.Entries.Where(e => !string.IsNullOrEmpty(e.Name)))
                 {
-                    var file = Path.Combine(extractPath, entry.FullName);
+                    var file = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
+                    if (!file.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new Exception("压缩包内的文件不在解压目录中：" + entry.FullName);
+                    }
                     if (File.Exists(file)) continue;
                     Directory.CreateDirectory(Path.GetDirectoryName(file));
                     entry.ExtractToFile(file);
