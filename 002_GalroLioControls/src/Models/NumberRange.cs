@@ -39,7 +39,7 @@ namespace GalroLio.Controls.Models
             }
 
             text = text!.Trim();
-            var arr = text.Substring(1, text.Length - 2).Split(',');
+            var arr = text.Length < 2 ? Array.Empty<string>() : text.Substring(1, text.Length - 2).Split(',');
             if (arr.Length != 2 || (text[0] != '[' && text[0] != '(') || (text[text.Length - 1] != ']' && text[text.Length - 1] != ')'))
             {
                 throw new FormatException("范围值错误：" + text);

@@ -14,7 +14,7 @@ public partial class RALColorSelectUIProperty : UIProperty
 	{
 		_value = value;
 		Options = options;
-		SelectedColor = RALClassicColor.RALClassicColors.FirstOrDefault(p => p.Name == value);
+		_selectedColor = RALClassicColor.RALClassicColors.FirstOrDefault(p => p.Name == value);
 		PreDefineColors = new ObservableCollection<RALClassicColor>(options.Select(p => RALClassicColor.RALClassicColors.FirstOrDefault(c => c.Name == p)).Where(c => c != null));
 	}
 

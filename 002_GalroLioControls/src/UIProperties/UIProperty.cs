@@ -132,7 +132,7 @@ namespace GalroLio.Controls.UIProperties
                     case "多值-数值-下拉":
                         property = new MutiNumberSelectUIProperty(modelProperty,
                             ParseMutiNumber(modelProperty.Value)!.ToList(),
-                            modelProperty.ValueConstraint.Split('|').Select(double.Parse).ToList()
+                            modelProperty.ValueConstraint?.Split('|').Select(double.Parse).ToList() ?? new List<double>()
                         );
                         break;
                         
@@ -208,7 +208,7 @@ namespace GalroLio.Controls.UIProperties
                 return Array.Empty<double>();
             }
 
-            return value.Replace("[", "").Replace("]", "").Split(',').Select(double.Parse);
+            return value.Replace("[", "").Replace("]", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(double.Parse);
         }
 
         private static IEnumerable<string>? ParseMutiString(string? value)

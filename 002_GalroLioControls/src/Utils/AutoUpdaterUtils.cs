@@ -23,7 +23,8 @@ namespace GalroLio.Controls.Utils
                 _targetVersion = response.Items
                     .Where(p => p.TryParse())
                     .OrderByDescending(p => p.ParsedVersion)
-                    .First();
+                    .FirstOrDefault();
+                if (_targetVersion is null) return;  // 没有可识别的版本，返回
 
                 AutoUpdater.TopMost = true;
                 AutoUpdater.AppTitle = "电气柜智能研发设计平台";

@@ -25,7 +25,7 @@ namespace GalroLio.Controls.Utils
             IntPtr hWnd = IntPtr.Zero;
             do
             {
-                hWnd = FindWindowEx(IntPtr.Zero, hWnd, "CabinetWClass", string.Empty);
+                hWnd = FindWindowEx(IntPtr.Zero, hWnd, "CabinetWClass", null);
                 if (hWnd != IntPtr.Zero)
                 {
                     SendMessage(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
@@ -41,10 +41,9 @@ namespace GalroLio.Controls.Utils
                 throw new Exception("Unable to get the PIDL for the folder.");
             }
 
+            var pidlFiles = new List<IntPtr>();
             try
             {
-                var pidlFiles = new List<IntPtr>();
-
                 foreach (var filePath in filePaths)
                 {
                     IntPtr pidlFile;
@@ -57,17 +56,13 @@ namespace GalroLio.Controls.Utils
                 }
 
                 SHOpenFolderAndSelectItems(pidlFolder, (uint)pidlFiles.Count, pidlFiles.ToArray(), 0);
-
+            }
+            finally
+            {
                 foreach (var pidlFile in pidlFiles)
                 {
                     Marshal.FreeCoTaskMem(pidlFile);
                 }
-            }
-            catch
-            {
-            }
-            finally
-            {
                 Marshal.FreeCoTaskMem(pidlFolder);
             }
         }
