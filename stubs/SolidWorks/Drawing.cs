@@ -47,6 +47,7 @@ namespace SolidWorks.Interop.sldworks
         public object GetViews() => Data.Sheets.Count == 0 ? null : Data.Sheets.Select(s => (object)new object[] { new SwView { Name = s.Name, Type = 1, Sheet = s } }.Concat(s.Views).ToArray()).ToArray();
         public bool GetEditSheet() => _editSheet;
         public void EditTemplate() => _editSheet = false;
+        public void EditSheet() => _editSheet = true;
         public bool ActivateView(string viewName) { var v = AllViews().FirstOrDefault(x => x.Name == viewName); if (v == null) return false; ActiveView = v; _editSheet = true; return true; }
 
         string NextViewName() { var n = 1; while (AllViews().Any(v => v.Name == "工程图视图" + n)) n++; return "工程图视图" + n; }
@@ -55,7 +56,7 @@ namespace SolidWorks.Interop.sldworks
         {
             var sheet = Current;
             var doc = App?.Find(modelName) ?? App?.Open(modelName, false);
-            if (sheet == null || doc == null || doc is SwDrawingModel) return null;
+            if (sheet == null || !_editSheet || doc == null || doc is SwDrawingModel) return null;   // 视图只建在图纸上，编辑图纸格式时不行
             var flat = viewName == "平板型式";
             if (flat && !(doc is SwPartModel p && p.Data.Flat != null)) return null;
             var config = flat ? doc.Data.Configs.FirstOrDefault(c => c.Contains("SM-FLAT-PATTERN")) ?? doc.Data.Active : NormalConfig(doc);

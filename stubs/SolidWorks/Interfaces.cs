@@ -120,7 +120,7 @@ namespace SolidWorks.Interop.sldworks
         Sheet IGetCurrentSheet();
         object GetViews();
         bool GetEditSheet();
-        void EditTemplate();
+        void EditSheet();
         bool ActivateView(string viewName);
         View CreateDrawViewFromModelView3(string modelName, string viewName, double locX, double locY, double locZ);
         View CreateUnfoldedViewAt3(double x, double y, double z, bool notAligned);

@@ -31,7 +31,10 @@ namespace GalroLio.Sw.DrawingBuilder
             {
                 int errors = 0, warnings = 0;
                 if (!drawing.Extension.SaveAs(savePathName, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent, null, ref errors, ref warnings))
+                {
+                    swApp.CloseDoc(drawing.GetTitle());
                     throw new IOException($"工程图保存失败：{savePathName}，错误码{errors}");
+                }
             }
             return drawing;
         }

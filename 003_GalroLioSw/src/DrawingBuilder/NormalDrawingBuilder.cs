@@ -46,7 +46,7 @@ namespace GalroLio.Sw.DrawingBuilder
                 throw new NullReferenceException("缺少创建视图的图纸");
 
             if (!drawingDoc.GetEditSheet())
-                drawingDoc.EditTemplate();
+                drawingDoc.EditSheet();
 
 
             //前视图
@@ -262,11 +262,6 @@ namespace GalroLio.Sw.DrawingBuilder
             double yScale = SpareHeight / spaceSumedHeightNeed;
 
             var scale = Math.Min(xScale, yScale);
-
-            if(scale > 1)
-            {
-                scale = Math.Max(xScale, yScale);
-            }
             
             if (axonometricViews.Length != 0) // 图纸中存在轴测视图
             {
@@ -310,8 +305,8 @@ namespace GalroLio.Sw.DrawingBuilder
             var leftView = FindViewByOrientation("*左视");
             var bottomView = FindViewByOrientation("*下视");
             var backView = FindViewByOrientation("*后视");
-            var isoView1 = FindViewByName("轴侧1");
             var isoView2 = FindViewByName("轴侧2") ?? FindViewByName("轴侧"); // 回退到直接名为"轴侧"的视图
+            var isoView1 = FindViewByName("轴侧1") ?? axonometricViews.FirstOrDefault(v => v != isoView2);
 
             if (frontView == null)
                 return;
@@ -490,9 +485,7 @@ namespace GalroLio.Sw.DrawingBuilder
 
         private IView FindViewByName(string viewName)
         {
-            var namedView = allViews.FirstOrDefault(v => (v.GetName2() ?? string.Empty) == viewName);
-
-            return namedView ?? axonometricViews.FirstOrDefault();
+            return allViews.FirstOrDefault(v => (v.GetName2() ?? string.Empty) == viewName);
         }
     }
 }

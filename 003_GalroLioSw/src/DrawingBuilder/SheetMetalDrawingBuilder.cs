@@ -85,14 +85,20 @@ namespace GalroLio.Sw.DrawingBuilder
           }
         }
       }
-      createViewAction?.Invoke();
-      if (bossFeas != null && bossFeas.Length > 0)
+      try
       {
-        foreach (IFeature feature in bossFeas)
+        createViewAction?.Invoke();
+      }
+      finally
+      {
+        if (bossFeas != null && bossFeas.Length > 0)
         {
-          feature.SetSuppression2((int)swFeatureSuppressionAction_e.swUnSuppressFeature,
-                        (int)swInConfigurationOpts_e.swThisConfiguration,
-                        null);
+          foreach (IFeature feature in bossFeas)
+          {
+            feature.SetSuppression2((int)swFeatureSuppressionAction_e.swUnSuppressFeature,
+                          (int)swInConfigurationOpts_e.swThisConfiguration,
+                          null);
+          }
         }
       }
     }
@@ -106,7 +112,7 @@ namespace GalroLio.Sw.DrawingBuilder
 
       if (!doc.GetEditSheet())
       {
-        doc.EditTemplate();
+        doc.EditSheet();
       }
 
       //添加平板视图

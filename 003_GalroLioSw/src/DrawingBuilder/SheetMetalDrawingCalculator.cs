@@ -128,10 +128,6 @@ namespace GalroLio.Sw.DrawingBuilder
             var scalh = SpareHeight / height;
 
             var scal = Math.Min(scalw, scalh);
-            if (scal > 1)
-            {
-                scal = Math.Max(scalw, scalh);
-            }
 
             if (axonometricViews.Length != 0)
             {

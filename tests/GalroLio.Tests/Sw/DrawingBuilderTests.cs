@@ -26,10 +26,12 @@ namespace GalroLio.Tests.Sw
             var part = SheetMetalPart("门板", 1.5, 800, 600);
             var path = Path.Combine(Dir, "门板.SLDDRW");
 
-            var builder = new SheetMetalDrawingBuilder(App, part).CreateDrawingByTemplate(DrawingTemplate, path).CreateViews();
+            var builder = new SheetMetalDrawingBuilder(App, part).CreateDrawingByTemplate(DrawingTemplate, path);
+            var drawing = (SwDrawingModel)App.Find(path);
+            drawing.EditTemplate();   // 停在编辑图纸格式时，视图仍建在图纸上
+            builder.CreateViews();
 
             Assert.False(builder.FlangCreateError, builder.ErrorMsg);
-            var drawing = (SwDrawingModel)App.Find(path);
             var sheet = drawing.Current;
             Assert.Equal(new[] { "平板型式", "*前视", "*下视", "*右视", "*等轴测" }, sheet.Views.Select(v => v.GetOrientationName()));
             Assert.Equal("轴侧", sheet.Views.Last().Name);
@@ -37,6 +39,16 @@ namespace GalroLio.Tests.Sw
             AssertInsideSheet(sheet);
             Assert.Contains("SM-FLAT-PATTERN", sheet.Views[0].ReferencedConfiguration);
             Assert.True(File.Exists(path));
+
+            var small = SheetMetalPart("小垫片", 1, 20, 80);   // 两个方向都有富余时按较紧的方向取比例
+            new SheetMetalDrawingBuilder(App, small).CreateDrawingByTemplate(DrawingTemplate, Path.Combine(Dir, "小垫片.SLDDRW")).CreateViews();
+            AssertInsideSheet(((SwDrawingModel)App.Find(Path.Combine(Dir, "小垫片.SLDDRW"))).Current);
+
+            // 视图创建失败时，抑制的凸台特征恢复
+            part.AddFeature("凸台-拉伸1", "Extrusion");
+            part.Extension.get_CustomPropertyManager("").Add3("凸台", 30, "凸台-拉伸1", 1);
+            Assert.Throws<System.InvalidOperationException>(() => SheetMetalDrawingBuilder.BossFeatureOfCreateFlatPatternView(part, () => throw new System.InvalidOperationException()));
+            Assert.False(part.FindFeature("凸台-拉伸1").IsSuppressed());
         }
 
         [Fact]
@@ -55,9 +67,10 @@ namespace GalroLio.Tests.Sw
 
             var builder = new NormalDrawingBuilder(App, asm).CreateDrawingByTemplate(DrawingTemplate, path);
             Call(builder, "InjectCustomProperties", new Dictionary<string, string> { ["项目名称"] = "配电柜A" }, 2);
+            var drawing = (SwDrawingModel)App.Find(path);
+            drawing.EditTemplate();
             builder.CreateViews();
 
-            var drawing = (SwDrawingModel)App.Find(path);
             var sheet = drawing.Current;
             Assert.Equal(new[] { "*上视", "*下视", "*前视", "*右视", "*后视", "*左视" }, sheet.Views.Select(v => v.GetOrientationName()).Where(o => o.StartsWith("*") && o != "*等轴测").OrderBy(o => o));
             Assert.Equal(new[] { "轴侧1", "轴侧2" }, sheet.Views.Select(v => v.Name).Where(n => n.StartsWith("轴侧")).OrderBy(n => n));
