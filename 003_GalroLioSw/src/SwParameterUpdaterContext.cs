@@ -124,14 +124,17 @@ namespace GalroLio.Sw
                 if (editingDoc.GetPathName() != swComponent.PathName)
                 {
                     _logger?.Error("无法编辑组件：" + compKey);
+                    _assDoc.EditAssembly();
+                    return;
                 }
             }
 
 
+            List<string> disabledEquations = null;
             try
             {
                 _logger?.Information("数据实时更新: " + compKey);
-                List<string> disabledEquations = DisableBrokenEquation(editingDoc);
+                disabledEquations = DisableBrokenEquation(editingDoc);
 
                 foreach (var param in parameterModelGroup)
                 {
@@ -184,6 +187,7 @@ namespace GalroLio.Sw
                 }
 
                 EnableBrokenEquation(editingDoc, disabledEquations);
+                disabledEquations = null;
 
                 if (!editingDoc.ForceRebuild3(false))
                 {
@@ -203,6 +207,10 @@ namespace GalroLio.Sw
             }
             catch (Exception)
             {
+                if (disabledEquations != null)
+                {
+                    EnableBrokenEquation(editingDoc, disabledEquations);   // 出错时放回先移开的方程式
+                }
                 throw;
             }
             finally
@@ -568,7 +576,7 @@ namespace GalroLio.Sw
 
         internal object GetValueOfSpecifiedComponent(string expression)
         {
-            if (!expression.StartsWith("[&"))
+            if (!expression.StartsWith("[&") || !expression.Contains("@"))
             {
                 return null;
             }
@@ -586,8 +594,8 @@ namespace GalroLio.Sw
             {
                 var cC = _components[key].Component;
                 var swCDoc = cC.IGetModelDoc();
-                var d = (Dimension)swCDoc.Parameter(cParamName);
-                return d.Value;
+                var d = (Dimension)swCDoc?.Parameter(cParamName);
+                return d?.Value;
             }
 
             return null;

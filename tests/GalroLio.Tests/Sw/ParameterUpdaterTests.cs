@@ -44,6 +44,11 @@ namespace GalroLio.Tests.Sw
             Assert.Equal(new[] { 0xEC / 255d, 0xEC / 255d, 0xE7 / 255d }, part.Data.Colour.Take(3));
             Assert.Equal("RAL9003", part.GetProperty("颜色"));
             Assert.Equal("GGD-1", part.GetProperty("柜体型号"));
+
+            // 更新中途出错：先移开的无法计算的方程式放回模型
+            part.Data.Equations.Add("\"高度\"=\"未定义\"*2");
+            Assert.Throws<System.NotSupportedException>(() => Call(Context(part), "UpdateGroup", Group(Result(null, "未知类型", "x", 1.0))));
+            Assert.Contains("\"高度\"=\"未定义\"*2", part.Data.Equations);
         }
 
         [Fact]
@@ -75,6 +80,7 @@ namespace GalroLio.Tests.Sw
             Assert.Equal(120, side.Data.Dims["D1@草图1"]);
             Assert.Null(asm.GetEditTargetComponent());
             Assert.Equal(120.0, Call(context, "GetValueOfSpecifiedComponent", "[&D1@草图1@侧板]"));
+            Assert.Null(Call(context, "GetValueOfSpecifiedComponent", "[&D9@草图1@侧板]"));
         }
 
         [Fact]
