@@ -173,7 +173,7 @@ namespace GalroLio.Sw.Utils
             equationMgr.AutomaticRebuild = false;
             var equationCount = equationMgr.GetCount();
             var deleted = 0;
-            for (int i = equationCount; i >= 0; i--)
+            for (int i = equationCount - 1; i >= 0; i--)
             {
                 try
                 {
@@ -212,6 +212,7 @@ namespace GalroLio.Sw.Utils
         /// <summary>
         /// 遍历特征，分离出草图和特征两批，然后逐个删除。
         /// </summary>
+        [HandleProcessCorruptedStateExceptions]
         private static void DeleteFeaturesAndSketches(IModelDoc2 editingDoc, IModelDoc2 topDoc, IEnumerable<ExcelModelParameter> undeletableItems,
             bool suppressedFeature, bool sketchNotUsed, bool onlyTopFeatures, string compName, ILogger logger)
         {
@@ -434,11 +435,9 @@ namespace GalroLio.Sw.Utils
             var remainingFiles = (assDoc.GetComponents(false) as object[])
                 ?.OfType<IComponent2>().Select(c => c.GetPathName()).ToList();
             if (remainingFiles == null) return;  // 无子组件
-            //压缩组件的顶层引用的文件，自动删除了还需删掉
-            var docPath = Path.GetDirectoryName(doc.GetPathName());
+            //压缩组件引用的文件，不再被装配体引用的还需删掉
             var topDocPath = doc.GetPathName();
-            foreach (var file in Directory.GetFiles(docPath, "*.*", SearchOption.AllDirectories)
-                .Where(f => (f.EndsWith(".SLDASM", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".SLDPRT", StringComparison.OrdinalIgnoreCase)) && !f.Equals(topDocPath, StringComparison.OrdinalIgnoreCase)).ToArray())
+            foreach (var file in deletedFiles.Where(f => !f.Equals(topDocPath, StringComparison.OrdinalIgnoreCase)))
             {
                 if (remainingFiles.FindIndex(c => c.Equals(file, StringComparison.OrdinalIgnoreCase)) < 0)
                 {

@@ -60,6 +60,7 @@ namespace GalroLio.Tests.Sw
             ((IComponent2)asm.AddComponent4(door.Path, "", 0, 0, 0)).SetSuppression2((int)swComponentSuppressionState_e.swComponentSuppressed);
             asm.AddComponent4(side.Path, "", 0, 0, 0);
             asm.Save();
+            var other = SheetMetalPart("另一柜门板", 1.5);   // 同一文件夹中与本装配体无关的模型
 
             Clear(asm);
 
@@ -67,6 +68,7 @@ namespace GalroLio.Tests.Sw
             Assert.False(File.Exists(door.Path));
             Assert.False(File.Exists(Path.ChangeExtension(door.Path, ".SLDDRW")));
             Assert.True(File.Exists(side.Path));
+            Assert.True(File.Exists(other.Path));
             Assert.Empty(side.Data.Equations);
             Assert.Null(side.FindFeature("切除-拉伸1"));
             Assert.Null(asm.GetEditTargetComponent());
