@@ -63,11 +63,11 @@ namespace GalroLio.Sw.Utils
             // Load both bend tables once — O(1) exact lookup per feature instead of O(n) scan
             var bendRowList = BendTableReader.Read<BendRow>(_settingsVm.BendFile, "边线法兰折弯系数")
                 .Where(r => r != null && r.Thickness != 0 && r.Radius != 0).ToArray();
-            var bendRows = bendRowList.ToDictionary(p => $"{p.Thickness}-{p.Radius}-{p.Angle}");
+            var bendRows = bendRowList.GroupBy(p => $"{p.Thickness}-{p.Radius}-{p.Angle}").ToDictionary(g => g.Key, g => g.First());
 
             var hemBendRowList = BendTableReader.Read<HemBendRow>(_settingsVm.BendFile, "褶边折弯K因子")
                 .Where(r => r.Thickness != 0).ToArray();
-            var hemBendRows = hemBendRowList.ToDictionary(r => $"{r.Thickness}");
+            var hemBendRows = hemBendRowList.GroupBy(r => $"{r.Thickness}").ToDictionary(g => g.Key, g => g.First());
 
             if (docType == swDocumentTypes_e.swDocPART)
             {
@@ -119,9 +119,9 @@ namespace GalroLio.Sw.Utils
                                 return TryEditPart(assDoc, wrappedComp, logger, out _);
                             });
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        continue;
+                        logger?.Error(ex, "更新组件折弯信息失败：" + wrappedComp.FileName);
                     }
 
                     if (assDoc.GetEditTargetComponent() != null)

@@ -1,6 +1,8 @@
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
+using MiniExcelLibs;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -36,6 +38,21 @@ namespace GalroLio.Tests.Sw
             var hem = Allowance(part, "褶边1");
             Assert.Equal((int)swBendAllowanceTypes_e.swBendAllowanceKFactor, hem.Type);
             Assert.Equal(0.345, hem.KFactor, 9);
+
+            // 表中厚度-半径-角度（褶边：厚度）重复的行：取第一行，不中断更新
+            var table = Path.Combine(Dir, "重复行.xlsx");
+            Dictionary<string, object> Row(double thickness, double value, double? angle = null) => angle == null
+                ? new Dictionary<string, object> { ["厚度"] = thickness, ["K因子"] = value }
+                : new Dictionary<string, object> { ["厚度"] = thickness, ["半径"] = 0.2, ["角度"] = angle, ["折弯扣除"] = value };
+            MiniExcel.SaveAs(table, new Dictionary<string, object>
+            {
+                ["边线法兰折弯系数"] = new List<Dictionary<string, object>> { Row(1.5, 2.6, 90), Row(1.5, 2.7, 90) },
+                ["褶边折弯K因子"] = new List<Dictionary<string, object>> { Row(1.5, 0.3), Row(1.5, 0.4) },
+            });
+            Settings.BendFile = table;
+            var plain = SheetMetalPart("背板", 1.5);
+            UpdateBend(plain);
+            Assert.Equal(2.6 / 1000, Allowance(plain, "钣金").BendDeduction, 9);
         }
 
         [Fact]
