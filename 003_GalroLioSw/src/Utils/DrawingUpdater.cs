@@ -52,6 +52,7 @@ namespace GalroLio.Sw.Utils
 
             if (sheerNames is null || !(sheerNames.Length > 0)) return;
 
+            var errors = new List<string>();
             for (var i = 0; i < sheerNames.Length; i++)
             {
                 var sheet = drawingDoc.Sheet[sheerNames[i]];
@@ -60,13 +61,14 @@ namespace GalroLio.Sw.Utils
                 ReArrangeViewPosition(sheet, swViews, previousProperties[i], isCreate);
 
                 foreach (var view in swViews)
-                    UpdateFlangeView(app, doc, view, true, null);
+                    UpdateFlangeView(app, doc, view, true, errors);
                 ResetViewConfig(doc, swViews);
 
                 var firstView = swViews.FirstOrDefault();
                 RefreshUnfoldSize(firstView?.ReferencedDocument);
             }
 
+            errors.ForEach(e => logger?.Warning(e));
             AddCustomProperties(doc, customPropeties, count);
             doc.EditRebuild3();
 
@@ -696,6 +698,7 @@ namespace GalroLio.Sw.Utils
             //删除自动生成的折弯说明
             if (view.GetAnnotations() is object[] notes)
             {
+                doc.ClearSelection2(true);
                 foreach (var note in notes.OfType<Annotation>()
                     .Where(ann => ann.GetType() == (int)swAnnotationType_e.swNote)
                     .Select(ann => ann.IGetSpecificAnnotation() as Note))
@@ -747,7 +750,7 @@ namespace GalroLio.Sw.Utils
             if (refDoc == null)
                 throw new NullReferenceException("没能找到视图依赖模型");
 
-            var useDefaultTemplate = refDoc is IPartDoc;
+            var useDefaultTemplate = refDoc is IPartDoc && !refDoc.IsSheetMetalPartByKeyValue("零件类别", "组合件");
             var settings = GalroLioIoc.Default.GetService<SettingsViewModel>();
             if (useDefaultTemplate)
             {
