@@ -116,7 +116,7 @@ namespace GalroLio.Sw
                             if (drawing != null)
                             {
                                 var refs = (string[])drawing.Document.GetAllExternalReferences(dmApp.SwDocMgr.GetSearchOptionObject());
-                                var fileRef = refs.Any() ? refs.FirstOrDefault() : filePathName;
+                                var fileRef = refs.FirstOrDefault(r => string.Equals(Path.GetFileName(r), Path.GetFileName(filePathName), StringComparison.OrdinalIgnoreCase)) ?? filePathName;
                                 drawing.Document.ReplaceReference(fileRef, saveAsFile);
                                 drawing.Save();
                             }
@@ -145,9 +145,9 @@ namespace GalroLio.Sw
             foreach (var comp in assembly.Configurations.Active.Components.Cast<ISwDmComponent>())
             {
                 using var doc = comp.ReferencedDocument;
-                if (!doc.IsCommitted)
+                if (!doc.IsCommitted || newNames.ContainsKey(doc.Path) || newNames.Values.Contains(doc.Path))
                 {
-                    continue;
+                    continue;   // 同一文件（多个实例、被多个子装配体共用）只处理一次
                 }
                 if (!doc.Properties.TryGet("是否重命名", out var isSample) || isSample.Value?.ToString() != "否")
                 {
@@ -166,7 +166,10 @@ namespace GalroLio.Sw
             {
                 if (newNames.TryGetValue(group, out var newName))
                 {
-                    File.Move(group, newName);
+                    if (File.Exists(group))
+                    {
+                        File.Move(group, newName);   // 被别的子装配体共用的文件已经移过
+                    }
                     var topdoc = assembly.Document;
                     topdoc.ReplaceReference(group, newName);
                     assembly.Save();
@@ -179,7 +182,7 @@ namespace GalroLio.Sw
                         if (drawing != null)
                         {
                             var refs = (string[])drawing.Document.GetAllExternalReferences(swDmApp.SwDocMgr.GetSearchOptionObject());
-                            var fileRef = refs.Any() ? refs.FirstOrDefault() : group;
+                            var fileRef = refs.FirstOrDefault(r => string.Equals(Path.GetFileName(r), Path.GetFileName(group), StringComparison.OrdinalIgnoreCase)) ?? group;
                             drawing.Document.ReplaceReference(fileRef, newName);
                             drawing.Save();
                         }
