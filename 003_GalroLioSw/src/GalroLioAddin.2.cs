@@ -52,6 +52,7 @@ namespace GalroLio.Sw
             string? configName = compDoc.ConfigurationManager.ActiveConfiguration?.Name;
             bool modified = false;
             string docPath = compDoc.GetPathName();
+            bool wasActive = GetActiveDoc().Equals(docPath, StringComparison.OrdinalIgnoreCase);
             try
             {
                 IFlatPatternFolder? flatPatternFolder = compDoc.FeatureManager.GetFlatPatternFolder() as IFlatPatternFolder;
@@ -173,8 +174,8 @@ namespace GalroLio.Sw
                 if (modified)
                     RebuildFeatureManager(compDoc);
                 string activeDoc = GetActiveDoc();
-                // 关闭打开
-                if (activeDoc.Equals(docPath, StringComparison.OrdinalIgnoreCase))
+                // 关闭打开（之前就是活动文档的不关）
+                if (!wasActive && activeDoc.Equals(docPath, StringComparison.OrdinalIgnoreCase))
                     CloseDoc(docPath);
             }
         }
@@ -355,6 +356,7 @@ namespace GalroLio.Sw
         [Obsolete]
         private async void ExportBendTable()
         {
+            string? templatePath = null;
             try
             {
                 var doc = Application.Sw.IActiveDoc2;
@@ -394,13 +396,13 @@ namespace GalroLio.Sw
                 filePath = FilePathHelper.CheckIsOverwrite(filePath);
                 var galroLioClient = Services.GetService<GalroLioClient>()!;
                 await galroLioClient.DownloadSldExcel(sheet.FileVaultStoreName, dir, templateName);
-                var templatePath = Path.Combine(dir, templateName);
+                templatePath = Path.Combine(dir, templateName);
 
                 var dictionary = dataContext!.Inputs.ToDictionary(p => p.Key, p =>
                 {
                     if (p.Value is not JsonElement valueEle)
                     {
-                        return (object?)p;
+                        return p.Value;
                     }
                     return valueEle.ValueKind switch
                     {
@@ -408,7 +410,7 @@ namespace GalroLio.Sw
                         JsonValueKind.Number => valueEle.GetDouble(),
                         JsonValueKind.True => "是",
                         JsonValueKind.False => "否",
-                        _ => (object?)p,
+                        _ => (object?)p.Value,
                     };
                 });
                 AddCustomerInfo(doc, dictionary, galroLioClient.LoginData?.Info?.DisplayName, docPath);
@@ -427,6 +429,7 @@ namespace GalroLio.Sw
             }
             catch (Exception ex)
             {
+                if (templatePath != null) File.Delete(templatePath);   // 出错时不留下模板副本
                 MessageBoxUtils.ShowError(ex, "电气柜智能研发设计平台");
             }
         }

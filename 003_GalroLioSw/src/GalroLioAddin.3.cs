@@ -238,7 +238,7 @@ namespace GalroLio.Sw
             IWorkbook currentWorkbook = null;
             try
             {
-                currentWorkbook = NPOI.SS.UserModel.WorkbookFactory.Create(filePath);
+                currentWorkbook = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(filePath)));
                 currentWorkbook.GetSheetAt(0).ForceFormulaRecalculation = true;
                 var formula = currentWorkbook.GetCreationHelper().CreateFormulaEvaluator();
                 formula.EvaluateAll();
@@ -289,9 +289,9 @@ namespace GalroLio.Sw
             IWorkbook currentWorkbook = null;
             try
             {
-                currentWorkbook = NPOI.SS.UserModel.WorkbookFactory.Create(templatePath);
+                currentWorkbook = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(templatePath)));
                 var sheet = currentWorkbook.GetSheetAt(0);
-                for (int i = sheet.LastRowNum - 1; i >= 0; i--)
+                for (int i = sheet.LastRowNum; i >= 0; i--)
                 {
                     var row = sheet.GetRow(i);
                     var partName = row?.GetCell(2)?.StringCellValue;
@@ -314,7 +314,6 @@ namespace GalroLio.Sw
                     currentWorkbook.Write(fileStream, false);
                 }
             }
-            catch { }
             finally
             {
                 currentWorkbook?.Close();

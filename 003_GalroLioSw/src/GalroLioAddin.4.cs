@@ -321,6 +321,7 @@ namespace GalroLio.Sw
         }
         private void ExportBomLocal()
         {
+            string temp = null;
             try
             {
                 var doc = Application.Sw.IActiveDoc2;
@@ -371,7 +372,7 @@ namespace GalroLio.Sw
                 path = FilePathHelper.CheckIsOverwrite(path);
                 string dir = Path.GetDirectoryName(path);
                 string name = Path.GetFileNameWithoutExtension(path) + "__Temp__" + Path.GetExtension(path);
-                string temp = Path.Combine(dir, name);
+                temp = Path.Combine(dir, name);
                 File.Copy(sheet.TemplatePath, temp, true);
 
                 var inputs = data.Inputs.ToDictionary(p => p.Key, p =>
@@ -384,10 +385,10 @@ namespace GalroLio.Sw
                             JsonValueKind.Number => (object)json.GetDouble(),
                             JsonValueKind.True => "是",
                             JsonValueKind.False => "否",
-                            _ => p
+                            _ => p.Value
                         };
                     }
-                    return p;
+                    return p.Value;
                 });
                 var client = Services.GetService<GalroLioClient>();
                 AddCustomerInfo(doc, inputs, client.LoginData?.Info?.DisplayName, modelPath);
@@ -409,6 +410,7 @@ namespace GalroLio.Sw
             }
             catch (Exception ex)
             {
+                if (temp != null) File.Delete(temp);   // 出错时不留下模板副本
                 MessageBoxUtils.ShowError(ex, Title);
             }
         }

@@ -45,7 +45,7 @@ namespace GalroLio.Sw
                 .Where(x => !string.IsNullOrEmpty(x.Property) && !string.IsNullOrEmpty(x.Value));
             //这里只向下遍历，不向上
             var components = active.Model.GetAllComp(false, true).Select(c => c.IGetModelDoc()).Where(
-                d => filter.Any(x => d?.GetCustomInfoValue("", x.Property) == x.Value));
+                d => !filter.Any() || filter.Any(x => d?.GetCustomInfoValue("", x.Property) == x.Value));   // 没有启用的过滤条件时全部列出
             //循环输出各个零件的属性
 
             var old_Dic = MiniExcel.Query(template, false, default, ExcelType.UNKNOWN, "A1", null).Cast<IDictionary<string, object>>()
@@ -81,7 +81,7 @@ namespace GalroLio.Sw
             IWorkbook workbook = null;
             try
             {
-                workbook = WorkbookFactory.Create(templatePath);
+                workbook = WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(templatePath)));   // 不占用文件，下面才能重写它
                 ISheet sheet = workbook.GetSheetAt(0);
                 foreach (var location in thumbnailLocation)
                 {
@@ -102,7 +102,10 @@ namespace GalroLio.Sw
                     workbook.Write(fs);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBoxUtils.ShowWarning("插入缩略图失败：" + ex.Message, Title);
+            }
             finally
             {
                 workbook?.Close();

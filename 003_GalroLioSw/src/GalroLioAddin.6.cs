@@ -441,15 +441,23 @@ namespace GalroLio.Sw
                 string setting = ((string[])activeDoc.GetConfigurationNames()).FirstOrDefault(c => c.Contains("FLAT-PATTERN"));
                 if (setting == null)
                 {
+                    MessageBoxUtils.ShowWarning(foldItem.FileName + " 没有展开配置，无法导出展开DWG！", "电气柜智能研发设计平台");
                     return;
                 }
                 string activeconfig = activeDoc.ConfigurationManager.ActiveConfiguration?.Name;
-                activeDoc.ShowConfiguration2(setting);
-                activeDoc.ForceRebuild3(false);
-                activeDoc.FeatureManager.UpdateFeatureTree();
-                activeDoc.GraphicsRedraw2();
-                string destpath = UnfoldingDwgMergeViewModel.ExportFoldDwg(Application.Sw, foldItem, activeDoc);
-                activeDoc.ShowConfiguration2(activeconfig);
+                string destpath;
+                try
+                {
+                    activeDoc.ShowConfiguration2(setting);
+                    activeDoc.ForceRebuild3(false);
+                    activeDoc.FeatureManager.UpdateFeatureTree();
+                    activeDoc.GraphicsRedraw2();
+                    destpath = UnfoldingDwgMergeViewModel.ExportFoldDwg(Application.Sw, foldItem, activeDoc);
+                }
+                finally
+                {
+                    activeDoc.ShowConfiguration2(activeconfig);
+                }
                 if (showMessageBox && MessageBox.Show("导出完成, 是否在资源管理器中显示？" + Environment.NewLine + destpath, "导出成功", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
                     ShellUtils.OpenFolderAndSelectFiles(Path.GetDirectoryName(destpath), new List<string>() { destpath });

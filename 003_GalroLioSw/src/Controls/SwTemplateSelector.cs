@@ -218,6 +218,10 @@ namespace GalroLio.Sw.Controls
         {
             base.OnApplyTemplate();
             _tabControl = (TabControl)GetTemplateChild("Part_TabControl");
+            if (_tabControl != null)
+            {
+                _tabControl.ItemsSource = Folders;   // 模板应用前设置 TemplateType 时已得到的目录
+            }
         }
     }
 }

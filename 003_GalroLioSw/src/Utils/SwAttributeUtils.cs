@@ -1,5 +1,6 @@
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 
@@ -10,6 +11,7 @@ namespace GalroLio.Sw.Utils
     {
         private const string DefaultName = "电气柜智能研发设计平台";
         private const string ParameterName = "Data";
+        private static readonly Dictionary<string, IAttributeDef> _definitions = new Dictionary<string, IAttributeDef>();   // 同名定义每次会话只能注册一次
 
         public static bool Exist(this IModelDoc2 doc, string name = DefaultName) => FindAttribute(doc, name) != null;
 
@@ -24,9 +26,13 @@ namespace GalroLio.Sw.Utils
             var attribute = FindAttribute(doc, name);
             if (attribute == null)
             {
-                var def = (IAttributeDef)app.DefineAttribute(name);
-                def.AddParameter(ParameterName, (int)swParamType_e.swParamTypeString, 0, 0);
-                def.Register();
+                if (!_definitions.TryGetValue(name, out var def))
+                {
+                    def = (IAttributeDef)app.DefineAttribute(name);
+                    def.AddParameter(ParameterName, (int)swParamType_e.swParamTypeString, 0, 0);
+                    def.Register();
+                    _definitions[name] = def;
+                }
                 attribute = (IAttribute)def.CreateInstance5(doc, null, name, 0, (int)swInConfigurationOpts_e.swAllConfiguration);
             }
             ((IParameter)attribute.GetParameter(ParameterName)).SetStringValue2(json, (int)swInConfigurationOpts_e.swAllConfiguration, "");
