@@ -98,7 +98,7 @@ internal static class RPNUtils
                 operatorStack.Push("IF");
                 foreach (var p in parameters)
                 {
-                    numberStack.Push(" " + p); // 前加空格：以 #( $( ( 开头的参数计算时也按操作数入栈，由IF再计算
+                    numberStack.Push(p);
                 }
                 
                 i = indexOfClosing + 1;
@@ -360,7 +360,7 @@ internal static class RPNUtils
             {
                 return 4;
             }
-            if (c[0] == '#' || c[0] == '(' || c[0] == ')')
+            if (c == "#" || c[0] == '(' || c[0] == ')') // 以 #( 开头的是查表（如IF的参数），按操作数处理
             {
                 return -1;
             }
