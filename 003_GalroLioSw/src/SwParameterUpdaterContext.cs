@@ -124,7 +124,7 @@ namespace GalroLio.Sw
                 if (editingDoc.GetPathName() != swComponent.PathName)
                 {
                     _logger?.Error("无法编辑组件：" + compKey);
-                    _assDoc.EditAssembly();
+                    _assDoc?.EditAssembly();
                     return;
                 }
             }
