@@ -364,7 +364,7 @@ internal static class RPNUtils
             {
                 return -1;
             }
-            if (new[]{ "arctan", "sqrt", "sin", "cos", "tan", "arcsin", "arccos" }.Any(p=>c.StartsWith(p + "(") || c == p))
+            if (new[]{ "arctan", "sqrt", "sin", "cos", "tan", "arcsin", "arccos" }.Any(p=>IsFunction(c, p, StringComparison.Ordinal)))
             {
                 return 10;
             }
@@ -374,8 +374,8 @@ internal static class RPNUtils
             }
         }
 
-    private static bool IsFunction(string c, string name) =>
-        c.StartsWith(name + "(", StringComparison.OrdinalIgnoreCase) || string.Equals(c, name, StringComparison.OrdinalIgnoreCase);
+    private static bool IsFunction(string c, string name, StringComparison comparison = StringComparison.OrdinalIgnoreCase) =>
+        c.StartsWith(name + "(", comparison) || string.Equals(c, name, comparison);
 
     private static int GetCompleteValue(string formula)
     {

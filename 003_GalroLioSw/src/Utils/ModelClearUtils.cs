@@ -436,8 +436,7 @@ namespace GalroLio.Sw.Utils
                 ?.OfType<IComponent2>().Select(c => c.GetPathName()).ToList();
             if (remainingFiles == null) return;  // 无子组件
             //压缩组件引用的文件，不再被装配体引用的还需删掉
-            var topDocPath = doc.GetPathName();
-            foreach (var file in deletedFiles.Where(f => !f.Equals(topDocPath, StringComparison.OrdinalIgnoreCase)))
+            foreach (var file in deletedFiles)
             {
                 if (remainingFiles.FindIndex(c => c.Equals(file, StringComparison.OrdinalIgnoreCase)) < 0)
                 {
