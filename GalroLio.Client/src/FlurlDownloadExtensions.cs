@@ -1,10 +1,10 @@
 using GalroLio.Client.Models;
 using Flurl.Http;
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using IoPath = System.IO.Path; // alias to avoid namespace clash
 
 namespace GalroLio.Client {
     public static class FlurlDownloadExtensions {
@@ -35,17 +35,17 @@ namespace GalroLio.Client {
                 resp.ResponseMessage.EnsureSuccessStatusCode();
 
                 // Ensure directory exists
-                System.IO.Directory.CreateDirectory(folderPath);
-                var filePath = IoPath.Combine(folderPath, fileName);
+                Directory.CreateDirectory(folderPath);
+                var filePath = Path.Combine(folderPath, fileName);
 
                 // get stream from server
                 var remoteStream = await resp.GetStreamAsync().ConfigureAwait(false);
                 using(var httpStream = new ProgressStream(remoteStream, resp.ResponseMessage.Content.Headers.ContentLength, progress))
-                using(var fileStream = new System.IO.FileStream(
+                using(var fileStream = new FileStream(
                     filePath,
-                    System.IO.FileMode.Create,
-                    System.IO.FileAccess.Write,
-                    System.IO.FileShare.None,
+                    FileMode.Create,
+                    FileAccess.Write,
+                    FileShare.None,
                     bufferSize,
                     useAsync: true)) {
                     // Copy with progress, buffered, and supports cancellation.

@@ -43,7 +43,7 @@ namespace GalroLio.Client {
                 TotalBytes = _totalBytes,
                 Speed = speed,
                 Elapsed = elapsed,
-                Remaining = _totalBytes.HasValue && average > 0 ? TimeSpan.FromSeconds((_totalBytes.Value - _bytesReceived) / average) : (TimeSpan?)null
+                Remaining = _totalBytes.HasValue && average > 0 ? TimeSpan.FromSeconds((_totalBytes.Value - _bytesReceived) / average) : null
             });
             return read;
         }

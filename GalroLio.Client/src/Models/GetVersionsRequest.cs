@@ -9,15 +9,13 @@ namespace GalroLio.Client.Models {
         public int start { get; set; }
 
         public static GetVersionsRequest CreateDefault() {
-            var req = new GetVersionsRequest() {
+            return new GetVersionsRequest() {
                 limit = 200,
                 page = 1,
                 start = 0,
                 startTime = new DateTime(2024, 5, 4),
                 endTime = DateTime.Now
             };
-
-            return req;
         }
     }
 }

@@ -8,7 +8,6 @@ namespace GalroLio.Client.Models {
         public string DisplayName { get; set; }
         /// <summary>
         /// 提示
-        ///
         /// </summary>
         public string Qtip { get; set; }
         public string IconFileName { get; set; }
@@ -21,21 +20,18 @@ namespace GalroLio.Client.Models {
         public DateTime CreateTime { get; set; }
         /// <summary>
         /// 子级
-        ///
         /// </summary>
         public IReadOnlyList<ModelLibraryNode> Children { get; set; }
         /// <summary>
         /// 属性
-        ///
         /// </summary>
         public IReadOnlyList<ModelProperty> Properties { get; set; }
         /// <summary>
         /// 剩余天数
-        ///
         /// </summary>
         public int? Days { get; set; }
 
-        // 递归帮助方法（可选）
+        // 递归列出所有下级节点
         public IEnumerable<ModelLibraryNode> Traverse() {
             if(this.Children is null or { Count: <= 0 }) {
                 yield break;
