@@ -13,7 +13,7 @@ namespace GalroLio.CADUtils
             if (extents == null) return -1;
             return extents.Value.MaxPoint.Y - extents.Value.MinPoint.Y;
         }
-        public static double GetWidth(this Autodesk.AutoCAD.DatabaseServices.DBObject btr)
+        public static double GetWidth(this DBObject btr)
         {
             var extents = btr.Bounds;
             if (extents == null) return -1;
@@ -27,7 +27,7 @@ namespace GalroLio.CADUtils
             Point3d minPoint = extents.Value.MinPoint;
             return (maxPoint + minPoint.GetAsVector()) / 2;
         }
-        public static ObjectId InsertBlockReference(this Autodesk.AutoCAD.DatabaseServices.Database db, string layer, string blockName, Point3d position, Scale3d scale, double rotateAngle, Dictionary<string, string> attNameValues)
+        public static ObjectId InsertBlockReference(this Database db, string layer, string blockName, Point3d position, Scale3d scale, double rotateAngle, Dictionary<string, string> attNameValues)
         {
             ObjectId objId;
             try
@@ -66,7 +66,7 @@ namespace GalroLio.CADUtils
                                     if (attNameValues[ad.Tag.ToUpper()] == null)
                                         ar.TextString = "";
                                     else
-                                        ar.TextString = attNameValues[ad.Tag.ToUpper()].ToString();
+                                        ar.TextString = attNameValues[ad.Tag.ToUpper()];
                                 }
                                 blkRef.AttributeCollection.AppendAttribute(ar);
                                 db.TransactionManager.AddNewlyCreatedDBObject(ar, true);
@@ -102,7 +102,7 @@ namespace GalroLio.CADUtils
             BlockTableRecord blkDef = (BlockTableRecord)blkDefId.GetObject(OpenMode.ForRead);
             if (blkDef.Annotative == AnnotativeStates.True)
             {
-                var scales = db.ObjectContextManager.GetContextCollection("ACDB_ANNOTATIONSCALES");
+                db.ObjectContextManager.GetContextCollection("ACDB_ANNOTATIONSCALES");
             }
             ObjectId objId = space.AppendEntity(blkRef);
             db.TransactionManager.AddNewlyCreatedDBObject(blkRef, true);
@@ -158,7 +158,7 @@ namespace GalroLio.CADUtils
                 return ObjectId.Null;
             }
         }
-        public static void ImportBlocksFromDwg(this Autodesk.AutoCAD.DatabaseServices.Database destDb, string sourceFileName, string blockName)
+        public static void ImportBlocksFromDwg(this Database destDb, string sourceFileName, string blockName)
         {
             if (string.IsNullOrEmpty(blockName))
             {
