@@ -21,7 +21,7 @@ namespace RALColorPicker
 				   nameof(SelectedRALColor),
 				   typeof(RALClassicColor),
 				   typeof(RALClassicColorPicker),
-				   new PropertyMetadata(RALClassicColor.RAL1000) { });
+				   new PropertyMetadata(RALClassicColor.RAL1000));
 
 		public static readonly DependencyProperty IsOpenProperty
 			= DependencyProperty.Register(
@@ -70,14 +70,14 @@ namespace RALColorPicker
 
 		TabControl _colorsTab;
 
-		Popup _rALClassicColorPickerPopup;
+		Popup _ralClassicColorPickerPopup;
 		ListBox _preDefineListbox;
 
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();
 
-			this._rALClassicColorPickerPopup = this.GetTemplateChild(PART_RALClassicColorPickerPopup) as Popup;
+			this._ralClassicColorPickerPopup = this.GetTemplateChild(PART_RALClassicColorPickerPopup) as Popup;
 			this._colorsTab = this.GetTemplateChild(PART_ColorsTab) as TabControl;
 			if (this._preDefineListbox != null)
 			{
@@ -157,10 +157,10 @@ namespace RALColorPicker
 			private RALClassicColor _selectedColor;
 			public RALClassicColorGroup(
 				string groupName,
-				IReadOnlyList<RALClassicColor> rALClassicColors)
+				IReadOnlyList<RALClassicColor> ralClassicColors)
 			{
 				GroupName = groupName;
-				RALClassicColors = rALClassicColors;
+				RALClassicColors = ralClassicColors;
 			}
 
 			public string GroupName { get; }
