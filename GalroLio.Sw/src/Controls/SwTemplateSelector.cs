@@ -61,7 +61,7 @@ namespace GalroLio.Sw.Controls
     {
         public SwTemplateFolder(string templatePath, swDocTemplateTypes_e swDocTemplate)
         {
-            var files = System.IO.Directory.GetFiles(templatePath, "*.???dot", SearchOption.TopDirectoryOnly);
+            var files = Directory.GetFiles(templatePath, "*.???dot", SearchOption.TopDirectoryOnly);
             foreach (var file in files)
             {
                 var matchType = SwTemplate.GetSwTemplateType(file);
@@ -131,7 +131,6 @@ namespace GalroLio.Sw.Controls
         {
             get
             {
-                var path = string.Empty;
                 switch (this.TemplateType)
                 {
                     case swDocTemplateTypes_e.swDocTemplateTypeASSEMBLY:
@@ -141,7 +140,7 @@ namespace GalroLio.Sw.Controls
                     case swDocTemplateTypes_e.swDocTemplateTypePART:
                         return "pack://application:,,,/GalroLio.Sw;Component/Assets/Icons/particon.png"; 
                 }
-                return path;
+                return string.Empty;
             }
         }
         

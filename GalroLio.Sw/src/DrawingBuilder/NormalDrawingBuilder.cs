@@ -42,7 +42,7 @@ namespace GalroLio.Sw.DrawingBuilder
 
             //创建六个标准视图
             var drawingDoc = (IDrawingDoc)_drawingDoc;
-            if ((ISheet)drawingDoc.GetCurrentSheet() == null)
+            if (drawingDoc.GetCurrentSheet() == null)
                 throw new NullReferenceException("缺少创建视图的图纸");
 
             if (!drawingDoc.GetEditSheet())
@@ -53,18 +53,17 @@ namespace GalroLio.Sw.DrawingBuilder
             var mainView = drawingDoc.CreateDrawViewFromModelView3(_doc.GetPathName()
                 , "*前视", 0.1, 0.15, 0);
             if (mainView == null)
-                throw new System.InvalidOperationException("前视图创建失败。");
+                throw new InvalidOperationException("前视图创建失败。");
 
             var name = mainView.GetName2();
             var outLine = mainView.GetOutLineEx();
-            var mainModelDoc2 = (IModelDoc2)drawingDoc;
             drawingDoc.ActivateView(name);
-            mainModelDoc2.Extension.SelectByID2(name, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
+            _drawingDoc.Extension.SelectByID2(name, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
             //上视图
             drawingDoc.CreateUnfoldedViewAt3(outLine.Center.X, outLine.YMax + 0.05, 0, false);
 
             //右视图
-            mainModelDoc2.Extension.SelectByID2(name, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
+            _drawingDoc.Extension.SelectByID2(name, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
             var rightView = drawingDoc.CreateUnfoldedViewAt3(outLine.XMax + 0.05, outLine.Center.Y, 0, false);
 
             //左视图
@@ -90,7 +89,7 @@ namespace GalroLio.Sw.DrawingBuilder
             isoView = drawingDoc.CreateDrawViewFromModelView3(_doc.GetPathName(), "*等轴测", 0, 0, 0);
             isoView.SetName2("轴侧2");
 
-            mainModelDoc2.ForceRebuild3(false);
+            _drawingDoc.ForceRebuild3(false);
 
             DrawingUpdater.UpdateDrawing(app: _swApp, doc: _drawingDoc, isCreate: true, logger: _logger);
 
@@ -224,33 +223,33 @@ namespace GalroLio.Sw.DrawingBuilder
 
             // 高度方向上的需求, 
             var topView = FindViewByOrientation("*上视");
-            var backView = FindViewByOrientation("*前视");
+            var frontView = FindViewByOrientation("*前视");
             var bottomView = FindViewByOrientation("*下视");
             double spaceSumedHeightNeed;
-            if (topView != null && backView != null && bottomView != null)
+            if (topView != null && frontView != null && bottomView != null)
             {
                 // 三视图都存在
                 var topOutLine = topView.GetOutLineEx();
-                var backOutLine = backView.GetOutLineEx();
+                var frontOutLine = frontView.GetOutLineEx();
                 var bottomOutLine = bottomView.GetOutLineEx();
 
-                spaceSumedHeightNeed = topOutLine.Height + backOutLine.Height + Math.Max(bottomOutLine.Height, axonometricViewsHeight) + S_DimensionGap * 6 + S_DimensionGap * 4;
+                spaceSumedHeightNeed = topOutLine.Height + frontOutLine.Height + Math.Max(bottomOutLine.Height, axonometricViewsHeight) + S_DimensionGap * 6 + S_DimensionGap * 4;
                 // S_DimensionGap * 6: 3个视图的左右两边总空间, S_DimensionGap * 4: 3个视图的上下两边总空间, 
             }
-            else if (topView != null && backView != null)
+            else if (topView != null && frontView != null)
             {
                 // 只有前视图和上视图
                 var topOutLine = topView.GetOutLineEx();
-                var backOutLine = backView.GetOutLineEx();
+                var frontOutLine = frontView.GetOutLineEx();
 
-                spaceSumedHeightNeed = topOutLine.Height + backOutLine.Height + axonometricViewsHeight + S_DimensionGap * 6 + S_DimensionGap * 4;
+                spaceSumedHeightNeed = topOutLine.Height + frontOutLine.Height + axonometricViewsHeight + S_DimensionGap * 6 + S_DimensionGap * 4;
             }
-            else if (backView != null && bottomView != null)
+            else if (frontView != null && bottomView != null)
             {
                 // 只有前视图和下视图
-                var backOutLine = backView.GetOutLineEx();
+                var frontOutLine = frontView.GetOutLineEx();
                 var bottomOutLine = bottomView.GetOutLineEx();
-                spaceSumedHeightNeed = backOutLine.Height + Math.Max(bottomOutLine.Height, axonometricViewsHeight) + S_DimensionGap * 4 + S_DimensionGap * 3;
+                spaceSumedHeightNeed = frontOutLine.Height + Math.Max(bottomOutLine.Height, axonometricViewsHeight) + S_DimensionGap * 4 + S_DimensionGap * 3;
             }
             else
             {

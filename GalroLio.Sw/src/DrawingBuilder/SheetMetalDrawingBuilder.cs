@@ -71,7 +71,7 @@ namespace GalroLio.Sw.DrawingBuilder
       IFeature[] bossFeas = null;
 
 
-      string[] names = ((ICustomPropertyManager)((IModelDocExtension)doc.Extension).CustomPropertyManager[""]).Get("凸台")?.Split('|');
+      string[] names = doc.Extension.CustomPropertyManager[""].Get("凸台")?.Split('|');
       if (names != null && names.Length > 0)
       {
         bossFeas = BendUtils.GetAllFeat(doc).Where(f => names.Contains(f.Name)).ToArray();
@@ -131,10 +131,10 @@ namespace GalroLio.Sw.DrawingBuilder
 
       var modelDoc = (IModelDoc2)doc;
 
-      ((IModelDocExtension)modelDoc.Extension).SelectByID2(frontViewName, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
+      modelDoc.Extension.SelectByID2(frontViewName, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
       doc.CreateUnfoldedViewAt3(x, -y, 0, false);
 
-      ((IModelDocExtension)modelDoc.Extension).SelectByID2(frontViewName, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
+      modelDoc.Extension.SelectByID2(frontViewName, "DRAWINGVIEW", 0, 0, 0, false, 0, null, 0);
       doc.CreateUnfoldedViewAt3(x + 0.15, y, 0, false);
 
       // 创建轴视图
@@ -169,8 +169,8 @@ namespace GalroLio.Sw.DrawingBuilder
       var scales = calculator.CalculateScale();
       double sourceNum = scales.Item1;
       double targetNum = scales.Item2;
-      if (!((ISheet)sheet).SetScale(sourceNum, targetNum, false, false))
-        ((ISheet)sheet).SetProperties(prop.PaperSize, prop.TemplateIn, sourceNum, targetNum, prop.FirstAngle, prop.Width, prop.Height);
+      if (!sheet.SetScale(sourceNum, targetNum, false, false))
+        sheet.SetProperties(prop.PaperSize, prop.TemplateIn, sourceNum, targetNum, prop.FirstAngle, prop.Width, prop.Height);
       if (!isCreate)
       {
         return;
@@ -214,7 +214,7 @@ namespace GalroLio.Sw.DrawingBuilder
       {
         vecDimen = AddOutLineDimension(doc, view, points.OrderBy(p => p.Item2.Y), false);
       }
-      var cusMgr = ((IModelDocExtension)doc.Extension).CustomPropertyManager[""];
+      var cusMgr = doc.Extension.CustomPropertyManager[""];
       AddDimensionToCustomProperty(nameof(BendingAnnotation.Length), horDimen, cusMgr);
       AddDimensionToCustomProperty(nameof(BendingAnnotation.BendingVecLength), vecDimen, cusMgr);
     }
@@ -223,18 +223,18 @@ namespace GalroLio.Sw.DrawingBuilder
     /// </summary>
     /// <param name="draDoc"></param>
     /// <param name="view"></param>
-    /// <param name="verties"></param>
+    /// <param name="vertices"></param>
     /// <param name="horOrVec"></param>
     /// <returns></returns>
-    private static IDisplayDimension AddOutLineDimension(IModelDoc2 draDoc, IView view, IEnumerable<Tuple<object, Point3D>> verties, bool horOrVec)
+    private static IDisplayDimension AddOutLineDimension(IModelDoc2 draDoc, IView view, IEnumerable<Tuple<object, Point3D>> vertices, bool horOrVec)
     {
-      view.SelectEntity(verties.First().Item1, false);
-      view.SelectEntity(verties.Last().Item1, true);
-      var point = verties.First().Item2;
+      view.SelectEntity(vertices.First().Item1, false);
+      view.SelectEntity(vertices.Last().Item1, true);
+      var point = vertices.First().Item2;
       var dimen = horOrVec ? draDoc.AddHorizontalDimension2(point.X, point.Y, 0) : draDoc.AddVerticalDimension2(point.X, point.Y, 0);
       if (dimen!=null)
       {
-        ((IModelDocExtension)draDoc.Extension).AlignDimensions((int)swAlignDimensionType_e.swAlignDimensionType_AutoArrange, 0.001);
+        draDoc.Extension.AlignDimensions((int)swAlignDimensionType_e.swAlignDimensionType_AutoArrange, 0.001);
       }
       return dimen as IDisplayDimension;
     }
@@ -246,7 +246,7 @@ namespace GalroLio.Sw.DrawingBuilder
 
     internal static Point3D ConvertVertexToPoint(IMathTransform transform, Point3D point)
     {
-      return ConvertMathPointToPoint((IMathPoint)((IMathPoint)ConvertPointToMathPoint(MathUtilityExtension.MathUtility, point)).MultiplyTransform(transform));
+      return ConvertMathPointToPoint((IMathPoint)ConvertPointToMathPoint(MathUtilityExtension.MathUtility, point).MultiplyTransform(transform));
     }
 
     internal static Point3D ConvertMathPointToPoint(IMathPoint point)

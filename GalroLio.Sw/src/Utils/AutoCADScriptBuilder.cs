@@ -13,7 +13,7 @@ namespace GalroLio.Sw.Utils
     /// </summary>
     public class AutoCADScriptBuilder<T> where T : Parameter
     {
-        private bool _finised;
+        private bool _finished;
 
         public AutoCADScriptBuilder(string acad, T parameter)
         {
@@ -82,7 +82,7 @@ namespace GalroLio.Sw.Utils
                 while (true) //阻塞检测是否已经关闭了
                 {
                     if (!CloseAutoCADWhenFinished) break;
-                    if (_finised) break;
+                    if (_finished) break;
                     execTime++;
                     Thread.Sleep(1000);
 
@@ -108,7 +108,7 @@ namespace GalroLio.Sw.Utils
             {
                 if (CloseAutoCADWhenFinished)
                 {
-                    var autoCad = System.Diagnostics.Process.GetProcesses().FirstOrDefault(p => p.Id == id);
+                    var autoCad = Process.GetProcesses().FirstOrDefault(p => p.Id == id);
                     autoCad?.Kill();
                 }
             }
@@ -122,7 +122,7 @@ namespace GalroLio.Sw.Utils
         /// <returns></returns>
         private string GetDLLLocation()
         {
-            var file = System.IO.Path.Combine(new FileInfo(new Uri(this.GetType().Assembly.CodeBase).LocalPath).DirectoryName, "GalroLio.CADUtils.dll");
+            var file = Path.Combine(new FileInfo(new Uri(this.GetType().Assembly.CodeBase).LocalPath).DirectoryName, "GalroLio.CADUtils.dll");
             if (!File.Exists(file))
                 throw new FileNotFoundException("找不到程序集：" + file);
             return file;

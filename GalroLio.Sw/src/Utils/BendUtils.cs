@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Xarial.XCad.SolidWorks.Documents;
-using Component2Wrapper = GalroLio.Sw.Component2Wrapper;
 
 namespace GalroLio.Sw.Utils
 {
@@ -60,7 +59,7 @@ namespace GalroLio.Sw.Utils
                 return;
             }
 
-            // Load both bend tables once — O(1) exact lookup per feature instead of O(n) scan
+            // Load both bend tables once, keyed for exact lookup per feature
             var bendRowList = BendTableReader.Read<BendRow>(_settingsVm.BendFile, "边线法兰折弯系数")
                 .Where(r => r != null && r.Thickness != 0 && r.Radius != 0).ToArray();
             var bendRows = bendRowList.GroupBy(p => $"{p.Thickness}-{p.Radius}-{p.Angle}").ToDictionary(g => g.Key, g => g.First());
@@ -404,9 +403,9 @@ namespace GalroLio.Sw.Utils
                 });
             }
 
-            if (featuresDic.TryGetValue(SMMiteredFlange, out var mitereFlangeFeats))
+            if (featuresDic.TryGetValue(SMMiteredFlange, out var miterFlangeFeats))
             {
-                ForeachFeatures<IMiterFlangeFeatureData>(mitereFlangeFeats, cancellationToken, (feat, featureData) =>
+                ForeachFeatures<IMiterFlangeFeatureData>(miterFlangeFeats, cancellationToken, (feat, featureData) =>
                 {
                     var bendRadius = 0.2; // mm
                     logger?.Information("斜接法兰特征：" + feat.Name);

@@ -12,9 +12,9 @@ namespace GalroLio.Sw.Utils
     {
         public static string GetValue(this ICustomPropertyManager customPropertyManager, string prpName)
         {
-            if (customPropertyManager.Get4(prpName, false, out var resolvedValue, out var value))
+            if (customPropertyManager.Get4(prpName, false, out var value, out var resolvedValue))
             {
-                return value;
+                return resolvedValue;
             }
 
             return String.Empty;

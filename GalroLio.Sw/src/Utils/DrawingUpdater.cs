@@ -26,12 +26,12 @@ namespace GalroLio.Sw.Utils
         /// <param name="doc">工程图文档，和传入路径参一个为空</param>
         /// <param name="isCreate">是否创建新的</param>
         /// <param name="close">是否关闭文档</param>
-        /// <param name="customPropeties">自定义属性</param>
+        /// <param name="customProperties">自定义属性</param>
         /// <param name="count">数量</param>
         /// <param name="exportAction">导出的委托</param>
         /// <param name="logger">日志记录</param>
         /// <exception cref="FileNotFoundException"></exception>
-        public static void UpdateDrawing(ISldWorks app, string filePathName = null, IModelDoc2 doc = null, bool isCreate = false, bool close = false, Dictionary<string, string> customPropeties = null, int count = 1, Action<IModelDoc2> exportAction = null, ILogger logger = null)
+        public static void UpdateDrawing(ISldWorks app, string filePathName = null, IModelDoc2 doc = null, bool isCreate = false, bool close = false, Dictionary<string, string> customProperties = null, int count = 1, Action<IModelDoc2> exportAction = null, ILogger logger = null)
         {
             if (File.Exists(filePathName))
             {
@@ -46,16 +46,16 @@ namespace GalroLio.Sw.Utils
                 logger?.Information("重建失败，可能是没有需要内容");
             var previousProperties = ReplaceDrawingTemplate(doc, app);
 
-            var sheerNames = ((object[])drawingDoc.GetSheetNames())
+            var sheetNames = ((object[])drawingDoc.GetSheetNames())
                 .Cast<string>()
                 .ToArray();
 
-            if (sheerNames is null || !(sheerNames.Length > 0)) return;
+            if (sheetNames is null || !(sheetNames.Length > 0)) return;
 
             var errors = new List<string>();
-            for (var i = 0; i < sheerNames.Length; i++)
+            for (var i = 0; i < sheetNames.Length; i++)
             {
-                var sheet = drawingDoc.Sheet[sheerNames[i]];
+                var sheet = drawingDoc.Sheet[sheetNames[i]];
                 var swViews = (sheet.GetViews() as object[])?.Cast<IView>().ToArray();
                 if (swViews is null) continue;
                 ReArrangeViewPosition(sheet, swViews, previousProperties[i], isCreate);
@@ -69,7 +69,7 @@ namespace GalroLio.Sw.Utils
             }
 
             errors.ForEach(e => logger?.Warning(e));
-            AddCustomProperties(doc, customPropeties, count);
+            AddCustomProperties(doc, customProperties, count);
             doc.EditRebuild3();
 
             var lErrors = 0;
@@ -132,18 +132,18 @@ namespace GalroLio.Sw.Utils
             NormalDrawingBuilder.SetViewScaleAndPosition(sheet, Margin.Default, views, isCreate);
         }
 
-        private static void AddCustomProperties(IModelDoc2 doc, Dictionary<string, string> customPropeties, int count)
+        private static void AddCustomProperties(IModelDoc2 doc, Dictionary<string, string> customProperties, int count)
         {
-            if (customPropeties != null && customPropeties.Count > 0)
-                DrawingBuilder.DrawingBuilder.AddCustomPropertiesWithCount(doc, customPropeties, count);
+            if (customProperties != null && customProperties.Count > 0)
+                DrawingBuilder.DrawingBuilder.AddCustomPropertiesWithCount(doc, customProperties, count);
         }
 
         private static void AddBoxAnnotation(this IModelDoc2 doc)
         {
             var drawingDoc = (IDrawingDoc)doc;
 
-            var sheerNames = (drawingDoc.GetSheetNames() as object[]).Cast<string>().ToArray();
-            foreach (var name in sheerNames)
+            var sheetNames = (drawingDoc.GetSheetNames() as object[]).Cast<string>().ToArray();
+            foreach (var name in sheetNames)
             {
                 var sheet = drawingDoc.Sheet[name];
                 var swViews = ((object[])sheet.GetViews())?.Cast<IView>().ToArray();
@@ -176,8 +176,8 @@ namespace GalroLio.Sw.Utils
             var drawingDoc = (IDrawingDoc)doc;
 
             var error = new List<string>();
-            var sheerNames = (drawingDoc.GetSheetNames() as object[])?.Cast<string>().ToArray();
-            foreach (var name in sheerNames)
+            var sheetNames = (drawingDoc.GetSheetNames() as object[])?.Cast<string>().ToArray();
+            foreach (var name in sheetNames)
             {
                 var sheet = drawingDoc.Sheet[name];
                 var swViews = (sheet.GetViews() as object[])?.Cast<IView>().ToArray();
@@ -301,8 +301,8 @@ namespace GalroLio.Sw.Utils
         {
             var drawingDoc = (IDrawingDoc)doc;
 
-            var sheerNames = (drawingDoc.GetSheetNames() as object[]).Cast<string>();
-            foreach (var name in sheerNames)
+            var sheetNames = (drawingDoc.GetSheetNames() as object[]).Cast<string>();
+            foreach (var name in sheetNames)
             {
                 var sheet = drawingDoc.Sheet[name];
                 var swViews = (sheet.GetViews() as object[])?.Cast<IView>();
@@ -311,10 +311,10 @@ namespace GalroLio.Sw.Utils
                 {
                     if (view.ReferencedDocument is { } refDoc)
                     {
-                        var featurNames = refDoc.GetAllFeat()
+                        var featureNames = refDoc.GetAllFeat()
                             .Where(f => f.GetTypeName2() == "ProfileFeature")
                             .Select(f => f.Name);
-                        foreach (var fName in featurNames)
+                        foreach (var fName in featureNames)
                         {
                             var sketchName = $"{fName}@{view.RootDrawingComponent.Name}@{view.Name}";
                             if (doc.Extension.SelectByID2(sketchName, "SKETCH", 0, 0, 0, false, 0, null, 0))
@@ -378,7 +378,7 @@ namespace GalroLio.Sw.Utils
             }
         }
 
-        private static void ChangeViewSketchVisibility(IModelDoc2 doc, IView view, string sketchName, bool visibile)
+        private static void ChangeViewSketchVisibility(IModelDoc2 doc, IView view, string sketchName, bool visible)
         {
             if (view.ReferencedDocument is not ModelDoc2 refDoc) return;
             var ilayerManager = (ILayerMgr)doc.GetLayerManager();
@@ -391,10 +391,10 @@ namespace GalroLio.Sw.Utils
                         //处理一个建模本身有特征被抑制，反而被显示的问题
                         var config = ((string[])refDoc.GetConfigurationNames())
                             .LastOrDefault();
-                        var isSolved = ((bool[])f.IsSuppressed2((int)swInConfigurationOpts_e.swSpecifyConfiguration, new string[] { config }))
+                        var isSuppressed = ((bool[])f.IsSuppressed2((int)swInConfigurationOpts_e.swSpecifyConfiguration, new string[] { config }))
                                 ?.FirstOrDefault();
 
-                        if (isSolved == true)
+                        if (isSuppressed == true)
                         {
                             f.SetSuppression2((int)swFeatureSuppressionAction_e.swUnSuppressFeature,
                                 (int)swInConfigurationOpts_e.swSpecifyConfiguration, new string[] { config });
@@ -411,7 +411,7 @@ namespace GalroLio.Sw.Utils
                 var sketchSelectName = sketchName + "@" + view.RootDrawingComponent.Name + "@" + view.Name;
                 if (doc.Extension.SelectByID2(sketchSelectName, "SKETCH", 0, 0, 0, false, 0, null, 0))
                 {
-                    if (visibile) { doc.UnblankSketch(); }
+                    if (visible) { doc.UnblankSketch(); }
                     else { doc.BlankSketch(); }
 
                     if (hasLayer)
@@ -423,7 +423,7 @@ namespace GalroLio.Sw.Utils
         //如果配置为显示则生成图层
         private static bool CheckOrCreateLayer(string sketchName, ILayerMgr layerMgr)
         {
-            bool CreateIfNotExsit(string name, ILayerMgr mgr, int color)
+            bool CreateIfNotExist(string name, ILayerMgr mgr, int color)
             {
                 switch (mgr.GetLayer(name))
                 {
@@ -436,9 +436,9 @@ namespace GalroLio.Sw.Utils
 
             return sketchName switch
             {
-                "折弯标记" => CreateIfNotExsit(sketchName, layerMgr, 16711935),
-                "轮廓线" => CreateIfNotExsit(sketchName, layerMgr, 55255),
-                "工艺孔" => CreateIfNotExsit(sketchName, layerMgr, 2365721),
+                "折弯标记" => CreateIfNotExist(sketchName, layerMgr, 16711935),
+                "轮廓线" => CreateIfNotExist(sketchName, layerMgr, 55255),
+                "工艺孔" => CreateIfNotExist(sketchName, layerMgr, 2365721),
                 _ => false,
             };
         }
@@ -446,13 +446,13 @@ namespace GalroLio.Sw.Utils
         /// <summary>
         /// 创建折弯标记线
         /// </summary>
-        public static void CreateBendMarkLine(ISldWorks app, IModelDoc2 doc, IView view, bool visibile, bool hasNote, List<string> errors)
+        public static void CreateBendMarkLine(ISldWorks app, IModelDoc2 doc, IView view, bool visible, bool hasNote, List<string> errors)
         {
             const string sketchName = "折弯标记";
 
             ((IDrawingDoc)doc).ActivateView(view.Name);
-            CleaerSketch(doc, view, sketchName);
-            if (!visibile) return;
+            ClearSketch(doc, view, sketchName);
+            if (!visible) return;
             ChangeViewSketchVisibility(doc, view, "折弯-线", true);
             view.ShowSheetMetalBendNotes = true;
             doc.ViewZoomTo2(0, 0, 0, 0.0001, 0.0001, 0);
@@ -465,7 +465,7 @@ namespace GalroLio.Sw.Utils
             var hasLayer = CheckOrCreateLayer(sketchName, ilayerManager);
             #endregion
 
-            var refDoc = (ModelDoc2)view.ReferencedDocument;
+            var refDoc = view.ReferencedDocument;
             if (refDoc == null) return;
             if (CreateOrEditSketch(app, refDoc, sketchName) == null)
             {
@@ -476,9 +476,9 @@ namespace GalroLio.Sw.Utils
             int s = 0;
             //创建草图
             refDoc.ViewZoomTo2(0, 0, 0, 0.0001, 0.0001, 0);
-            var skMgr = (SketchManager)refDoc.SketchManager;
+            var skMgr = refDoc.SketchManager;
             var lines = objlines.OfType<ISketchLine>();
-            var refModelName = System.IO.Path.GetFileName(doc.GetPathName());
+            var refModelName = Path.GetFileName(doc.GetPathName());
             foreach (var line in lines)
             {
                 try
@@ -493,7 +493,7 @@ namespace GalroLio.Sw.Utils
                     var (eX, eY) = (p2.X, p2.Y);
 
                     CalculateEndPoints((sX, sY), (eX, eY), 0.015, out var end1, out var end2);
-                    var relationMgr = ((SketchManager)skMgr).ActiveSketch.RelationManager;
+                    var relationMgr = skMgr.ActiveSketch.RelationManager;
                     var segment1 = skMgr.CreateLine(sX, sY, 0, end1.Item1, end1.Item2, 0);
                     //如果 创建不成功，可能方向需要反过来
                     if (segment1 is not null)
@@ -671,7 +671,7 @@ namespace GalroLio.Sw.Utils
             return (ISketch)swDoc.SketchManager.ActiveSketch;
         }
 
-        private static IMathPoint SketchPointTransfromToView(double[] point, MathTransform skeToModelTran, MathTransform modelToViewTran)
+        private static IMathPoint SketchPointTransformToView(double[] point, MathTransform skeToModelTran, MathTransform modelToViewTran)
         {
             var model = ((IMathPoint)MathUtilityExtension.MathUtility
                 .CreatePoint(point))
@@ -684,7 +684,7 @@ namespace GalroLio.Sw.Utils
         /// <summary>
         /// 从视图引用的源模型中，清除线
         /// </summary>
-        private static void CleaerSketch(IModelDoc2 doc, IView view, string sketchName)
+        private static void ClearSketch(IModelDoc2 doc, IView view, string sketchName)
         {
             if (view.ReferencedDocument is not ModelDoc2 refDoc) return;
             if (refDoc.GetAllFeat()
@@ -783,8 +783,8 @@ namespace GalroLio.Sw.Utils
                 var properties = sheet.GetPropertiesEx();
 
                 //检查第一视角和第三视角
-                var freDra_Angle = settings.SelectedDrawingAngleType == DrawingAngleType.Draing1st;
-                if (properties.FirstAngle != freDra_Angle)
+                var isFirstAngle = settings.SelectedDrawingAngleType == DrawingAngleType.Draing1st;
+                if (properties.FirstAngle != isFirstAngle)
                 {
                     sheet.SetProperties(properties.PaperSize, (int)swDwgTemplates_e.swDwgTemplateCustom,
                         properties.Scale1, properties.Scale2,
@@ -872,9 +872,9 @@ namespace GalroLio.Sw.Utils
         private static void ClearHangOnDimensions(this IModelDoc2 doc)
         {
             var drawingDoc = (IDrawingDoc)doc;
-            var sheerNames = (drawingDoc.GetSheetNames() as object[])?.Cast<string>();
-            if (sheerNames != null)
-                foreach (var name in sheerNames)
+            var sheetNames = (drawingDoc.GetSheetNames() as object[])?.Cast<string>();
+            if (sheetNames != null)
+                foreach (var name in sheetNames)
                 {
                     var sheet = drawingDoc.Sheet[name];
                     var swViews = (sheet.GetViews() as object[])?.Cast<IView>();
@@ -932,9 +932,9 @@ namespace GalroLio.Sw.Utils
         private static void AlignSelectedDimension(this IModelDoc2 doc)
         {
             var drawingDoc = (IDrawingDoc)doc;
-            var sheerNames = (drawingDoc.GetSheetNames() as object[])?.Cast<string>();
-            if (sheerNames != null)
-                foreach (var name in sheerNames)
+            var sheetNames = (drawingDoc.GetSheetNames() as object[])?.Cast<string>();
+            if (sheetNames != null)
+                foreach (var name in sheetNames)
                 {
                     var sheet = drawingDoc.Sheet[name];
                     var swViews = (sheet.GetViews() as object[])?.Cast<IView>();

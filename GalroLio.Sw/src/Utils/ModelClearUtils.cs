@@ -79,7 +79,7 @@ namespace GalroLio.Sw.Utils
                 }
 
                 //先以装配体为单位删除，这样装配体去除某些对象后，其下关联的部件就会更新了，否则是无变化的
-                DeletAll(doc, doc, undeletableItems.FirstOrDefault(x => string.IsNullOrEmpty(x.Key)) ?? Enumerable.Empty<ExcelModelParameter>(), equation, suppressedFeature, sketchNotUsed, onlyTopFeatures: true, logger: logger);
+                DeleteAll(doc, doc, undeletableItems.FirstOrDefault(x => string.IsNullOrEmpty(x.Key)) ?? Enumerable.Empty<ExcelModelParameter>(), equation, suppressedFeature, sketchNotUsed, onlyTopFeatures: true, logger: logger);
 
                 var comps = assDoc.GetComponents(false) as object[];
                 var els = comps?.OfType<IComponent2>().GroupBy(p => p.GetPathName()).Select(p => p.First()).ToArray();
@@ -106,9 +106,9 @@ namespace GalroLio.Sw.Utils
 
                     if (comp2.DocumentType == swDocumentTypes_e.swDocPART)
                     {
-                        int i = 0;
-                        assDoc.EditPart2(true, true, ref i);
-                        if (i != 0)
+                        int editErrors = 0;
+                        assDoc.EditPart2(true, true, ref editErrors);
+                        if (editErrors != 0)
                         {
                             logger?.Error($"无法编辑组件: {comp2.FileName}");
                             continue;
@@ -136,7 +136,7 @@ namespace GalroLio.Sw.Utils
                     }
                     else
                     {
-                        DeletAll(editingDoc, doc, undeletableItems.FirstOrDefault(x => comp2.FileName.Equals(x.Key, StringComparison.OrdinalIgnoreCase)) ?? Enumerable.Empty<ExcelModelParameter>(), equation, suppressedFeature, sketchNotUsed, logger: logger);
+                        DeleteAll(editingDoc, doc, undeletableItems.FirstOrDefault(x => comp2.FileName.Equals(x.Key, StringComparison.OrdinalIgnoreCase)) ?? Enumerable.Empty<ExcelModelParameter>(), equation, suppressedFeature, sketchNotUsed, logger: logger);
                     }
                 }
                 if (assDoc.GetEditTarget() != null)
@@ -147,12 +147,12 @@ namespace GalroLio.Sw.Utils
             }
             else
             {
-                DeletAll(doc, doc, undeletableItems.FirstOrDefault(x => string.IsNullOrEmpty(x.Key)) ?? Enumerable.Empty<ExcelModelParameter>(), equation, suppressedFeature, sketchNotUsed, logger: logger);
+                DeleteAll(doc, doc, undeletableItems.FirstOrDefault(x => string.IsNullOrEmpty(x.Key)) ?? Enumerable.Empty<ExcelModelParameter>(), equation, suppressedFeature, sketchNotUsed, logger: logger);
             }
         }
 
         [HandleProcessCorruptedStateExceptions]
-        private static void DeletAll(IModelDoc2 editingDoc, IModelDoc2 topDoc, IEnumerable<ExcelModelParameter> undeletableItems, bool equation, bool suppressedFeature, bool sketchNotUsed, bool onlyTopFeatures = false, ILogger logger = null)
+        private static void DeleteAll(IModelDoc2 editingDoc, IModelDoc2 topDoc, IEnumerable<ExcelModelParameter> undeletableItems, bool equation, bool suppressedFeature, bool sketchNotUsed, bool onlyTopFeatures = false, ILogger logger = null)
         {
             var compName = Path.GetFileName(editingDoc.GetPathName());
 

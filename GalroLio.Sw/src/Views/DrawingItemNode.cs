@@ -19,7 +19,7 @@ namespace GalroLio.Sw.Views
         public DrawingItemNode(string name, string pathName, string mainReferenceDocument, bool isFolder = false, DrawingItemNode parent = null)
         {
             _isSelected = !string.IsNullOrEmpty(pathName);
-            IsExpaned = true;
+            IsExpanded = true;
             Name = name;
             PathName = pathName;
             MainReferenceDocument = mainReferenceDocument;
@@ -28,7 +28,7 @@ namespace GalroLio.Sw.Views
             Parent = parent;
         }
 
-        public bool IsExpaned { get; set; }
+        public bool IsExpanded { get; set; }
         public string Name { get; set; }
 
         public string PathName { get; set; }
