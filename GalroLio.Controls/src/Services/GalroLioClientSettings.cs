@@ -39,7 +39,7 @@ public sealed class GalroLioClientSettings
 					_instance.Password = UnprotectPassword(_instance.Password);
 				}
 			}
-			catch (System.Exception err)
+			catch (Exception err)
 			{
 				MessageBox.Show(err.ToString());
 			}

@@ -40,17 +40,17 @@ public sealed class IntUIProperty : UIProperty
 
 	public static ValidationResult? ValidateValue(string name, ValidationContext context)
 	{
-		var msg = (IntUIProperty)context.ObjectInstance;
-		if (msg is null) return ValidationResult.Success;
-		if(!msg.Value.HasValue)
+		var property = (IntUIProperty)context.ObjectInstance;
+		if (property is null) return ValidationResult.Success;
+		if(!property.Value.HasValue)
 		{
 			return new ValidationResult("当前没有值！");
 		}
-		if (msg.NumberRange is {})
+		if (property.NumberRange is {})
 		{
-			if (!msg.NumberRange.InRange(msg.Value!.Value))
+			if (!property.NumberRange.InRange(property.Value!.Value))
 			{
-				return new ValidationResult($"值{msg.Value}不在范围内{msg.NumberRange}");
+				return new ValidationResult($"值{property.Value}不在范围内{property.NumberRange}");
 			}
 		}
 		return ValidationResult.Success;

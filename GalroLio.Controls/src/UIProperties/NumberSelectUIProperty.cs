@@ -9,10 +9,10 @@ namespace GalroLio.Controls.UIProperties;
 [PropertyDefinition("单值-数值-下拉")]
 public sealed partial class NumberSelectUIProperty : UIProperty
 {
-	public NumberSelectUIProperty(ModelProperty modelProperty, double? vlaue, IReadOnlyList<double> values) : base(modelProperty)
+	public NumberSelectUIProperty(ModelProperty modelProperty, double? value, IReadOnlyList<double> options) : base(modelProperty)
 	{
-		Value = vlaue;
-		Options = values;
+		Value = value;
+		Options = options;
 	}
 
 	public NumberSelectUIProperty(string name, string description, double? value, IReadOnlyList<double> options, string? id = null) : base(name, description, id)
@@ -51,7 +51,7 @@ public sealed partial class NumberSelectUIProperty : UIProperty
 		{
 			Value = value;
 		}
-		else if (result is string d_str && double.TryParse(d_str, out var d))
+		else if (result is string text && double.TryParse(text, out var d))
 		{
 			Value = d;
 		}

@@ -47,31 +47,31 @@ public sealed class NumberUIProperty : UIProperty
 
 	public static ValidationResult? ValidateValue(string name, ValidationContext context)
 	{
-		var msg = (NumberUIProperty)context.ObjectInstance;
-		if (msg is null) return ValidationResult.Success;
-		if(msg.Value is null)
+		var property = (NumberUIProperty)context.ObjectInstance;
+		if (property is null) return ValidationResult.Success;
+		if(property.Value is null)
 		{
 			return new ValidationResult("当前没有值！");
 		}
-		if (msg.NumberRange is {})
+		if (property.NumberRange is {})
 		{
-			if(double.TryParse(msg.Value,out var d))
+			if(double.TryParse(property.Value,out var d))
 			{
-				if (!msg.NumberRange.InRange(d))
+				if (!property.NumberRange.InRange(d))
 				{
-					return new ValidationResult($"值{msg.Value}不在范围内{msg.NumberRange}");
+					return new ValidationResult($"值{property.Value}不在范围内{property.NumberRange}");
 				}
 			}
 		}
-		var d1 = ExpressionUtils.GetResult(msg.Value, new Dictionary<string, object>());
-		double d2;
-		if (d1 is double d3)
+		var result = ExpressionUtils.GetResult(property.Value, new Dictionary<string, object>());
+		double value;
+		if (result is double number)
 		{
-			d2 = d3;
+			value = number;
 		}
 		else
-			return new ValidationResult("未能转换值：" + msg.Value);
-		msg.Value = d2.ToString();
+			return new ValidationResult("未能转换值：" + property.Value);
+		property.Value = value.ToString();
 
 		return ValidationResult.Success;
 	}
@@ -86,7 +86,7 @@ public sealed class NumberUIProperty : UIProperty
 
 		if (result is double value)
 			Value = value.ToString();
-		else if (result is string d_str && double.TryParse(d_str, out var d))
+		else if (result is string text && double.TryParse(text, out var d))
 			Value = d.ToString();
 		else
 			throw new Exception($"{Name}:{Id}-更新联动时错误，应该为double类型，不匹配：" + result.GetType().Name);

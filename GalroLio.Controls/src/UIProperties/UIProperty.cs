@@ -8,7 +8,6 @@ using System;
 using System.Linq;
 using GalroLio.Client.Attributes;
 using GalroLio.Client.Models;
-using ModelProperty = GalroLio.Client.Models.ModelProperty;
 
 namespace GalroLio.Controls.UIProperties
 {
@@ -174,7 +173,7 @@ namespace GalroLio.Controls.UIProperties
 
         private static RangeNumberUIProperty CreateRange(ModelProperty modelProperty)
         {
-            var value = modelProperty.Value?.ToString();
+            var value = modelProperty.Value;
             if (string.IsNullOrEmpty(value))
             {
                 return new RangeNumberUIProperty(modelProperty, 0, 1, false, false);
@@ -197,7 +196,7 @@ namespace GalroLio.Controls.UIProperties
         private static RangeNumberSelectUIProperty CreateRangeSelect(ModelProperty modelProperty)
         {
             return new RangeNumberSelectUIProperty(modelProperty,
-                modelProperty.Value?.ToString(),
+                modelProperty.Value,
                 modelProperty.ValueConstraint?.Split('|').ToList() ?? new List<string>());
         }
 

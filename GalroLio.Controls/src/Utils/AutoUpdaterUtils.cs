@@ -49,7 +49,7 @@ namespace GalroLio.Controls.Utils
             args.UpdateInfo = new UpdateInfoEventArgs
             {
                 CurrentVersion = _targetVersion.ParsedVersion.ToString(),
-                ChangelogURL = _targetVersion.Remarks?.GenerateChanglog(),
+                ChangelogURL = _targetVersion.Remarks?.GenerateChangelog(),
                 DownloadURL = GalroLioClient.GetClientInstallerDownloadUrl(GalroLioModule.GalroLioEndPoint, _targetVersion.FileVaultStoreName),
             };
         }

@@ -21,7 +21,7 @@ namespace GalroLio.Controls.Utils
         /// </summary>
         /// <param name="remark"></param>
         /// <returns></returns>
-        public static string GenerateChanglog(this string remark)
+        public static string GenerateChangelog(this string remark)
         {
             var directory = Path.GetDirectoryName(FileLocation);
             if (!Directory.Exists(directory))

@@ -19,8 +19,7 @@ namespace GalroLio.Controls.Utils
         /// <returns></returns>
         public static BoundingBox GetBox(string dwgFile)
         {
-            var reader = DwgReader.Read(dwgFile);
-            return GetBox(reader);
+            return GetBox(DwgReader.Read(dwgFile));
         }
 
         public static CadDocument Merge(List<string> files, ACadVersion? cadVersion = ACadVersion.AC1024)

@@ -272,11 +272,11 @@ namespace GalroLio.Controls.Utils
             List<string> inputs = [];
             while (dicRPN.Count != 2)
             {
-                inputs.Add(dicRPN.Pop().ToString()!);
+                inputs.Add(dicRPN.Pop());
             }
 
-            var columnName = dicRPN.Pop().ToString()!;
-            var tableName = dicRPN.Pop().ToString()!;
+            var columnName = dicRPN.Pop();
+            var tableName = dicRPN.Pop();
             var trueTableName = MiniExcel.GetSheetNames(tableFile).FirstOrDefault(p => p.Trim() == tableName.Trim()) ?? tableName;
 
             static Stack<string> ConvertToOpStack(string dictionary)
@@ -466,8 +466,8 @@ namespace GalroLio.Controls.Utils
             Stack<string> ConvertToOpStack(string dictionary)
             {
                 int start = 0;
-                bool start1 = false; //字典配置开始
-                bool ConfigRightBrace = false;
+                bool configLeftBrace = false; //字典配置开始
+                bool configRightBrace = false;
                 Stack<string> result = new Stack<string>();
                 string input = string.Empty;
                 for (int i = 0; i < dictionary.Length; i++)
@@ -479,7 +479,7 @@ namespace GalroLio.Controls.Utils
                             input = dictionary.Substring(start, i - start);
                             start = i + 1;
                         }
-                        else if (!start1)
+                        else if (!configLeftBrace)
                         {
                             start++;
                         }
@@ -487,21 +487,21 @@ namespace GalroLio.Controls.Utils
 
                     if (dictionary[i] == '{')
                     {
-                        start1 = true;
+                        configLeftBrace = true;
                         start = i;
                     }
 
                     if (dictionary[i] == '}')
                     {
-                        ConfigRightBrace = !ConfigRightBrace;
-                        start1 = false;
+                        configRightBrace = !configRightBrace;
+                        configLeftBrace = false;
                     }
 
-                    if (start > 0 && ConfigRightBrace)
+                    if (start > 0 && configRightBrace)
                     {
                         result.Push(dictionary.Substring(start, i - start + 1).Trim());
                         start = i;
-                        ConfigRightBrace = false;
+                        configRightBrace = false;
                     }
                 }
 
@@ -519,10 +519,10 @@ namespace GalroLio.Controls.Utils
             List<string> dic = [];
             while (dicRPN.Count != 1)
             {
-                dic.Add(dicRPN.Pop().ToString()!);
+                dic.Add(dicRPN.Pop());
             }
 
-            string variableKey = dicRPN.Pop().ToString()!.Trim();
+            string variableKey = dicRPN.Pop().Trim();
             object? variableValue = null;
             if (variables.TryGetValue(variableKey, out var variable))
             {

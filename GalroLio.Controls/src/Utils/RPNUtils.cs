@@ -13,23 +13,23 @@ internal static class RPNUtils
         Stack<string> operatorStack = new Stack<string>();
         operatorStack.Push("#");
         Stack<string> numberStack = new Stack<string>();
-        int isBracket = 0;
-        int bracketIndex = 0;
+        int quoteDepth = 0;
+        int quoteIndex = 0;
         for (var i = 0; i < expression.Length;)
         {
             if (expression[i] == '"' || expression[i] == '“' || expression[i] == '”')
             {
-                if (isBracket > 0)
+                if (quoteDepth > 0)
                 {
-                    isBracket--;
+                    quoteDepth--;
                 }
                 else
                 {
-                    bracketIndex = i;
-                    isBracket++;
+                    quoteIndex = i;
+                    quoteDepth++;
                 }
             }
-            if (isBracket > 0)
+            if (quoteDepth > 0)
             {
                 i++;
                 continue;
@@ -163,7 +163,7 @@ internal static class RPNUtils
             }
             if (i < expression.Length - 3 && string.Equals(expression.Substring(i, 3),"OR(",StringComparison.OrdinalIgnoreCase))
             {
-                var param = -1;
+                var indexOfClosing = -1;
                 int bracketCount = 0;
                 for (var j = i + 3; j < expression.Length; j++)
                 {
@@ -173,27 +173,27 @@ internal static class RPNUtils
                     {
                         if (bracketCount == 0)
                         {
-                            param = j;
+                            indexOfClosing = j;
                             break;
                         }bracketCount--;
                     }
                 }
 
-                if (param < 0)
+                if (indexOfClosing < 0)
                 {
                     throw new InvalidOperationException(expression.Substring(i, 3)+"语句错误，未发现封闭括号：" + expression);
                 }
                 operatorStack.Push("OR");
-                numberStack.Push("L"+expression.Substring(i+2, param - i -1));
+                numberStack.Push("L"+expression.Substring(i+2, indexOfClosing - i -1));
                 
-                i = param + 1;
+                i = indexOfClosing + 1;
                 continue;
             }
             if (curLevel == 0)
             {
                 if (expression[i] == '"' || expression[i] == '“' || expression[i] == '”')
                 {
-                    numberStack.Push(expression.Substring(bracketIndex+1, i-bracketIndex-1).Trim());
+                    numberStack.Push(expression.Substring(quoteIndex+1, i-quoteIndex-1).Trim());
                     i++;
                 }
                 else
@@ -424,8 +424,7 @@ internal static class RPNUtils
             opStack.Push(x);
             return ;
         }
-        var p = opStack.Pop();
-        numstack.Push(p);
+        numstack.Push(opStack.Pop());
         JudgeOperator(opStack, numstack, x);
     }
  
