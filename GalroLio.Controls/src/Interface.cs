@@ -14,11 +14,11 @@ namespace GalroLio.Controls
         string GetModelDirectory();
         string GetActiveDoc();
         void UpdateActiveDocParameter(SwTemplateModelDataItem templateModelDataItem, ParameterContext parameterContext, ILogger logger = default, IProgressExtend progressExtend = default, CancellationToken cancellationToken = default, bool isTest = false);
-        void DropFileTo(string v);
+        void DropFileTo(string fileName);
         void CloseActiveAssembly();
-        void Activite(string fileName);
+        void Activate(string fileName);
         void CloseDoc(string fileName);
-        void WirtePropertiesToActiveDoc(IReadOnlyDictionary<string, string> dictionary);
+        void WritePropertiesToActiveDoc(IReadOnlyDictionary<string, string> dictionary);
         bool CheckVersion(out string msg);
     }
 

@@ -60,7 +60,7 @@ namespace GalroLio.Sw
                 {
                     if (!Application.Sw.HasOpened(docPath, out _))
                         Application.Sw.OpenDocEx(docPath);
-                    Activite(docPath);
+                    Activate(docPath);
                 }
 
                 if (!compDoc.ShowConfiguration2(flatPatternConfigName))
@@ -341,7 +341,7 @@ namespace GalroLio.Sw
             _ = _paneElementHost.DoDragDrop(new System.Windows.Forms.DataObject(System.Windows.Forms.DataFormats.FileDrop, fileName), System.Windows.Forms.DragDropEffects.Copy);
         }
 
-        public void WirtePropertiesToActiveDoc(IReadOnlyDictionary<string, string?> dictionary)
+        public void WritePropertiesToActiveDoc(IReadOnlyDictionary<string, string?> dictionary)
         {
             if (dictionary == null) return;
             var doc = Application.Sw.IActiveDoc2;

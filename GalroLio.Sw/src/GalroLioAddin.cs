@@ -191,7 +191,7 @@ namespace GalroLio.Sw
             }
         }
 
-        public void Activite(string fileName)
+        public void Activate(string fileName)
         {
             int res = 0;
             Application.Sw.ActivateDoc2(fileName, true, ref res);
@@ -375,7 +375,7 @@ namespace GalroLio.Sw
                 if (!isAdmin)
                 {
                     // 数据清洗
-                    ModelClearUtils.ClearModel(doc, results.Where(p => p.ModelParameter.AllowDelete)
+                    ModelClearUtils.ClearModel(doc, results.Where(p => p.ModelParameter.Undeletable)
                         .GroupBy(p => p.ModelParameter.ComponentName, p => p.ModelParameter), true, true, true, true, logger);
                 }
                 logger?.Information("参数更新完成！");

@@ -37,7 +37,7 @@ namespace GalroLio.Controls.Models
 
         [JsonIgnore] public bool AllowExecute => Execute?.Trim() != "否";
 
-        [JsonIgnore] public bool AllowDelete => Keep?.Trim() == "是";
+        [JsonIgnore] public bool Undeletable => Keep?.Trim() == "是";
 
         public override string ToString() => $"{ComponentName}-{ParameterType}-{ParameterName}: {Expression}";
     }

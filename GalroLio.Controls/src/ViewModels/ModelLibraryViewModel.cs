@@ -445,7 +445,7 @@ namespace GalroLio.Controls.ViewModels
                 var file = await DownloadModelAsync(template, NewWorkFolder(NewName!));
                 _host.CloseActiveAssembly();
                 _host.Open(file, Path.Combine(Path.GetDirectoryName(file), NewName + Path.GetExtension(file)));
-                _host.WirtePropertiesToActiveDoc(ProductInfos.Where(p => !string.IsNullOrWhiteSpace(p.Value)).ToDictionary(p => p.Field, p => p.Value!));
+                _host.WritePropertiesToActiveDoc(ProductInfos.Where(p => !string.IsNullOrWhiteSpace(p.Value)).ToDictionary(p => p.Field, p => p.Value!));
             }
             var progress = ProgressExtend;
             progress?.Show();

@@ -288,7 +288,7 @@ namespace GalroLio.Sw.Utils
             doc.Save();
         }
 
-        public static void Activite(ISldWorks app, string fileName)
+        public static void Activate(ISldWorks app, string fileName)
         {
             var lErrors = 0;
             app.ActivateDoc2(fileName, true, ref lErrors);

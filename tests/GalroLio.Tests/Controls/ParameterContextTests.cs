@@ -68,8 +68,8 @@ namespace GalroLio.Tests.Controls
             Assert.Equal("1", rows["零件"].AllowRebuild);
             Assert.False(rows["门缝"].AllowExecute);
             Assert.True(rows["颜色"].AllowExecute);
-            Assert.True(rows["柜宽"].AllowDelete);
-            Assert.False(rows["颜色"].AllowDelete);
+            Assert.True(rows["柜宽"].Undeletable);
+            Assert.False(rows["颜色"].Undeletable);
         }
     }
 }
