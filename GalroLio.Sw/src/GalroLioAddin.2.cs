@@ -89,9 +89,9 @@ namespace GalroLio.Sw
                             }
                         }
 
-                        var rolllings = feat.GetAllSubFeatures().Where(ModelClearUtils.IsUiBend).ToArray();
+                        var rollings = feat.GetAllSubFeatures().Where(ModelClearUtils.IsUiBend).ToArray();
                         compDoc.ClearSelection2(true);
-                        foreach (var rolling in rolllings)
+                        foreach (var rolling in rollings)
                         {
                             try
                             {
@@ -127,14 +127,14 @@ namespace GalroLio.Sw
                 }
                 RebuildFeatureManager(compDoc);
 
-                var bendFeatures2 = compDoc.GetAllFeat().Where(ModelClearUtils.IsRelatedToFlatPattern).ToArray();
-                foreach (var feat in bendFeatures2)
+                var defaultConfigBendFeatures = compDoc.GetAllFeat().Where(ModelClearUtils.IsRelatedToFlatPattern).ToArray();
+                foreach (var feat in defaultConfigBendFeatures)
                 {
                     try
                     {
-                        var rolllings = feat.GetAllSubFeatures().Where(ModelClearUtils.IsUiBend).ToArray();
+                        var rollings = feat.GetAllSubFeatures().Where(ModelClearUtils.IsUiBend).ToArray();
                         compDoc.ClearSelection2(true);
-                        foreach (var rolling in rolllings)
+                        foreach (var rolling in rollings)
                         {
                             try
                             {
@@ -301,17 +301,16 @@ namespace GalroLio.Sw
             doc.AppendAttribute(Application.Sw, "电气柜智能研发设计平台", JsonSerializer.Serialize(dataContext));
         }
 
-        private static bool AddDirectoryToSW(ISldWorks app, string templateDirectory, swUserPreferenceStringValue_e item, bool overwirte = false)
+        private static bool AddDirectoryToSW(ISldWorks app, string templateDirectory, swUserPreferenceStringValue_e item, bool overwrite = false)
         {
-            var text = app.GetUserPreferenceStringValue((int)item);
-            if (string.IsNullOrEmpty(text) | overwirte)
+            var locations = app.GetUserPreferenceStringValue((int)item);
+            if (string.IsNullOrEmpty(locations) | overwrite)
             {
-                text = templateDirectory;
+                locations = templateDirectory;
             }
             else
             {
-                var directories = text.Split(';').ToList();
-                var flag = false;
+                var directories = locations.Split(';').ToList();
                 for (var i = 0; i < directories.Count; i++)
                 {
                     if (directories[i] == templateDirectory)
@@ -320,15 +319,12 @@ namespace GalroLio.Sw
                     }
                 }
 
-                if (!flag)
-                {
-                    directories.Add(templateDirectory);
-                }
+                directories.Add(templateDirectory);
 
-                text = directories.Count == 1 ? directories[0] : directories.Aggregate((s1, s2) => s1 + ";" + s2);
+                locations = directories.Count == 1 ? directories[0] : directories.Aggregate((s1, s2) => s1 + ";" + s2);
             }
 
-            return app.SetUserPreferenceStringValue((int)item, text);
+            return app.SetUserPreferenceStringValue((int)item, locations);
         }
 
         /// <summary>
@@ -389,10 +385,10 @@ namespace GalroLio.Sw
                     return;
                 }
                 var docPath = doc.GetPathName();
-                var fileNmae = Path.GetFileNameWithoutExtension(docPath) + "_简易折弯生产通知单" + ".xlsx";
-                var templateName = Path.GetFileNameWithoutExtension(fileNmae) + "__Temp__" + Path.GetExtension(fileNmae);
+                var fileName = Path.GetFileNameWithoutExtension(docPath) + "_简易折弯生产通知单" + ".xlsx";
+                var templateName = Path.GetFileNameWithoutExtension(fileName) + "__Temp__" + Path.GetExtension(fileName);
                 var dir = Path.GetDirectoryName(docPath);
-                var filePath = Path.Combine(dir, fileNmae);
+                var filePath = Path.Combine(dir, fileName);
                 filePath = FilePathHelper.CheckIsOverwrite(filePath);
                 var galroLioClient = Services.GetService<GalroLioClient>()!;
                 await galroLioClient.DownloadSldExcel(sheet.FileVaultStoreName, dir, templateName);
@@ -419,8 +415,8 @@ namespace GalroLio.Sw
                 {
                     AddEnterpriseInfo(dictionary, enterprise);
                 }
-                AddPartsInfoOfBend(Application.Documents.Active, dictionary, templatePath, out var unEffetcPart);
-                DeleteParts(templatePath, unEffetcPart);
+                AddPartsInfoOfBend(Application.Documents.Active, dictionary, templatePath, out var toDeleteParts);
+                DeleteParts(templatePath, toDeleteParts);
                 MiniExcel.SaveAsByTemplate(filePath, templatePath, dictionary);
                 File.Delete(templatePath);
                 RefreshFormula(filePath);

@@ -238,7 +238,7 @@ namespace GalroLio.Sw
             IWorkbook currentWorkbook = null;
             try
             {
-                currentWorkbook = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(filePath)));
+                currentWorkbook = WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(filePath)));
                 currentWorkbook.GetSheetAt(0).ForceFormulaRecalculation = true;
                 var formula = currentWorkbook.GetCreationHelper().CreateFormulaEvaluator();
                 formula.EvaluateAll();
@@ -289,7 +289,7 @@ namespace GalroLio.Sw
             IWorkbook currentWorkbook = null;
             try
             {
-                currentWorkbook = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(templatePath)));
+                currentWorkbook = WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(templatePath)));
                 var sheet = currentWorkbook.GetSheetAt(0);
                 for (int i = sheet.LastRowNum; i >= 0; i--)
                 {

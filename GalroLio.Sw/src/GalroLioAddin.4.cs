@@ -45,12 +45,12 @@ namespace GalroLio.Sw
                 {
                     name = Path.GetFileNameWithoutExtension(c.GetPathName());
                 }
-                string categroy = c.GetCustomInfoValue("", partCategory);
-                if (categroy == sheetMetal)
+                string category = c.GetCustomInfoValue("", partCategory);
+                if (category == sheetMetal)
                 {
                     sheetMetalDic[name] = sheetMetalDic.ContainsKey(name) ? (c, sheetMetalDic[name].count + 1) : (c, 1);
                 }
-                else if (categroy == importPart)
+                else if (category == importPart)
                 {
                     importPartDic[name] = importPartDic.ContainsKey(name) ? (c, importPartDic[name].count + 1) : (c, 1);
                 }

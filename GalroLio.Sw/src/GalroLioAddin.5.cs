@@ -35,7 +35,7 @@ namespace GalroLio.Sw
 
         private void AddPartsInfo(Xarial.XCad.SolidWorks.Documents.ISwDocument active, string selectedConfigName, Dictionary<string, object> inputs, string template, bool isRefreshUnfoldSize)
         {
-            var configPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(GalroLioAddin).Assembly.Location), "Assets", "BOM", "BOMConfig.config");
+            var configPath = Path.Combine(Path.GetDirectoryName(typeof(GalroLioAddin).Assembly.Location), "Assets", "BOM", "BOMConfig.config");
             XDocument docmt = XDocument.Load(configPath);
             var filterNodes = docmt.XPathSelectElements($"//BOMConfig[@Name='{selectedConfigName}']/Filters[@IsEnable='True']/Filter");
             var asmNodes = docmt.XPathSelectElements($"//BOMConfig[@Name='{selectedConfigName}']/AsmPropertiees/AsmProperty").Select(xe => xe.Attribute("SWProperty").Value.Trim()).Where(s => !string.IsNullOrEmpty(s));
@@ -48,15 +48,15 @@ namespace GalroLio.Sw
                 d => !filter.Any() || filter.Any(x => d?.GetCustomInfoValue("", x.Property) == x.Value));   // 没有启用的过滤条件时全部列出
             //循环输出各个零件的属性
 
-            var old_Dic = MiniExcel.Query(template, false, default, ExcelType.UNKNOWN, "A1", null).Cast<IDictionary<string, object>>()
+            var thumbnailHeader = MiniExcel.Query(template).Cast<IDictionary<string, object>>()
                                .Select((value, index) => (value, index)).FirstOrDefault(d=>d.value.Values.Contains("缩略图"));
-            int insertBeginRow = old_Dic.index + 1;
+            int insertBeginRow = thumbnailHeader.index + 1;
             int columnIndex = 0;
-            var isNeedInsert = old_Dic.value != null;
+            var isNeedInsert = thumbnailHeader.value != null;
             if (isNeedInsert)
             {
-                var thumbanailColumn = old_Dic.value.FirstOrDefault(dv => dv.Value?.ToString() == "缩略图").Key;
-                columnIndex = new CellReference($"{thumbanailColumn}{insertBeginRow + 1}").Col;
+                var thumbnailColumn = thumbnailHeader.value.FirstOrDefault(dv => dv.Value?.ToString() == "缩略图").Key;
+                columnIndex = new CellReference($"{thumbnailColumn}{insertBeginRow + 1}").Col;
             }
             AddAsmInfo(asmNodes, active.Model.Extension.CustomPropertyManager[""], inputs);
             List<Dictionary<string, object>> items = new List<Dictionary<string, object>>();
@@ -65,9 +65,9 @@ namespace GalroLio.Sw
             foreach (var pi in components)
             {
                 if (pi == null) continue;
-                var pm1 = pi.Extension.CustomPropertyManager[""];
+                var pm = pi.Extension.CustomPropertyManager[""];
                 //更新拆弯展开尺寸和尺寸包络
-                AddPartInfo(items, count, propNames, pm1, pi, thumbnailLocation, (columnIndex, insertBeginRow, isNeedInsert), isRefreshUnfoldSize);
+                AddPartInfo(items, count, propNames, pm, pi, thumbnailLocation, (columnIndex, insertBeginRow, isNeedInsert), isRefreshUnfoldSize);
             }
             if (isNeedInsert)
             {
@@ -117,7 +117,7 @@ namespace GalroLio.Sw
             ,List<(int,int,int,int,string)> thumbnailLocation
             , (int beginColumn, int beginRow,bool isNeedInsert) startThumbnailAddress,bool isRefreshUnfoldSize)
         {
-            var val = new Dictionary<string, object>();
+            var row = new Dictionary<string, object>();
             var fileName = Path.GetFileName(doc.GetPathName());
             var existDic = parts.FirstOrDefault(dic => dic.TryGetValue("Name", out var name) && name?.ToString() == fileName);
             if (existDic != null)
@@ -140,13 +140,13 @@ namespace GalroLio.Sw
                 if (string.IsNullOrEmpty(item)) continue;
                 if (!item.StartsWith("{"))
                 {
-                    pm.Get2(item, out string v1, out string v2);
-                    val[item] = v2;
+                    pm.Get2(item, out _, out string value);
+                    row[item] = value;
                 }
                 else if (item.Contains("{Quantity}"))
                 {
-                    val["Name"] = fileName;
-                    val["数量"] = 1;
+                    row["Name"] = fileName;
+                    row["数量"] = 1;
                 }
             }
             if (startThumbnailAddress.isNeedInsert)
@@ -158,34 +158,34 @@ namespace GalroLio.Sw
                 var endRow = beginRow + 1;
                 thumbnailLocation.Add((startColumnIndex,beginRow,endColumnIndex,endRow,doc.GetPathName()));
             }
-            if (val.TryGetValue("数量", out object existQue))
+            if (row.TryGetValue("数量", out object existQue))
             {
-                val["数量"] = (int)existQue * quantity;
+                row["数量"] = (int)existQue * quantity;
             }
-            val["序号"] = parts.Count() + 1;
-            parts.Add(val);
+            row["序号"] = parts.Count() + 1;
+            parts.Add(row);
         }
-        private void AddAsmInfo(IEnumerable<string> asmPropertiees, SolidWorks.Interop.sldworks.CustomPropertyManager pm, Dictionary<string, object> inputs)
+        private void AddAsmInfo(IEnumerable<string> asmProperties, SolidWorks.Interop.sldworks.CustomPropertyManager pm, Dictionary<string, object> inputs)
         {
-            foreach (var item in asmPropertiees)
+            foreach (var item in asmProperties)
             {
                 if (string.IsNullOrEmpty(item)) continue;
-                pm.Get2(item, out string v1, out string v2);
-                inputs[item] = v2;
+                pm.Get2(item, out _, out string value);
+                inputs[item] = value;
             }
         }
         #endregion
 
         private IReadOnlyList<Client.Models.Sheet> GetSheetList()
         {
-            var configPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(GalroLioAddin).Assembly.Location), "Assets", "BOM", "BOMConfig.config");
+            var configPath = Path.Combine(Path.GetDirectoryName(typeof(GalroLioAddin).Assembly.Location), "Assets", "BOM", "BOMConfig.config");
             try
             {                              
                 return XDocument.Load(configPath).
                     XPathSelectElements("//BOMConfig").Select(xe => new Client.Models.Sheet
                     {
                         FileName = xe.Attribute("Name")?.Value,
-                        TemplatePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(configPath), xe.Attribute("TempPath")?.Value),
+                        TemplatePath = Path.Combine(Path.GetDirectoryName(configPath), xe.Attribute("TempPath")?.Value),
                         CanRefreshUnfoldSize = xe.Attribute("CanRefreshUnfoldSize")?.Value == "True"
 
                     }).ToList();
@@ -451,13 +451,13 @@ namespace GalroLio.Sw
             }
             try
             {
-                var sheeetNames = (dwgDoc.GetSheetNames() as object[])?.Cast<string>().ToArray();
-                if (sheeetNames == null || sheeetNames.Length <= 0) return;
+                var sheetNames = (dwgDoc.GetSheetNames() as object[])?.Cast<string>().ToArray();
+                if (sheetNames == null || sheetNames.Length <= 0) return;
                 swModel.ClearSelection();
                 bool hasDefinition = false;
-                for (int i = 0; i < sheeetNames.Length; i++)
+                for (int i = 0; i < sheetNames.Length; i++)
                 {
-                    var curSheet = dwgDoc.get_Sheet(sheeetNames[i]) as SolidWorks.Interop.sldworks.ISheet;
+                    var curSheet = dwgDoc.get_Sheet(sheetNames[i]) as SolidWorks.Interop.sldworks.ISheet;
                     var views = (curSheet.GetViews() as object[])?.Cast<SolidWorks.Interop.sldworks.IView>().ToArray();
                     if (views == null) continue;
                     foreach (var view in views)
@@ -478,7 +478,7 @@ namespace GalroLio.Sw
                     }
                 }
                 if(hasDefinition)
-                    swModel.Extension.AlignDimensions(0, 0.006);
+                    swModel.Extension.AlignDimensions((int)SolidWorks.Interop.swconst.swAlignDimensionType_e.swAlignDimensionType_AutoArrange, 0.006);
                 swModel.ClearSelection2(true);
                 swModel.GraphicsRedraw2();
             }

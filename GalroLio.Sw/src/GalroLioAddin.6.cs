@@ -68,11 +68,10 @@ namespace GalroLio.Sw
 
                 var group = CommandManager.AddCommandGroup<Commands>();
                 group.CommandClick += CommandClickHandler;
-                group.CommandStateResolve += en;
+                group.CommandStateResolve += CommandStateResolveHandler;
 
-                _swWindowHandle = new System.IntPtr(Application.Sw.IFrameObject().GetHWndx64());
-                SolidWorks.Interop.sldworks.IMathUtility math = Application.Sw.GetMathUtility() as SolidWorks.Interop.sldworks.IMathUtility;
-                MathUtilityExtension.MathUtility = math;
+                _swWindowHandle = new IntPtr(Application.Sw.IFrameObject().GetHWndx64());
+                MathUtilityExtension.MathUtility = Application.Sw.GetMathUtility() as IMathUtility;
 
                 var settings = GalroLioIoc.Default.GetService<SettingsViewModel>();
                 settings?.Load();
@@ -477,12 +476,12 @@ namespace GalroLio.Sw
             try
             {
                 bool? docModified = (Application.Sw.GetDocuments() as object[])?.OfType<IModelDoc2>().Any(p => p.GetSaveFlag());
-                bool promptUser = false;
+                bool includeUnsaved = false;
                 if ((docModified ?? false) && MessageBox.Show("当前存在未保存的文档，是否关闭？", "电气柜智能研发设计平台", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 {
-                    promptUser = true;
+                    includeUnsaved = true;
                 }
-                Application.Sw.CloseAllDocuments(promptUser);
+                Application.Sw.CloseAllDocuments(includeUnsaved);
             }
             catch (Exception ex)
             {
@@ -499,11 +498,11 @@ namespace GalroLio.Sw
             {
                 var activeDoc = Application.Sw.IActiveDoc2;
 
-                string activeDocFolder = (activeDoc as IModelDoc2)?.GetPathName();
+                string activeDocPath = activeDoc?.GetPathName();
                 string currentDir = string.Empty;
-                if (!string.IsNullOrEmpty(activeDocFolder))
+                if (!string.IsNullOrEmpty(activeDocPath))
                 {
-                    currentDir = Path.GetDirectoryName(activeDocFolder);
+                    currentDir = Path.GetDirectoryName(activeDocPath);
                 }
 
                 var win = new DwgMergeWindow(new ViewModels.DwgMergeViewModel(currentDir));
@@ -523,11 +522,11 @@ namespace GalroLio.Sw
             try
             {
                 var activeDoc = Application.Sw.IActiveDoc2;
-                string activeDocFolder = (activeDoc as IModelDoc2)?.GetPathName();
+                string activeDocPath = activeDoc?.GetPathName();
                 string currentDir = string.Empty;
-                if (!string.IsNullOrEmpty(activeDocFolder))
+                if (!string.IsNullOrEmpty(activeDocPath))
                 {
-                    currentDir = Path.GetDirectoryName(activeDocFolder);
+                    currentDir = Path.GetDirectoryName(activeDocPath);
                 }
 
                 var win = new PdfMergeWindow(new ViewModels.PdfMergeViewModel(currentDir));
@@ -548,11 +547,11 @@ namespace GalroLio.Sw
             try
             {
                 var activeDoc = Application.Sw.IActiveDoc2;
-                string activeDocFolder = (activeDoc as IModelDoc2)?.GetPathName();
+                string activeDocPath = activeDoc?.GetPathName();
                 string currentDir = string.Empty;
-                if (!string.IsNullOrEmpty(activeDocFolder))
+                if (!string.IsNullOrEmpty(activeDocPath))
                 {
-                    currentDir = Path.GetDirectoryName(activeDocFolder);
+                    currentDir = Path.GetDirectoryName(activeDocPath);
                 }
 
                 var win = new UnfoldingDwgMergeWindow(new UnfoldingDwgMergeViewModel(Application.Sw, currentDir, _logger));
@@ -762,7 +761,7 @@ namespace GalroLio.Sw
         {
             try
             {
-                var win = new Views.SettingsWindow(GalroLioIoc.Default.GetService<GalroLio.Controls.ViewModels.SettingsViewModel>());
+                var win = new Views.SettingsWindow(GalroLioIoc.Default.GetService<SettingsViewModel>());
                 SetParent(win);
                 win.ShowDialog();
             }

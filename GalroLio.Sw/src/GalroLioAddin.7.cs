@@ -45,7 +45,7 @@ namespace GalroLio.Sw
             if (!Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
             _logger = new LoggerConfiguration()
-                .WriteTo.File(logFilePath, rollingInterval: RollingInterval.Day, rollOnFileSizeLimit: false, retainedFileCountLimit: 31, encoding: null, hooks: null, flushToDiskInterval: null, fileSizeLimitBytes: 1024 * 1024 * 1024)
+                .WriteTo.File(logFilePath, rollingInterval: RollingInterval.Day)
                 .CreateLogger();
             return _logger;
         }
@@ -81,8 +81,7 @@ namespace GalroLio.Sw
         public GalroLioAddin()
         {
         }
-        #region IHostApplication
-        private void en(Commands c, CommandState s)
+        private void CommandStateResolveHandler(Commands c, CommandState s)
         {
             s.Enabled = c switch
             {
@@ -92,7 +91,6 @@ namespace GalroLio.Sw
                 _ => true
             };
         }
-        #endregion
 
         async Task Export2ExcelAsync(Commands cmd, CommandActionArgs a)
         {
@@ -122,12 +120,12 @@ namespace GalroLio.Sw
                     MessageBoxUtils.ShowWarning("当前模型没有配置参数模板！");
                     return;
                 }
-                var ss = new SheetTemplateSelectWindow(new SheetTemplateSelectViewModel(sheets));
-                this.SetParent(ss);
-                var v = ss.ShowDialog();
+                var selectWindow = new SheetTemplateSelectWindow(new SheetTemplateSelectViewModel(sheets));
+                this.SetParent(selectWindow);
+                var v = selectWindow.ShowDialog();
                 if (v.GetValueOrDefault() == false) return;
-                var sheet = ss.SelectedSheet;
-                var sf = new SaveFileDialog()
+                var sheet = selectWindow.SelectedSheet;
+                var saveFileDialog = new SaveFileDialog()
                 {
                     Title = "选择保存位置！",
                     InitialDirectory = Path.GetDirectoryName(swmodel.GetPathName()),
@@ -136,10 +134,10 @@ namespace GalroLio.Sw
                     DefaultExt = Path.GetExtension(sheet.FileName), // Default file extension
                     OverwritePrompt = false,
                 };
-                v = sf.ShowDialog();
+                v = saveFileDialog.ShowDialog();
                 if (v.GetValueOrDefault() == false) return;
 
-                var saveFilePath = sf.FileName;
+                var saveFilePath = saveFileDialog.FileName;
 
                 saveFilePath = FilePathHelper.CheckIsOverwrite(saveFilePath);
 
@@ -190,17 +188,17 @@ namespace GalroLio.Sw
 
                 foreach (var p in ProductCustomerManager.Properties)
                 {
-                    var v1 = cpm.Get(p.field);
-                    if (!string.IsNullOrEmpty(v1))
+                    var propValue = cpm.Get(p.field);
+                    if (!string.IsNullOrEmpty(propValue))
                     {
                         if (p.field == "交货日期")
                         {
-                            if (DateTime.TryParse(v1, out var d))
+                            if (DateTime.TryParse(propValue, out var d))
                             {
-                                v1 = d.ToString("d");
+                                propValue = d.ToString("d");
                             }
                         }
-                        dict[p.tag] = v1;
+                        dict[p.tag] = propValue;
                     }
                 }
                 var enpinfo = client.LoginData?.Info?.EnterpriseInfo;
@@ -249,19 +247,19 @@ namespace GalroLio.Sw
 
         private List<SwTemplateFolder> GetTemplateFolder(swDocTemplateTypes_e swDocTemplateType)
         {
-            var fv = this.Application.Sw.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsDocumentTemplates);
-            var r = fv.Split(';');
+            var locations = this.Application.Sw.GetUserPreferenceStringValue((int)swUserPreferenceStringValue_e.swFileLocationsDocumentTemplates);
+            var folders = locations.Split(';');
             List<SwTemplateFolder> items = new List<SwTemplateFolder>();
-            foreach (var item in r)
+            foreach (var item in folders)
             {
 
                 var folder = new SwTemplateFolder(item, swDocTemplateType);
                 if (folder.Items.Any())
                     items.Add(folder);
 
-                foreach (var f1 in folder.GetChildren(swDocTemplateType))
+                foreach (var childFolder in folder.GetChildren(swDocTemplateType))
                 {
-                    items.Add(f1);
+                    items.Add(childFolder);
                 }
             }
 

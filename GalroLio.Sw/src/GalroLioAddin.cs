@@ -91,7 +91,7 @@ namespace GalroLio.Sw
                     {
                         saveAsFile = filePathName;
                     }
-                    if (!doc.Properties.TryGet("是否重命名", out var isSample) || isSample.Value?.ToString() != "否")
+                    if (!doc.Properties.TryGet("是否重命名", out var renameProperty) || renameProperty.Value?.ToString() != "否")
                     {
                         saveAsFile = Path.Combine(Path.GetDirectoryName(saveAsFile),
                             Path.GetFileNameWithoutExtension(saveAsFile) + suffix + Path.GetExtension(saveAsFile));
@@ -149,7 +149,7 @@ namespace GalroLio.Sw
                 {
                     continue;   // 同一文件（多个实例、被多个子装配体共用）只处理一次
                 }
-                if (!doc.Properties.TryGet("是否重命名", out var isSample) || isSample.Value?.ToString() != "否")
+                if (!doc.Properties.TryGet("是否重命名", out var renameProperty) || renameProperty.Value?.ToString() != "否")
                 {
                     var compFile = doc.Path;
                     var newCompFile = Path.Combine(Path.GetDirectoryName(compFile),
@@ -161,19 +161,18 @@ namespace GalroLio.Sw
                     GetAllComps(dmAss, swDmApp, newNames, suffix);
                 }
             }
-            var groups = (string[])assembly.Document.GetAllExternalReferences(swDmApp.SwDocMgr.GetSearchOptionObject());
-            foreach (var group in groups)
+            var externalRefs = (string[])assembly.Document.GetAllExternalReferences(swDmApp.SwDocMgr.GetSearchOptionObject());
+            foreach (var externalRef in externalRefs)
             {
-                if (newNames.TryGetValue(group, out var newName))
+                if (newNames.TryGetValue(externalRef, out var newName))
                 {
-                    if (File.Exists(group))
+                    if (File.Exists(externalRef))
                     {
-                        File.Move(group, newName);   // 被别的子装配体共用的文件已经移过
+                        File.Move(externalRef, newName);   // 被别的子装配体共用的文件已经移过
                     }
-                    var topdoc = assembly.Document;
-                    topdoc.ReplaceReference(group, newName);
+                    assembly.Document.ReplaceReference(externalRef, newName);
                     assembly.Save();
-                    var fileDrx = Path.ChangeExtension(group, ".SLDDRW");
+                    var fileDrx = Path.ChangeExtension(externalRef, ".SLDDRW");
                     var saveAsDrx = Path.ChangeExtension(newName, ".SLDDRW");
                     if (File.Exists(fileDrx) && !File.Exists(saveAsDrx))
                     {
@@ -182,7 +181,7 @@ namespace GalroLio.Sw
                         if (drawing != null)
                         {
                             var refs = (string[])drawing.Document.GetAllExternalReferences(swDmApp.SwDocMgr.GetSearchOptionObject());
-                            var fileRef = refs.FirstOrDefault(r => string.Equals(Path.GetFileName(r), Path.GetFileName(group), StringComparison.OrdinalIgnoreCase)) ?? group;
+                            var fileRef = refs.FirstOrDefault(r => string.Equals(Path.GetFileName(r), Path.GetFileName(externalRef), StringComparison.OrdinalIgnoreCase)) ?? externalRef;
                             drawing.Document.ReplaceReference(fileRef, newName);
                             drawing.Save();
                         }
@@ -251,8 +250,7 @@ namespace GalroLio.Sw
             {
                 return "";
             }
-            var dir = Path.GetDirectoryName(fileName);
-            return dir;
+            return Path.GetDirectoryName(fileName);
         }
 
         public string GetActiveDoc()
@@ -327,7 +325,7 @@ namespace GalroLio.Sw
                 WriteParametersToSw(doc, templateModelDataItem, parameterContext);
 
                 // 重建
-                if (doc.Extension.NeedsRebuild2 != 0)
+                if (doc.Extension.NeedsRebuild2 != (int)swModelRebuildStatus_e.swModelRebuildStatus_FullyRebuilt)
                 {
                     doc.EditRebuild3();
                     updaterContext.RefreshComponents();
@@ -343,7 +341,7 @@ namespace GalroLio.Sw
                     // 更新参数
                     UpdateParameterGroup(progressExtend, g, updaterContext, logger, cancellationToken);
                     // 重建
-                    if (doc.Extension.NeedsRebuild2 != 0)
+                    if (doc.Extension.NeedsRebuild2 != (int)swModelRebuildStatus_e.swModelRebuildStatus_FullyRebuilt)
                     {
                         doc.EditRebuild3();
                         updaterContext.RefreshComponents();
@@ -357,7 +355,7 @@ namespace GalroLio.Sw
                     SolveParametersForComponent(progressExtend, cResults, updaterContext, logger, cancellationToken);
                     UpdateParameterGroup(progressExtend, cResults, updaterContext, logger, cancellationToken);
                     // 重建
-                    if (doc.Extension.NeedsRebuild2 != 0)
+                    if (doc.Extension.NeedsRebuild2 != (int)swModelRebuildStatus_e.swModelRebuildStatus_FullyRebuilt)
                     {
                         doc.EditRebuild3();
                         updaterContext.RefreshComponents();
@@ -393,10 +391,10 @@ namespace GalroLio.Sw
             {
                 if (doc is IAssemblyDoc)
                 {
-                    var compSet = new ComponentEqualityComparer();
+                    var comparer = new ComponentEqualityComparer();
                     foreach (var comp in doc.GetAllComp(false, false)
                         .Where(c => !c.IsVirtual && c.GetSuppression() != (int)swComponentSuppressionState_e.swComponentSuppressed && c?.IGetModelDoc()?.IsSheetMetalPart() == true)
-                        .Distinct(compSet))
+                        .Distinct(comparer))
                     {
                         if (comp.IGetModelDoc() is ModelDoc2 compDoc)
                         {

@@ -40,9 +40,9 @@ namespace GalroLio.Sw
         {
             try
             {
-                var dir = new Dictionary<string, Component2Wrapper>();
+                var components = new Dictionary<string, Component2Wrapper>();
                 if (assDoc == null)
-                    return dir;
+                    return components;
 
                 List<Component2Wrapper> swComps = (assDoc.GetComponents(false) as object[])?.OfType<IComponent2>().
                     Where(c => _componentsList.FindIndex(f => f.Equals(Path.GetFileName(c.GetPathName()), StringComparison.OrdinalIgnoreCase)) >= 0).
@@ -50,13 +50,13 @@ namespace GalroLio.Sw
 
                 foreach (var g in swComps.GroupBy(p => p.FileName))
                 {
-                    Component2Wrapper isEnabled = g.FirstOrDefault(p => p.SuppressionState == swComponentSuppressionState_e.swComponentFullyResolved ||
+                    Component2Wrapper preferred = g.FirstOrDefault(p => p.SuppressionState == swComponentSuppressionState_e.swComponentFullyResolved ||
                         p.SuppressionState == swComponentSuppressionState_e.swComponentResolved) ?? g.First();
 
-                    dir[g.Key] = isEnabled;
+                    components[g.Key] = preferred;
                 }
 
-                return dir;
+                return components;
             }
             catch (Exception)
             {
@@ -257,7 +257,7 @@ namespace GalroLio.Sw
 
         private void EnableBrokenEquation(IModelDoc2 editingDoc, List<string> disabledEquations)
         {
-            EquationMgr swEqMgr = (EquationMgr)editingDoc.GetEquationMgr();
+            EquationMgr swEqMgr = editingDoc.GetEquationMgr();
             //添加禁用的方程式
             foreach (var equation in disabledEquations)
             {
@@ -269,7 +269,7 @@ namespace GalroLio.Sw
         private List<string> DisableBrokenEquation(IModelDoc2 editingDoc)
         {
             var disabledEquations = new List<string>();
-            EquationMgr swEqMgr = (EquationMgr)editingDoc.GetEquationMgr();
+            EquationMgr swEqMgr = editingDoc.GetEquationMgr();
 
             for (int i = swEqMgr.GetCount() - 1; i >= 0; i--)
             {
@@ -292,7 +292,7 @@ namespace GalroLio.Sw
             swEquationMgr.AutomaticRebuild = false;
 
             int gCount = swEquationMgr.GetCount();
-            bool isFounded = false;
+            bool found = false;
             for (int i = 0; i < gCount; i++)
             {
                 if (swEquationMgr.get_GlobalVariable(i))
@@ -304,7 +304,7 @@ namespace GalroLio.Sw
                     string propValue = (prop[1].Split('\'')?.Length == 2) ? prop[1].Split('\'')[1] : string.Empty; //属性单位,防止前面没有单位
                     if (propName == $"\"{param.ModelParameter.ParameterName.Trim()}\"")
                     {
-                        isFounded = true;
+                        found = true;
                         if (comp != null && !Component2sWhichUpdateGlobal.Contains(comp))
                         {
                             Component2sWhichUpdateGlobal.Add(comp);
@@ -321,7 +321,7 @@ namespace GalroLio.Sw
                 }
             }
 
-            if (!isFounded)
+            if (!found)
             {
                 _logger?.Error($"方程式未找到: {param}");
             }
@@ -437,7 +437,7 @@ namespace GalroLio.Sw
                         }
                         editingDoc.MaterialPropertyValues = matPropValues;
                     }
-                    CustomPropertyManager swCusPropMgr = (CustomPropertyManager)editingDoc.Extension.get_CustomPropertyManager("");
+                    CustomPropertyManager swCusPropMgr = editingDoc.Extension.get_CustomPropertyManager("");
                     swCusPropMgr.Add3("颜色", (int)swCustomInfoType_e.swCustomInfoText, colorValue, (int)swCustomPropertyAddOption_e.swCustomPropertyReplaceValue);
                 }
                 else
@@ -592,10 +592,10 @@ namespace GalroLio.Sw
 
             if (key != null)
             {
-                var cC = _components[key].Component;
-                var swCDoc = cC.IGetModelDoc();
-                var d = (Dimension)swCDoc?.Parameter(cParamName);
-                return d?.Value;
+                var component = _components[key].Component;
+                var compDoc = component.IGetModelDoc();
+                var dimension = (Dimension)compDoc?.Parameter(cParamName);
+                return dimension?.Value;
             }
 
             return null;

@@ -5,8 +5,8 @@ using Xarial.XCad.Base.Attributes;
 
 namespace GalroLio.Sw
 {
-    [TitleAttribute("电气柜智能研发设计平台v1.64.2")]
-    [IconAttribute(typeof(Properties.Icons), nameof(Properties.Icons.logo128))]
+    [Title("电气柜智能研发设计平台v1.64.2")]
+    [Icon(typeof(Properties.Icons), nameof(Properties.Icons.logo128))]
     public partial class TaskpanePage : UserControl
     {
         public TaskpanePage()
